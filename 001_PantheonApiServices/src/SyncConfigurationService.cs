@@ -1,0 +1,11 @@
+using PantheonApi.Contracts.ServiceContracts;
+
+namespace PantheonApi.Services
+{
+    public class SyncConfigurationService : IPaSyncConfigurationService
+    {
+        public SyncConfigurationService()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PantheonApi.Contracts.DataContracts.ApiContracts
+{
+    public class AdHocRequest
+    {
+        public string acDocType { get; set; }
+    }
+}

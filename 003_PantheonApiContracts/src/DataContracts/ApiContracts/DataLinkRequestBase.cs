@@ -1,0 +1,6 @@
+namespace PantheonApi.Contracts.DataContracts.ApiContracts
+{
+    public class DataLinkRequestBase
+    {
+    }
+}

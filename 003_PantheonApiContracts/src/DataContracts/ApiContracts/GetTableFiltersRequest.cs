@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace PantheonApi.Contracts.DataContracts.ApiContracts
+{
+    [DataContract]
+    public class GetTableFiltersRequest : BaseApiRequest
+    {
+        [DataMember]
+        public int DeviceId { get; set; }
+
+        [DataMember]
+        public string DocType { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace PantheonApi.Contracts.DataContracts.RC.Client
+{
+    using System.Runtime.Serialization;
+
+    [DataContract()]
+    public class RcItemIdCodeData
+    {
+        [DataMember()]
+        public int id { get; set; }
+
+        [DataMember()]
+        public string code { get; set; }
+    }
+}

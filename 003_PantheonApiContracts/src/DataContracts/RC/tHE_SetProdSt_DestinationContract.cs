@@ -1,0 +1,6 @@
+namespace PantheonApi.Contracts.DataContracts.RC
+{
+    public class tHE_SetProdSt_DestinationContract
+    {
+    }
+}

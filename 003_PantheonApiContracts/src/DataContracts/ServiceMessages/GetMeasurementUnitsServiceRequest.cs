@@ -1,0 +1,7 @@
+namespace PantheonApi.Contracts.DataContracts.ServiceMessages
+{
+    public class GetMeasurementUnitsServiceRequest : BaseFilterServiceRequest
+    {
+        public bool IncludeDeleted { get; set; }
+    }
+}

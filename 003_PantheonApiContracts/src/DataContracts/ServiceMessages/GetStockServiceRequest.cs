@@ -1,0 +1,8 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace PantheonApi.Contracts.DataContracts.ServiceMessages
+{
+    public class GetStockServiceRequest : BaseFilterServiceRequest
+    { 
+    }
+}

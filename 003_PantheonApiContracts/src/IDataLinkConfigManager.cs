@@ -1,0 +1,7 @@
+namespace PantheonApi.Contracts
+{
+    public interface IDataLinkConfigManager
+    {
+        string GetCentralDbConnectionString();
+    }
+}

@@ -1,0 +1,11 @@
+namespace PantheonApi.Data.DbModels.Pantheon
+{
+    public class tPA_PrimaryKeyStringDeletes_Db
+    {
+        public int Id { get; set; }
+        public int anQId { get; set; }
+        public string TableName { get; set; }
+        public string PrimaryKey { get; set; }
+        public string Created { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace PantheonApi.Data.DbModels.Pantheon
+{
+    public class tPA_PrimaryKeyStringIntDateTimeDeletes
+    {
+        public int Id { get; set; }
+        public int anQId { get; set; }
+        public string TableName { get; set; }
+        public string StringKey1 { get; set; }
+        public string StringColumnName1 { get; set; }
+
+        public int IntKey1 { get; set; }
+        public string IntColumnName1 { get; set; }
+
+        public DateTime DateTimeKey1 { get; set; }
+        public string DateTimeColumnName1 { get; set; }
+        public string Created { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace PantheonApi.Data.DbModels.Pantheon
+{
+    public class tPA_PrimaryKeyStringStringDateTimeDeletes
+    {
+        public int Id { get; set; }
+        public int anQId { get; set; }
+        public string TableName { get; set; }
+        public string StringKey1 { get; set; }
+        public string StringColumnName1 { get; set; }
+
+        public string StringKey2 { get; set; }
+        public string StringColumnName2 { get; set; }
+
+        public DateTime DateTimeKey1 { get; set; }
+        public string DateTimeColumnName1 { get; set; }
+        public string Created { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace PantheonApi.Data.DbModels.Pantheon
+{
+    public class tPA_PrimaryKeyStringStringDeletes
+    {
+        public int Id { get; set; }
+        public int anQId { get; set; }
+        public string TableName { get; set; }
+        public string StringKey1 { get; set; }
+        public string StringColumnName1 { get; set; }
+
+        public string StringKey2 { get; set; }
+        public string StringColumnName2 { get; set; }
+        public string Created { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using PantheonApi.Contracts.DataContracts.ApiContracts;
+using System.Threading.Tasks;
+
+namespace PantheonApi.Managers.Pantheon.Services
+{
+    public interface ISyncAPIService
+    {
+        Task<CashRegister> InsertCashierRegister(RegisterCashRegistersRequest registerCashRegistersRequest);
+    }
+}

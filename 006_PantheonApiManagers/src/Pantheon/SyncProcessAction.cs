@@ -1,0 +1,9 @@
+namespace PantheonApi.Managers.Pantheon
+{
+    public enum SyncProcessAction
+    {
+        REGULAR_TRANSFER,
+        CYCLIC_REF_TRANSFER,
+        RECURSIVE_REF_TRANSFER
+    }
+}

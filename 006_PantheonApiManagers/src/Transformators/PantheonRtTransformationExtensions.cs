@@ -1,0 +1,6 @@
+namespace PantheonApi.Managers.Transformators
+{
+    public class PantheonRtTransformationExtensions
+    {
+    }
+}
