@@ -25,5 +25,8 @@ namespace PantheonApi.Common
         STRING,
         INT,
         DATETIME,
+        String = STRING,
+        Number = INT,
+        Date = DATETIME,
     }
 }

@@ -17,7 +17,8 @@ namespace PantheonApi.Common
             ItemParts,
             Stock,
             Invoices,
-            CashRegisters
+            CashRegisters,
+            ITEMS_KEY = Items
         }
 
         private enum Direction
@@ -129,6 +130,8 @@ namespace PantheonApi.Common
         public readonly string TimeColumnName;
 
         public readonly string TableName;
+
+        public SynchronizationConcepts.Concepts Concept => (SynchronizationConcepts.Concepts)Enum.Parse(typeof(SynchronizationConcepts.Concepts), Name);
 
         public SynchronizationConcept(int id, string name, string description, bool isIndependent, string[] prerequisites, string direction,
             string idColumnName, string codeColumnName, string timeColumnName, string tableName)
