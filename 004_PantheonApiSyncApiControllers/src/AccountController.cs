@@ -75,11 +75,11 @@ namespace PantheonApi.SyncApi.Controllers
                         }
 
                         ModelState.AddModelError("", "Invalid username or password");
-                        return RedirectToAction("Login", "Account");
+                        return View(model);
                     }
 
                     ModelState.AddModelError("", "Invalid username or password");
-                    return RedirectToAction("Login", "Account");
+                    return View(model);
                 }
             }
             else

@@ -1,12 +1,8 @@
 using Dapper;
 using PantheonApi.Contracts.DataContracts.ApiContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
-using PantheonApi.Contracts.DtoModels.PantheonIntegration;
 using PantheonApi.Data.DbModels.Pantheon;
-using PantheonApi.Data.Exceptions;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
-using PantheonApi.Data.SqlMapperExtensor;
-using PantheonSync.Common.Util;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

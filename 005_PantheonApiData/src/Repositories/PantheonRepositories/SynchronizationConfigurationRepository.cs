@@ -1,7 +1,6 @@
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Data.DbModels.Pantheon;
-using PantheonApi.Data.Exceptions;
 using System.Data.SqlClient;
 using System.Transactions;
 

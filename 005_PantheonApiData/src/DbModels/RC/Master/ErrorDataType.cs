@@ -14,6 +14,23 @@ namespace PantheonApi.Data.DbModels.RC.Master
         GENERAL_ERROR,
         SKIPPED_ITEM,
         UNMAPPED_DATA,
-        DATA_MAPPING
+        DATA_MAPPING,
+        OTHER,
+        CUSTOMER,
+        Categories,
+        MAPPING,
+        TRANSFER,
+        QUEUE_ADD,
+        DATAMAP_PAYMENTMETHODS,
+        TRANSFER_PAYMENTMETHODS,
+        RA_ITEM_DATAMAP,
+        RA_ITEM_MAPPING,
+        RA_ITEM_TRANSFER,
+        RA_SITEMS_TRANSFER,
+        RC_INSTANCE_USER_STATUS_ERROR,
+        DATA_MAPPING_FAILED_FOR_SPECIFIC_CONCEPT_ERROR,
+        Message,
+        Data,
+        Error
     }
 }

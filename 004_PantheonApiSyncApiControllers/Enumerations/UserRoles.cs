@@ -1,0 +1,9 @@
+namespace PantheonApi.SyncApi.Enumerations
+{
+    public enum UserRoles
+    {
+        Datalab,
+        Telbevia,
+        Administrator
+    }
+}
