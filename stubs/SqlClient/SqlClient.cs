@@ -26,8 +26,8 @@ namespace System.Data.SqlClient
 
         internal string UserId { get; private set; }
 
-        public static string DatabaseFolder =>
-            Environment.GetEnvironmentVariable("sqlStandInFolder") ?? ConfigurationManager.AppSettings["sqlStandInFolder"] ?? "App_Data";
+        public static string DatabaseFolder => Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            Environment.GetEnvironmentVariable("sqlStandInFolder") ?? ConfigurationManager.AppSettings["sqlStandInFolder"] ?? "App_Data");
 
         public static string DatabaseFile(string catalog) => Path.Combine(DatabaseFolder, catalog.Trim() + ".db");
 

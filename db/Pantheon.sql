@@ -1,0 +1,99 @@
+-- Schema of the Pantheon ERP database for the SQLite stand-in of SQL Server (see stubs/SqlClient); only the tables and columns the code uses.
+CREATE TABLE tPA_User (anUserId INT NOT NULL PRIMARY KEY, acUserId VARCHAR(30) NOT NULL UNIQUE);
+CREATE TABLE tPA_SysParamSys (anBuildNo INT NOT NULL, anRevision INT);
+CREATE TABLE tPA_SysParam (acPrimCurrency VARCHAR(3));
+CREATE TABLE tPA_SetDocType (
+  acDocType VARCHAR(4) NOT NULL PRIMARY KEY, acIssuer VARCHAR(30), acReceiver VARCHAR(30), acDept VARCHAR(30),
+  acType CHAR(1), acPayOrdCurr VARCHAR(3));
+CREATE TABLE tHE_SetPayMet (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acPayMethod VARCHAR(3) NOT NULL UNIQUE, acName VARCHAR(50), acFiscalGroup VARCHAR(10),
+  anCommissionFix DECIMAL(19,6), anCommission DECIMAL(19,6), anSlipMaxAmount DECIMAL(19,6), anSlipRow INT, anSlipCol INT,
+  adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tHE_SetCountry (acCountry VARCHAR(30) NOT NULL PRIMARY KEY, acISOCode VARCHAR(3));
+CREATE TABLE tHE_SetPostCode (acPost VARCHAR(13) NOT NULL PRIMARY KEY);
+CREATE TABLE tHE_SetTax (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acVATCode VARCHAR(2) NOT NULL UNIQUE, acName VARCHAR(50), anVAT DECIMAL(19,6), adTimeChg DATETIME);
+CREATE TABLE tHE_SetItemType (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acSetOfItem VARCHAR(3) NOT NULL UNIQUE, acType CHAR(1), acName VARCHAR(40), adTimeChg DATETIME);
+CREATE TABLE tHE_SetItemCateg (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acClassif VARCHAR(16) NOT NULL UNIQUE, acName VARCHAR(80), adTimeChg DATETIME);
+CREATE TABLE tHE_SetUm (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acUM VARCHAR(3) NOT NULL UNIQUE, acName VARCHAR(40), adTimeChg DATETIME);
+CREATE TABLE tHE_SetItem (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acIdent VARCHAR(16) NOT NULL UNIQUE, acName VARCHAR(80), acUm VARCHAR(3), acVATCode VARCHAR(2),
+  anVAT DECIMAL(19,6), acClassif VARCHAR(16), acSetOfItem VARCHAR(3), anRTPrice FLOAT, anSalePrice DECIMAL(19,6),
+  anMinStock DECIMAL(19,6), acActive CHAR(1), adTimeChg DATETIME);
+CREATE TABLE tHE_SetItemExtItemSubj (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acIdent VARCHAR(16) NOT NULL, acSubject VARCHAR(30), acType CHAR(1), acCode VARCHAR(50),
+  acName VARCHAR(80), acDefault CHAR(1), adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tHE_SetProdSt (acIdent VARCHAR(16) NOT NULL, acIdentChild VARCHAR(16) NOT NULL, anQty DECIMAL(19,6), acUM VARCHAR(3));
+CREATE TABLE tHE_Stock (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acWarehouse VARCHAR(30) NOT NULL, acIdent VARCHAR(16) NOT NULL, anStock DECIMAL(19,6),
+  adTimeChg DATETIME, UNIQUE (acWarehouse, acIdent));
+CREATE TABLE tHE_SetSubj (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acSubject VARCHAR(30) NOT NULL UNIQUE, acName2 VARCHAR(255), acAddress VARCHAR(255),
+  acPost VARCHAR(13), acTownName VARCHAR(50), acCountry VARCHAR(30), acCode VARCHAR(30), acVatCodePrefix VARCHAR(2),
+  acBuyer CHAR(1), acSupplier CHAR(1), acWarehouse CHAR(1), acDept CHAR(1), acActive CHAR(1), adTimeChg DATETIME);
+CREATE TABLE tHE_Move (
+  acKey VARCHAR(13) NOT NULL PRIMARY KEY, acDocType VARCHAR(4), adDate DATETIME, acReceiver VARCHAR(30), acIssuer VARCHAR(30),
+  acDept VARCHAR(30), acReceiverStock CHAR(1), acIssuerStock CHAR(1), acWayOfSale CHAR(1), adDateInv DATETIME, acPriceRate CHAR(1),
+  anDaysForPayment INT, adDateDue DATETIME, adDateVAT DATETIME, anValue DECIMAL(19,6), anVAT DECIMAL(19,6), anVATIn DECIMAL(19,6),
+  anVATBase DECIMAL(19,6), anDiscount DECIMAL(19,6), anForPay DECIMAL(19,6), acVerifiedPrices CHAR(1), anCurrValue DECIMAL(19,6),
+  anFXRate DECIMAL(19,6), acPosted CHAR(1), anRoundItem DECIMAL(19,6), anRoundValue DECIMAL(19,6), acFiscSalesBookSetNo VARCHAR(10),
+  acFiscSalesBookSerNo VARCHAR(20), acFiscSalesBookDocNo VARCHAR(10), anRebate DECIMAL(19,6), anTransport DECIMAL(19,6),
+  anDuty DECIMAL(19,6), anDirectCost FLOAT, anIncTax DECIMAL(19,6), anBnkAcctNo INT, anRoundItemFC DECIMAL(19,6),
+  anRoundValueOC DECIMAL(19,6), anRoundPrice DECIMAL(19,6), anClerk INT, anNoteClerk INT, acCurrency VARCHAR(3));
+CREATE TABLE tHE_MoveItem (
+  acKey VARCHAR(13) NOT NULL, anNo INT NOT NULL, acIdent VARCHAR(16), acName VARCHAR(80), anQty DECIMAL(19,6), anQtyTemp DECIMAL(19,6),
+  anQtyConverted DECIMAL(19,6), acUM VARCHAR(3), anPrice FLOAT, anRebate FLOAT, anRebate1 FLOAT, acVATCode VARCHAR(2), anVAT FLOAT,
+  anRTPrice FLOAT, anSalePrice FLOAT, acVATCodeTR VARCHAR(2), anVATIn FLOAT, anInRTPrice FLOAT, anInSalePrice FLOAT,
+  anRetailPrice DECIMAL(19,6), anPVForPay DECIMAL(19,6), anPVOCForPay DECIMAL(19,6), anPVDiscount DECIMAL(19,6),
+  anPVOCDiscount DECIMAL(19,6), anPVVATBase DECIMAL(19,6), anPVOCVAT DECIMAL(19,6), anRebate2 FLOAT, anRebate3 FLOAT,
+  anStockPrice FLOAT, anPriceCurrency FLOAT, anLnkNo INT, anTransport FLOAT, anDuty FLOAT, anDirectCost FLOAT, anIncTax FLOAT,
+  anRTPriceP FLOAT, anWSPriceP FLOAT, anWSPrice FLOAT, anWSPrice2P FLOAT, anWSPrice2 FLOAT, anPackQty DECIMAL(19,6), anWarrenty INT,
+  anExcise FLOAT, anExciseP FLOAT, anFixPriceDiff FLOAT, anVType INT, anDimVolume FLOAT, anDimWeight FLOAT, anDimWeightBrutto FLOAT,
+  anInWSPrice2P FLOAT, anInWSPrice2 FLOAT, anInWSPriceP FLOAT, anInWSPrice FLOAT, anInRTPriceP FLOAT, anPurExciseE FLOAT,
+  anPurExciseA FLOAT, anPurExciseT FLOAT, anBeatShare FLOAT, anPVVAT DECIMAL(19,6), anPVExcise DECIMAL(19,6), anPVValue DECIMAL(19,6),
+  anPVOCExcise DECIMAL(19,6), anPVOCVATBase DECIMAL(19,6), anPVOCValue DECIMAL(19,6), anPVOCTransport DECIMAL(19,6),
+  anPVOCDuty DECIMAL(19,6), anPVOCIncVAT DECIMAL(19,6), anPVOCDirectCost DECIMAL(19,6), anPVOCBeatShare DECIMAL(19,6),
+  anPVOCNonBeatShare DECIMAL(19,6), anPVOCFixPriceDiff DECIMAL(19,6), anPVOCStockValue DECIMAL(19,6), anPVOCSuppExcise DECIMAL(19,6),
+  anPVOCSuppExciseIncSV DECIMAL(19,6), anPVOCIncVATWoExc DECIMAL(19,6), anPVOCVATBaseWoExc DECIMAL(19,6),
+  anPVOCForPayWoExc DECIMAL(19,6), anPVOCSuppExciseIncVB DECIMAL(19,6), anPVOCSuppExciseNonIncVB DECIMAL(19,6),
+  anPVOCBeatShareWoExc DECIMAL(19,6), anPVOCNonBeatShareWoExc DECIMAL(19,6), anUMToUM3 DECIMAL(19,6), acDept VARCHAR(30),
+  PRIMARY KEY (acKey, anNo));
+CREATE TABLE tHE_MoveCash (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT NOT NULL, acPayMethod VARCHAR(3),
+  anAmount DECIMAL(19,6), acCurrency VARCHAR(3), anAmountCurr DECIMAL(19,6), acName VARCHAR(50),
+  adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT, UNIQUE (acKey, anNo));
+CREATE TABLE tHE_MoveFiscalisation (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, acDocType VARCHAR(4), acYearInv VARCHAR(4),
+  acWorkPlace VARCHAR(20), anFiscalDevice INT, acFiscalDevice VARCHAR(20), anFiscalNumber INT, acZIK VARCHAR(100), acJIR VARCHAR(100),
+  acError VARCHAR(4000), adFiscalDate DATETIME, adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tHE_LinkMoveMove (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(1),
+  acTypeA CHAR(1), acTypeB CHAR(1), anFieldNA FLOAT, anFieldNB FLOAT, anUserId INT, adDate DATETIME, acValue VARCHAR(255),
+  adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tHE_CashReg (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL UNIQUE, acDocType VARCHAR(4), acType CHAR(1), adDate DATETIME,
+  acSubject VARCHAR(30), acDept VARCHAR(30), acPayMethod VARCHAR(3), anClerk INT, anValue DECIMAL(19,6), anPaid DECIMAL(19,6),
+  anRefund DECIMAL(19,6), acDoc1 VARCHAR(35), adDateDoc1 DATETIME, acDoc2 VARCHAR(35), adDateDoc2 DATETIME, acCurrency VARCHAR(3),
+  acLocked CHAR(1), acStatus CHAR(1), acNote VARCHAR(4000), adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tHE_CashRegItem (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT NOT NULL, acName VARCHAR(50), acPayMethod VARCHAR(3),
+  anAmount DECIMAL(19,6), acLnkKey VARCHAR(15), acAcct VARCHAR(13), acCostDrv VARCHAR(16), acDept VARCHAR(30), anEventTypeID INT,
+  acLinkDoc VARCHAR(35), acTrvlType CHAR(1), adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT, UNIQUE (acKey, anNo));
+CREATE TABLE tHE_LinkMoveCashReg (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(1),
+  acTypeA CHAR(1), acTypeB CHAR(1), anFieldNA FLOAT, anFieldNB FLOAT, anUserId INT, adDate DATETIME, acValue VARCHAR(255),
+  adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
+CREATE TABLE tPA_PrimaryKeyStringChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldKey VARCHAR(100), NewKey VARCHAR(100), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, PrimaryKey VARCHAR(100), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyIntChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldKey INT, NewKey INT, Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyIntDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, PrimaryKey INT, Created DATETIME);
+
+INSERT INTO tPA_User (anUserId, acUserId) VALUES (1, 'sa');
+INSERT INTO tPA_SysParamSys (anBuildNo, anRevision) VALUES (170000, 0);
