@@ -94,6 +94,111 @@ CREATE TABLE tPA_PrimaryKeyIntChanges (
   Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldKey INT, NewKey INT, Created DATETIME);
 CREATE TABLE tPA_PrimaryKeyIntDeletes (
   Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, PrimaryKey INT, Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyInt5xChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldIntKey1 INT, NewIntKey1 INT,
+  ColumnName1 VARCHAR(128), OldIntKey2 INT, NewIntKey2 INT, ColumnName2 VARCHAR(128), OldIntKey3 INT, NewIntKey3 INT,
+  ColumnName3 VARCHAR(128), OldIntKey4 INT, NewIntKey4 INT, ColumnName4 VARCHAR(128), OldIntKey5 INT, NewIntKey5 INT,
+  ColumnName5 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyInt5xDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, IntKey1 INT, ColumnName1 VARCHAR(128),
+  IntKey2 INT, ColumnName2 VARCHAR(128), IntKey3 INT, ColumnName3 VARCHAR(128), IntKey4 INT, ColumnName4 VARCHAR(128), IntKey5 INT,
+  ColumnName5 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntDateTimeChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128),
+  OldDateTimeKey1 DATETIME, NewDateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntDateTimeDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128), DateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntIntChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128),
+  OldIntKey2 INT, NewIntKey2 INT, IntColumnName2 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringIntIntDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128), IntKey2 INT, IntColumnName2 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringDateTimeChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldDateTimeKey1 DATETIME, NewDateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringDateTimeDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), DateTimeKey1 DATETIME,
+  DateTimeColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringIntChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringIntDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldStringKey3 VARCHAR(100), NewStringKey3 VARCHAR(100), StringColumnName3 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringDateTimeChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldStringKey3 VARCHAR(100), NewStringKey3 VARCHAR(100), StringColumnName3 VARCHAR(128),
+  OldDateTimeKey1 DATETIME, NewDateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringDateTimeDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), StringKey3 VARCHAR(100),
+  StringColumnName3 VARCHAR(128), DateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), StringKey3 VARCHAR(100),
+  StringColumnName3 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringIntDateTimeChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldStringKey3 VARCHAR(100), NewStringKey3 VARCHAR(100), StringColumnName3 VARCHAR(128),
+  OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128), OldDateTimeKey1 DATETIME, NewDateTimeKey1 DATETIME,
+  DateTimeColumnName1 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringIntDateTimeDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), StringKey3 VARCHAR(100),
+  StringColumnName3 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128), DateTimeKey1 DATETIME, DateTimeColumnName1 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringIntIntChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldStringKey3 VARCHAR(100), NewStringKey3 VARCHAR(100), StringColumnName3 VARCHAR(128),
+  OldIntKey1 INT, NewIntKey1 INT, IntColumnName1 VARCHAR(128), OldIntKey2 INT, NewIntKey2 INT, IntColumnName2 VARCHAR(128),
+  Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringIntIntDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), StringKey3 VARCHAR(100),
+  StringColumnName3 VARCHAR(128), IntKey1 INT, IntColumnName1 VARCHAR(128), IntKey2 INT, IntColumnName2 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringStringChanges (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, OldStringKey1 VARCHAR(100),
+  NewStringKey1 VARCHAR(100), StringColumnName1 VARCHAR(128), OldStringKey2 VARCHAR(100), NewStringKey2 VARCHAR(100),
+  StringColumnName2 VARCHAR(128), OldStringKey3 VARCHAR(100), NewStringKey3 VARCHAR(100), StringColumnName3 VARCHAR(128),
+  OldStringKey4 VARCHAR(100), NewStringKey4 VARCHAR(100), StringColumnName4 VARCHAR(128), OldStringKey5 VARCHAR(100),
+  NewStringKey5 VARCHAR(100), StringColumnName5 VARCHAR(128), Created DATETIME);
+CREATE TABLE tPA_PrimaryKeyStringStringStringStringDeletes (
+  Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL, StringKey1 VARCHAR(100),
+  StringColumnName1 VARCHAR(128), StringKey2 VARCHAR(100), StringColumnName2 VARCHAR(128), StringKey3 VARCHAR(100),
+  StringColumnName3 VARCHAR(128), StringKey4 VARCHAR(100), StringColumnName4 VARCHAR(128), StringKey5 VARCHAR(100),
+  StringColumnName5 VARCHAR(128), Created DATETIME);
 
 INSERT INTO tPA_User (anUserId, acUserId) VALUES (1, 'sa');
 INSERT INTO tPA_SysParamSys (anBuildNo, anRevision) VALUES (170000, 0);

@@ -10,14 +10,14 @@ namespace PantheonApi.Common
 
     }
 
-    public enum ResponseCodesEnum
+    public static class ResponseCodes
     {
-        NO_CHANGE = 0,
-        INSERT_FAILED = -1,
-        UPDATE_FAILED = -2,
-        SOURCE_READ_FAILED = -3,
-        DESTINATION_READ_FAILED = -4,
-        TRANSFER_FAILED = -5,
+        public const int NO_CHANGE = 0;
+        public const int INSERT_FAILED = -1;
+        public const int UPDATE_FAILED = -2;
+        public const int SOURCE_READ_FAILED = -3;
+        public const int DESTINATION_READ_FAILED = -4;
+        public const int TRANSFER_FAILED = -5;
     }
 
     public enum ColumnFilterType
