@@ -32,8 +32,9 @@ CREATE TABLE tHE_Stock (
   adTimeChg DATETIME, UNIQUE (acWarehouse, acIdent));
 CREATE TABLE tHE_SetSubj (
   anQId INTEGER PRIMARY KEY AUTOINCREMENT, acSubject VARCHAR(30) NOT NULL UNIQUE, acName2 VARCHAR(255), acAddress VARCHAR(255),
-  acPost VARCHAR(13), acTownName VARCHAR(50), acCountry VARCHAR(30), acCode VARCHAR(30), acVatCodePrefix VARCHAR(2),
-  acBuyer CHAR(1), acSupplier CHAR(1), acWarehouse CHAR(1), acDept CHAR(1), acActive CHAR(1), adTimeChg DATETIME);
+  acPost VARCHAR(13) NOT NULL DEFAULT '', acTownName VARCHAR(50), acCountry VARCHAR(30), acCode VARCHAR(30), acVatCodePrefix VARCHAR(2),
+  acBuyer CHAR(1) NOT NULL DEFAULT 'F', acSupplier CHAR(1) NOT NULL DEFAULT 'F', acWarehouse CHAR(1) NOT NULL DEFAULT 'F',
+  acDept CHAR(1) NOT NULL DEFAULT 'F', acActive CHAR(1) NOT NULL DEFAULT 'T', adTimeChg DATETIME);
 CREATE TABLE tHE_Move (
   acKey VARCHAR(13) NOT NULL PRIMARY KEY, acDocType VARCHAR(4), adDate DATETIME, acReceiver VARCHAR(30), acIssuer VARCHAR(30),
   acDept VARCHAR(30), acReceiverStock CHAR(1), acIssuerStock CHAR(1), acWayOfSale CHAR(1), adDateInv DATETIME, acPriceRate CHAR(1),
@@ -202,3 +203,4 @@ CREATE TABLE tPA_PrimaryKeyStringStringStringStringDeletes (
 
 INSERT INTO tPA_User (anUserId, acUserId) VALUES (1, 'sa');
 INSERT INTO tPA_SysParamSys (anBuildNo, anRevision) VALUES (170000, 0);
+INSERT INTO tHE_SetCountry (acCountry, acISOCode) VALUES ('', NULL);

@@ -1,4 +1,5 @@
 using PantheonApi.Contracts;
+using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
 using PantheonApi.Data.DbModels.Pantheon;
