@@ -177,6 +177,7 @@ namespace PantheonApi.Managers.Pantheon
                 //creating or updateing
                 if (foundPaymentMethods.ContainsKey(paymentMethod.code))
                 {
+                    pantheonToInsert.anQId = foundPaymentMethods[paymentMethod.code].anQId;
                     pantheonPaymentMethodsToUpdate.Add(pantheonToInsert);
                 }
                 else
