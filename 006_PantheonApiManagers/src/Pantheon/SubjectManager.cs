@@ -72,7 +72,7 @@ namespace PantheonApi.Managers.Pantheon
                         anQId = dbChange.anQId
                     };
                 }),
-                DeletedAnQIds = dbSubjectChanges.Select(dbChange =>
+                DeletedAnQIds = dbDeletes.Select(dbChange =>
                 {
                     return dbChange.anQId;
                 }),

@@ -42,7 +42,7 @@ public static class tHE_SetSubj_DestinationContract_Validator
             response.AddError(string.Format("is_vat length is {0}. Max lenght is 1.", subject.is_vat.Length.ToString()));
         }
 
-        string[] validValues = new string[] { "T", "F" };
+        string[] validValues = new string[] { "Y", "N" };
         if (!string.IsNullOrWhiteSpace(subject.is_active) && !validValues.Contains(subject.is_active))
         {
             response.AddError(string.Format("is_active is invalid. Valid values are T/F.", subject.is_active.Length.ToString()));
