@@ -169,7 +169,9 @@ namespace System.Data.SqlClient
                     else if (statement.Body != null) affected += Execute(statement.Body);
                     else if (statement.Sql.Length > 0)
                     {
-                        _command.CommandText = statement.Sql;
+                        // SCOPE_IDENTITY() holds still while an INSERT … SELECT runs; last_insert_rowid() would not.
+                        _command.CommandText = "SELECT last_insert_rowid()";
+                        _command.CommandText = statement.Sql.Replace("last_insert_rowid()", Convert.ToString(_command.ExecuteScalar()));
                         affected += _command.ExecuteNonQuery();
                     }
                 }
