@@ -103,7 +103,7 @@ namespace PantheonApi.Tests
 
         internal static string Hex(byte[] bytes) => string.Concat(bytes.Select(b => b.ToString("X2")));
 
-        private static HttpResponseMessage Authorize(string credentials)
+        internal static HttpResponseMessage Authorize(string credentials)
         {
             var request = new HttpRequestMessage(HttpMethod.Post, "http://localhost/api/b1/r1/PaymentMethods/Get");
             request.SetConfiguration(new System.Web.Http.HttpConfiguration());
