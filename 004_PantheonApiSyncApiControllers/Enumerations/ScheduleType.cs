@@ -1,0 +1,9 @@
+namespace PantheonApi.SyncApi.Enumerations
+{
+    public enum ScheduleType
+    {
+        Hourly,
+        Daily,
+        Manual
+    }
+}
