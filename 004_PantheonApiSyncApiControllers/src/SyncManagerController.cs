@@ -236,7 +236,7 @@ namespace PantheonApi.SyncApi.Controllers
                     // Handle the validation errors here
                     TempData["Edit-Parameter"] = errors;
 
-                    return RedirectToAction("EditSyncParameter", new { anId = parameter.anId });
+                    return RedirectToAction("EditSyncParameter", new { anId = parameter.anId, page = parameter.Page, searchString = parameter.SearchString });
                 }
                 return RedirectToAction("SyncParameters", new { page = parameter.Page, searchString = parameter.SearchString, deviceId = parameter.anDeviceId});
 
@@ -244,7 +244,7 @@ namespace PantheonApi.SyncApi.Controllers
             catch (Exception e)
             {
                 TempData["Edit-Parameter"] = e.Message;
-                return RedirectToAction("EditSyncParameter", new { anId = parameter.anId });
+                return RedirectToAction("EditSyncParameter", new { anId = parameter.anId, page = parameter.Page, searchString = parameter.SearchString });
             }
             
         }
