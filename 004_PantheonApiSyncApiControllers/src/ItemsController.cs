@@ -4,7 +4,6 @@ using PantheonApi.Contracts.DataContracts.ApiContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
 using PantheonApi.Contracts.DataContracts.ServiceMessages;
-using PantheonApi.Contracts.ManagerContracts;
 using PantheonApi.Contracts.ServiceContracts;
 using PantheonApi.Managers;
 using PantheonApi.Services;

@@ -1,5 +1,5 @@
 // Part of the SQL Server stand-in (see SqlClient.cs): turns the T-SQL that the code sends into SQLite SQL.
-// Only what the code sends: [dbo]. prefixes, TOP n, OFFSET … FETCH NEXT, SCOPE_IDENTITY(), GETDATE(), ISNULL,
+// Only what the code sends: [dbo]. prefixes, TOP n, OFFSET … FETCH NEXT, SCOPE_IDENTITY(), GETDATE(), ISNULL, SUM,
 // DATEPART(yyyy, …), sys.sql_logins (kept as a table), INFORMATION_SCHEMA.TABLES/COLUMNS, dbo.fPA_UserGetCurrentUserId(), and batches with
 // BEGIN … END and IF <condition> blocks, which are run statement by statement.
 using System.Collections.Generic;
@@ -38,6 +38,8 @@ namespace System.Data.SqlClient
             sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
             sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "datetime('now', 'localtime')", Options);
             sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", Options);
+            // SQL Server's SUM of a decimal column is decimal; SQLite's SUM is an integer or a real row by row, TOTAL always a real.
+            sql = Regex.Replace(sql, @"\bSUM\s*\(", "TOTAL(", Options);
             sql = Regex.Replace(sql, @"\bDATEPART\s*\(\s*(?:yyyy|yy|year)\s*,\s*([^()]+?)\s*\)", "CAST(strftime('%Y', $1) AS INTEGER)", Options);
             sql = Regex.Replace(sql, @"\bOFFSET\s*\(?\s*(@?\w+)\s*\)?\s*ROWS\s*FETCH\s+NEXT\s*\(?\s*(@?\w+)\s*\)?\s*ROWS\s+ONLY",
                 "LIMIT $2 OFFSET $1", Options);

@@ -450,7 +450,7 @@ namespace PantheonApi.Managers.Pantheon
             }
 
             var dbTaxDeletes =
-                    await changeTrackingRepository.GetPrimaryKeyStringDeletesAsync(tableName, @from ?? new DateTime(1990, 1, 1), to ?? new DateTime(1990, 1, 1));
+                    await changeTrackingRepository.GetPrimaryKeyStringDeletesAsync(tableName, @from ?? new DateTime(1990, 1, 1), to ?? new DateTime(2500, 1, 1));
 
             if (dbTaxDeletes == null)
             {
@@ -507,9 +507,9 @@ namespace PantheonApi.Managers.Pantheon
             var pantheonTaxesToInsert = new List<tHE_SetTax_Db>();
             var pantheonTaxesToUpdate = new List<tHE_SetTax_Db>();
 
-            var taxCodesList = taxesToInsert.Select(tti => tti.tax_ref).ToList();
+            var taxCodesList = taxesToInsert.Select(tti => tti.code).ToList();
 
-            taxCodesList.AddRange(taxesToUpdate.Select(ttu => ttu.tax_ref));
+            taxCodesList.AddRange(taxesToUpdate.Select(ttu => ttu.code));
 
             var dbTaxesByCodes = (await itemRepository.GetTaxesByCodesAsync(taxCodesList)).ToDictionary(et => et.acVATCode.Trim(), et => et);
 
@@ -531,7 +531,7 @@ namespace PantheonApi.Managers.Pantheon
                                         anVAT = item.factor
                                 };
 
-                if (dbTaxesByCodes.ContainsKey(item.tax_ref))
+                if (dbTaxesByCodes.ContainsKey(item.code))
                 {
                     pantheonTaxesToUpdate.Add(dbTax);
                 }
