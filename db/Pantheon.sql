@@ -202,3 +202,20 @@ CREATE TABLE tPA_PrimaryKeyStringStringStringStringDeletes (
 
 INSERT INTO tPA_User (anUserId, acUserId) VALUES (1, 'sa');
 INSERT INTO tPA_SysParamSys (anBuildNo, anRevision) VALUES (170000, 0);
+CREATE TABLE sql_logins (
+  name VARCHAR(128) NOT NULL PRIMARY KEY, password_hash VARBINARY, password_hash_algorithm INT, password_hashed BIT, password_must_change BIT,
+  sid VARBINARY, default_database_name VARCHAR(128), default_language_name VARCHAR(128), is_expiration_checked BIT, is_policy_checked BIT,
+  credential VARCHAR(128), type CHAR(1), certificate_name VARCHAR(128), asymmetric_key_name VARCHAR(128), acLoginScript VARCHAR(4000));
+CREATE TABLE tHE_SetSubjContact (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acSubject VARCHAR(30) NOT NULL, acName VARCHAR(80), acPhone VARCHAR(30), acEMail VARCHAR(100));
+CREATE TABLE tPA_SyncAdHoc (
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acDocType VARCHAR(4), acTableName VARCHAR(128), acWhere VARCHAR(4000), abActive BIT);
+-- Pantheon journals key changes and deletes by trigger; here for tHE_SetSubj (key acSubject).
+CREATE TRIGGER tHE_SetSubj_PrimaryKeyChange AFTER UPDATE OF acSubject ON tHE_SetSubj WHEN OLD.acSubject <> NEW.acSubject
+BEGIN
+  INSERT INTO tPA_PrimaryKeyStringChanges (anQId, TableName, OldKey, NewKey, Created) VALUES (NEW.anQId, 'tHE_SetSubj', OLD.acSubject, NEW.acSubject, datetime('now', 'localtime'));
+END;
+CREATE TRIGGER tHE_SetSubj_PrimaryKeyDelete AFTER DELETE ON tHE_SetSubj
+BEGIN
+  INSERT INTO tPA_PrimaryKeyStringDeletes (anQId, TableName, PrimaryKey, Created) VALUES (OLD.anQId, 'tHE_SetSubj', OLD.acSubject, datetime('now', 'localtime'));
+END;

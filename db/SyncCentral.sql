@@ -9,24 +9,28 @@ CREATE TABLE tPA_SyncManagerUsersRoles (
 CREATE TABLE tPA_SyncUsers (
   acUserName VARCHAR(50) NOT NULL PRIMARY KEY, acPasswordSalt VARBINARY, acPasswordKey VARBINARY, acDataLink VARCHAR(1000));
 CREATE TABLE tPA_SyncServer (
-  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acDatabaseName VARCHAR(128), acDocType VARCHAR(4));
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acDatabaseName VARCHAR(128), acDocType VARCHAR(4), acDatabaseServer VARCHAR(128),
+  acDatabaseUserName VARCHAR(128), acDatabaseUserPassword VARCHAR(128), abIsSyncEnabled BIT);
 CREATE TABLE tPA_SetDocType (
-  acDocType VARCHAR(4) NOT NULL PRIMARY KEY, acIssuer VARCHAR(30), acReceiver VARCHAR(30), acDept VARCHAR(30),
+  acDocType VARCHAR(4) NOT NULL PRIMARY KEY, acName VARCHAR(80), acIssuer VARCHAR(30), acReceiver VARCHAR(30), acDept VARCHAR(30),
   acType CHAR(1), acPayOrdCurr VARCHAR(3));
 CREATE TABLE tPA_SyncTable (
   anId INTEGER PRIMARY KEY AUTOINCREMENT, acTableName VARCHAR(128) NOT NULL, acPrerequisites VARCHAR(1000),
-  acPrimaryKey VARCHAR(500), acPrimaryKeyUpdateTable VARCHAR(128), acPrimaryKeyDeleteTable VARCHAR(128), acLinkTables VARCHAR(1000));
-CREATE TABLE tPA_SyncTableStatus (
-  anId INTEGER PRIMARY KEY AUTOINCREMENT, anDeviceId INT NOT NULL, anTableId INT NOT NULL, abIsSyncEnabled BIT,
-  acTransferDirection VARCHAR(10), adLastSuccessfulTransferTime DATETIME);
-CREATE TABLE tPA_SyncTableConfiguration (
-  anDeviceId INT NOT NULL, anTableId INT NOT NULL, abIsSyncEnabled BIT, acTransferDirection VARCHAR(10),
-  adLastSuccessfulTransferTime DATETIME, acTableName VARCHAR(128), acPrerequisites VARCHAR(1000), acPrimaryKey VARCHAR(500),
-  acPrimaryKeyUpdateTable VARCHAR(128), acPrimaryKeyDeleteTable VARCHAR(128), acLinkTables VARCHAR(1000),
+  acPrimaryKey VARCHAR(500), acPrimaryKeyUpdateTable VARCHAR(128), acPrimaryKeyDeleteTable VARCHAR(128), acLinkTables VARCHAR(1000),
   acTransferColumns VARCHAR(4000), acCyclicColumnUpdateConfiguration VARCHAR(1000), acRecursiveColumnUpdateConfiguration VARCHAR(1000),
   acIsDeviceSpecific BIT, acDeviceColumn VARCHAR(128), acSyncTableOrderCode VARCHAR(50), acAlternativePrimaryKey VARCHAR(500),
   acPrimaryKeyUpdateProcedureName VARCHAR(128), acPrimaryKeyDeleteProcedureName VARCHAR(128), acTimeColumnName VARCHAR(128),
-  acOrderColumnName VARCHAR(128), abDisableIntegrityTriggers BIT, PRIMARY KEY (anDeviceId, anTableId));
+  acOrderColumnName VARCHAR(128), abDisableIntegrityTriggers BIT);
+CREATE TABLE tPA_SyncTableStatus (
+  anId INTEGER PRIMARY KEY AUTOINCREMENT, anDeviceId INT NOT NULL, anTableId INT NOT NULL, abIsSyncEnabled BIT,
+  acTransferDirection VARCHAR(10), adLastSuccessfulTransferTime DATETIME);
+-- A device's tables: what tPA_SyncTable defines for a table, with the device's own switch, direction and last transfer.
+CREATE VIEW tPA_SyncTableConfiguration AS
+  SELECT s.anDeviceId, s.anTableId, s.abIsSyncEnabled, s.acTransferDirection, s.adLastSuccessfulTransferTime, t.acTableName, t.acPrerequisites,
+    t.acPrimaryKey, t.acPrimaryKeyUpdateTable, t.acPrimaryKeyDeleteTable, t.acLinkTables, t.acTransferColumns, t.acCyclicColumnUpdateConfiguration,
+    t.acRecursiveColumnUpdateConfiguration, t.acIsDeviceSpecific, t.acDeviceColumn, t.acSyncTableOrderCode, t.acAlternativePrimaryKey,
+    t.acPrimaryKeyUpdateProcedureName, t.acPrimaryKeyDeleteProcedureName, t.acTimeColumnName, t.acOrderColumnName, t.abDisableIntegrityTriggers
+  FROM tPA_SyncTableStatus s JOIN tPA_SyncTable t ON t.anId = s.anTableId;
 CREATE TABLE tPA_SyncCycle (
   acId VARCHAR(36) NOT NULL PRIMARY KEY, anDeviceId INT NOT NULL, adStarted DATETIME, adEnded DATETIME,
   adFromParameter DATETIME, adToParameter DATETIME, acStatus VARCHAR(50), acData VARCHAR(4000));

@@ -16,11 +16,12 @@ namespace PantheonApi.Contracts
 
         Task<DataTable> GetDataAsync_WithSelectQuery(string tableName, IEnumerable<string> columnNames, string orderByColumnName, string dateCompareColumnName, DateTimeOffset from, DateTimeOffset to, int skip, int take, SelectQueryData selectQueryData);
 
-        Task<DataTable> GetByPrimaryKeyAsync(string tableName, IEnumerable<PrimaryKeyData> primaryKeyValues, IEnumerable<string> columnNames);
+        Task<DataTable> GetByPrimaryKeyAsync(string tableName, IEnumerable<PrimaryKeyData> primaryKeyValues, IEnumerable<string> columnNames = null);
 
-        Task<DataTable> GetByAnQIds(string tableName, IEnumerable<int> anQIds, IEnumerable<string> columnNames);
+        Task<DataTable> GetByAnQIds(string tableName, IEnumerable<int> anQIds, IEnumerable<string> columnNames = null);
 
         Task<int> InsertAsync(int deviceId, string tableName, DataTable data, bool disableTriggerChecks);
+        Task<int> InsertAsync(string tableName, DataTable data, bool disableTriggerChecks);
         Task<int> InsertAsyncAdHoc(int deviceId, string tableName, DataTable data, bool disableTriggerChecks);
         Task<int> PostDocumentKeyAsync(int deviceId, string tableNames, DataSet dataSet);
 
@@ -36,6 +37,6 @@ namespace PantheonApi.Contracts
 
         Task<int> UpdatePrimaryKeysByAnqidAsync(int deviceId, string tableName, PrimaryKeyDefinitionData primaryKeyDefinition, DataTable data, DateTime from);
 
-        Task<DataSet> GetKeyValues(bool isLocal, string tableName, string identityColumnName, string dateCompareColumnName, PrimaryKeyDefinitionData primaryKeyDefinition, DateTimeOffset from, DateTimeOffset to, string docType);
+        Task<DataSet> GetKeyValues(bool isLocal, string tableName, string cUniqueFieldName, string timeColumnName, PrimaryKeyDefinitionData primaryKeyDefinition, DateTimeOffset from, DateTimeOffset to, string docType = null);
     }
 }

@@ -34,5 +34,7 @@ namespace PantheonApi.Contracts
 		Task<string> StartSynchronizationCycle(SyncCycleData syncCycleData);
 
 		Task<int> GetLastVersion();
+
+		Task<PantheonDatalinkData> GetDatalink(int deviceId);
 	}
 }

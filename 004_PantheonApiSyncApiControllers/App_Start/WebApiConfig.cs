@@ -7,6 +7,7 @@ namespace PantheonApi.SyncApi
         public static void Register(HttpConfiguration config)
         {
             config.MapHttpAttributeRoutes();
+            config.DependencyResolver = new ApiDependencyResolver();
 
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",

@@ -14,8 +14,8 @@ namespace PantheonApi.Managers.Pantheon
 
     public class DataManager : IDataManager, IDataManagerExt
     {
-        private static IPantheonChangeTrackingRepository _pantheonChangeTrackingRepository;
-        private static IPantheonDataRepository _pantheonDataRepository;
+        private readonly IPantheonChangeTrackingRepository _pantheonChangeTrackingRepository;
+        private readonly IPantheonDataRepository _pantheonDataRepository;
 
         public DataManager(IPantheonDataRepository pantheonDataRepository, IPantheonChangeTrackingRepository pantheonChangeTrackingRepository)
         {

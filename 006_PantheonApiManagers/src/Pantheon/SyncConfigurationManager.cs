@@ -3,19 +3,14 @@ using PantheonApi.Common;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.ApiContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
-using PantheonApi.Contracts.Journals;
 using PantheonApi.Data.DbModels;
 using PantheonApi.Data.DbModels.Pantheon;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
 using PantheonApi.Managers.Pantheon;
 using PantheonApi.Managers.Pantheon.Interfaces;
-using PantheonApi.Managers.Pantheon.Journal;
-using PantheonApi.Managers.Repositories;
-using PantheonApi.RaClientServices.Interfaces;
 using PantheonSync.Common;
 using PantheonSync.Common.Configuration;
 using PantheonSync.Common.Enumerations;
-using PantheonSync.Common.Extensions;
 using PantheonSync.Common.Helpers;
 using System;
 using System.Collections.Generic;
@@ -432,6 +427,11 @@ namespace PantheonApi.Managers.Pantheon
 			tPA_SyncBuild lastBuildInformation = await _syncConfigurationRepository.GetLastVersion();
 			return lastBuildInformation.anBuildNo;
 
+		}
+
+		public Task<PantheonDatalinkData> GetDatalink(int deviceId)
+		{
+			return _syncConfigurationRepository.GetDatalink(deviceId);
 		}
 		#endregion 
 	}
