@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Web;
 using System.Web.Http.Dependencies;
 using PantheonApi.Data.Repositories.PantheonRepositories;
 using PantheonApi.Managers;
@@ -20,13 +21,17 @@ namespace PantheonApi.SyncApi
                 return new SynchronizationConfigurationController(new SyncConfigurationManager(new SynchronizationConfigurationRepository(
                     ConfigurationManager.ConnectionStrings[" telbevia - CentralDBConnection"].ConnectionString)));
             if (serviceType == typeof(PantheonDataController))
-            {
-                var config = new ApiUserConfig(new PantheonUserRepository());
-                return new PantheonDataController(new DataManager(new PantheonDataRepository(config.ConnectionString), new PantheonChangeTrackingRepository(config)));
-            }
+                return new PantheonDataController(_forApiUser(config => new DataManager(new PantheonDataRepository(config.ConnectionString), new PantheonChangeTrackingRepository(config))));
             if (serviceType == typeof(PantheonUserController) || serviceType == typeof(DocTypeTableController) || serviceType == typeof(SubjectContactsController))
-                return Activator.CreateInstance(serviceType, new PantheonUserManager(new PantheonUserRepository(new ApiUserConfig(new PantheonUserRepository()).ConnectionString)));
+                return Activator.CreateInstance(serviceType, new object[] { _forApiUser(config => new PantheonUserManager(new PantheonUserRepository(config.ConnectionString))) });
             return null;
+        }
+
+        // A manager over the API user's Pantheon db; none without a valid user, whom the controller's authentication filter then refuses.
+        private static T _forApiUser<T>(Func<ApiUserConfig, T> create) where T : class
+        {
+            var config = HttpContext.Current.Request.Headers["Authorization"] == null ? null : new ApiUserConfig(new PantheonUserRepository());
+            return config?.User == null ? null : create(config);
         }
 
         public IEnumerable<object> GetServices(Type serviceType) => new object[0];

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Specialized;
+using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Reflection;
 using System.Text;
+using System.Web;
 using System.Web.Http;
 using Encryption;
 using PantheonApi.SyncApi;
@@ -21,12 +25,17 @@ namespace PantheonApi.Tests
         public ApiTestServer()
         {
             var password = PasswordEncrypt.Generate("Api#1");
-            Databases.Execute("SyncCentral", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{AccountTests.Hex(password.Salt)}', X'{AccountTests.Hex(password.Key)}', '{DataLink}')");
+            Databases.Execute("SyncCentral", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{AccountTests.Hex(password.Salt)}', X'{AccountTests.Hex(password.Key)}', '{PantheonConnectionString}')");
             var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
             WebApiConfig.Register(config);
             _server = new HttpServer(config);
             Client = new HttpClient(_server) { BaseAddress = new Uri("http://localhost/") };
             Client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("rc:Api#1")));
+            // ApiUserConfig reads the same header through HttpContext.Current, which an in-memory server does not set.
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            var headers = HttpContext.Current.Request.Headers;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(headers, false);
+            headers["Authorization"] = Client.DefaultRequestHeaders.Authorization.ToString();
         }
 
         public TestDatabases Databases { get; } = new TestDatabases();
