@@ -34,7 +34,7 @@ CREATE TABLE tHE_SetSubj (
   anQId INTEGER PRIMARY KEY AUTOINCREMENT, acSubject VARCHAR(30) NOT NULL UNIQUE, acName2 VARCHAR(255), acAddress VARCHAR(255),
   acPost VARCHAR(13) NOT NULL DEFAULT '', acTownName VARCHAR(50), acCountry VARCHAR(30), acCode VARCHAR(30), acVatCodePrefix VARCHAR(2),
   acBuyer CHAR(1) NOT NULL DEFAULT 'F', acSupplier CHAR(1) NOT NULL DEFAULT 'F', acWarehouse CHAR(1) NOT NULL DEFAULT 'F',
-  acDept CHAR(1) NOT NULL DEFAULT 'F', acActive CHAR(1) NOT NULL DEFAULT 'T', adTimeChg DATETIME);
+  acDept CHAR(1) NOT NULL DEFAULT 'F', acActive CHAR(1) NOT NULL DEFAULT 'T', adTimeChg DATETIME, acWayOfSale CHAR(1));
 CREATE TABLE tHE_Move (
   acKey VARCHAR(13) NOT NULL PRIMARY KEY, acDocType VARCHAR(4), adDate DATETIME, acReceiver VARCHAR(30), acIssuer VARCHAR(30),
   acDept VARCHAR(30), acReceiverStock CHAR(1), acIssuerStock CHAR(1), acWayOfSale CHAR(1), adDateInv DATETIME, acPriceRate CHAR(1),
@@ -71,7 +71,7 @@ CREATE TABLE tHE_MoveFiscalisation (
   acWorkPlace VARCHAR(20), anFiscalDevice INT, acFiscalDevice VARCHAR(20), anFiscalNumber INT, acZIK VARCHAR(100), acJIR VARCHAR(100),
   acError VARCHAR(4000), adFiscalDate DATETIME, adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
 CREATE TABLE tHE_LinkMoveMove (
-  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(1),
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(2),
   acTypeA CHAR(1), acTypeB CHAR(1), anFieldNA FLOAT, anFieldNB FLOAT, anUserId INT, adDate DATETIME, acValue VARCHAR(255),
   adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
 CREATE TABLE tHE_CashReg (
@@ -84,8 +84,8 @@ CREATE TABLE tHE_CashRegItem (
   anAmount DECIMAL(19,6), acLnkKey VARCHAR(15), acAcct VARCHAR(13), acCostDrv VARCHAR(16), acDept VARCHAR(30), anEventTypeID INT,
   acLinkDoc VARCHAR(35), acTrvlType CHAR(1), adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT, UNIQUE (acKey, anNo));
 CREATE TABLE tHE_LinkMoveCashReg (
-  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(1),
-  acTypeA CHAR(1), acTypeB CHAR(1), anFieldNA FLOAT, anFieldNB FLOAT, anUserId INT, adDate DATETIME, acValue VARCHAR(255),
+  anQId INTEGER PRIMARY KEY AUTOINCREMENT, acKey VARCHAR(13) NOT NULL, anNo INT, acLnkKey VARCHAR(13), anLnkNo INT, acType CHAR(2),
+  acTypeA CHAR(1), acTypeB CHAR(2), anFieldNA FLOAT, anFieldNB FLOAT, anUserId INT, adDate DATETIME, acValue VARCHAR(255),
   adTimeIns DATETIME, anUserIns INT, adTimeChg DATETIME, anUserChg INT);
 CREATE TABLE tPA_PrimaryKeyStringChanges (
   Id INTEGER PRIMARY KEY AUTOINCREMENT, anQId INT, TableName VARCHAR(128) NOT NULL COLLATE NOCASE, OldKey VARCHAR(100), NewKey VARCHAR(100), Created DATETIME);
@@ -203,4 +203,5 @@ CREATE TABLE tPA_PrimaryKeyStringStringStringStringDeletes (
 
 INSERT INTO tPA_User (anUserId, acUserId) VALUES (1, 'sa');
 INSERT INTO tPA_SysParamSys (anBuildNo, anRevision) VALUES (170000, 0);
+INSERT INTO tPA_SysParam (acPrimCurrency) VALUES ('EUR');
 INSERT INTO tHE_SetCountry (acCountry, acISOCode) VALUES ('', NULL);

@@ -90,7 +90,7 @@ namespace PantheonApi.Managers.Pantheon
             List<tPA_SetDocType_Db> paDocTypes = paDocTypesDb.Distinct().ToList(); // !!!!!! If there are 2 docTypes with same key in PA's SetDocType
             var existingPantheonDocTypes = paDocTypes.ToDictionary(pdt => pdt.acDocType, pdt => true); // O(1) retrieval
 
-            int anUserId = await repo.GetCurrentUserId();
+            int anUserId = (int)await repo.GetCurrentUserId();
 
             // : : : MAP ALL REQUIRED FIELDS : : :
             List<tHE_CashReg_Db> resultingCashRegisters = new List<tHE_CashReg_Db>();

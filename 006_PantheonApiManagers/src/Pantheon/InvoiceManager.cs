@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PantheonApi.Common;
-using PantheonApi.Contracts.BusinessEntityMappings;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
 using PantheonApi.Data.DbModels.Pantheon;
 using PantheonApi.Data.Repositories.PantheonRepositories;
-using PantheonSync.Common.Extensions;
 
 namespace PantheonApi.Managers.Pantheon
 {

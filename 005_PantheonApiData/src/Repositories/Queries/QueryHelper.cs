@@ -46,6 +46,17 @@ namespace PantheonApi.Data.Repositories.Queries
         }
 
         /// <summary>
+        /// INSERT into tableName of the model's columns (its string and value properties), leaving out the identity anQId and skippedColumns.
+        /// </summary>
+        public static string GenerateInsertQuery<T>(string tableName, params string[] skippedColumns)
+        {
+            var columns = typeof(T).GetProperties()
+                .Where(p => (p.PropertyType == typeof(string) || p.PropertyType.IsValueType) && p.Name != "anQId" && !skippedColumns.Contains(p.Name))
+                .Select(p => p.Name).ToList();
+            return $"INSERT INTO [dbo].[{tableName}]([{string.Join("], [", columns)}]) VALUES (@{string.Join(", @", columns)})";
+        }
+
+        /// <summary>
         /// Metodo que dado los parametros básicos genera la consulta y los parametros de la pagina
         /// </summary>
         /// <param name="tableName">Nombre de la tabla donde buscar</param>
