@@ -11,7 +11,7 @@ CREATE TABLE tRA_SetPayMet (
   name VARCHAR(100), discount_factor FLOAT, picture_id INT, code VARCHAR(30), pantheon_code VARCHAR(30), version_uts DATETIME,
   system_version_uts DATETIME);
 CREATE TABLE tRA_SetItemType (
-  setItemType_id INTEGER PRIMARY KEY AUTOINCREMENT, setItemType_uid VARCHAR(64), acName VARCHAR(40), acSetOfItem VARCHAR(3), acType CHAR(1),
+  setItemType_id INTEGER PRIMARY KEY AUTOINCREMENT, setItemType_uid VARCHAR(64), site_id INT NOT NULL, acName VARCHAR(40), acSetOfItem VARCHAR(3), acType CHAR(1),
   version_uts DATETIME, system_version_uts DATETIME);
 CREATE TABLE tRA_SetItemCateg (
   product_category_id INTEGER PRIMARY KEY AUTOINCREMENT, product_category_uid VARCHAR(64), product_group_id INT, site_id INT NOT NULL,

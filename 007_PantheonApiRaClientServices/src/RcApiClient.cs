@@ -10,6 +10,7 @@ namespace PantheonApi.RaClientServices
 	using PantheonApi.Contracts.DataContracts.RC;
 
 	using PantheonApi.Common;
+	using PantheonSync.ApiHttpClient;
 
 	public class RcApiClient : ApiClientBase
 	{

@@ -12,3 +12,8 @@ namespace PantheonApi.Contracts.DataContracts.RC.Client
         public string code { get; set; }
     }
 }
+
+namespace PantheonSync.Common
+{
+    public class ItemIdCodeData : PantheonApi.Contracts.DataContracts.RC.Client.RcItemIdCodeData { }
+}

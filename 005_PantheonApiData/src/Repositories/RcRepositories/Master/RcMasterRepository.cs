@@ -20,6 +20,15 @@ namespace PantheonApi.Data.Repositories.RcRepositories.Master
             INSERT INTO [dbo].[tRA_SyncErrorData] ([site_id],[referred_id],[type],[message],[data],[created])
             VALUES (@site_id, @referred_id, @type, @message, @data, @created); ";
 
+        public async Task<vRA_LastSyncStatus> GetApiUserAsync(int masterSiteId)
+        {
+            using (var conn = new SqlConnection(_connectionString))
+            {
+                conn.Open();
+                return await conn.QueryFirstOrDefaultAsync<vRA_LastSyncStatus>("SELECT [api_username],[api_password] FROM [dbo].[vRA_LastSyncStatus] WHERE [site_id] = @masterSiteId", new { masterSiteId });
+            }
+        }
+
         public Task<int> InsertSyncErrorLog(int? masterSiteId, string status, string message, DateTime time)
         {
             return ExecuteAsync(_INSERT_SYNC_ERROR_LOG_QUERY, new tRA_SyncErrorLog { site_id = masterSiteId, exceptionMessage = status, data = message, created = time });
