@@ -2,15 +2,13 @@ namespace PantheonApi.Managers.RC.Processors
 {
     using MoreLinq;
     using PantheonApi.Common;
-    using PantheonApi.Common.SynchronizationConcepts;
+    using static PantheonApi.Common.SynchronizationConcepts;
     using PantheonApi.Contracts.DataContracts.Pantheon;
     using PantheonApi.Data.DbModels.RC;
     using PantheonApi.Data.DbModels.RC.Master;
     using PantheonApi.Data.Repositories.RcRepositories;
     using PantheonApi.Data.Repositories.RcRepositories.Master;
     using PantheonApi.RaClientServices;
-    using PantheonSync.Common.RC;
-    using PantheonSync.DependencyGraphGenerator;
     using System;
     using System.Collections.Generic;
     using System.Linq;

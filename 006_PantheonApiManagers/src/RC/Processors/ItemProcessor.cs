@@ -1,7 +1,8 @@
 using Encryption;
-using MoreLinq;
+using static MoreLinq.Extensions.BatchExtension;
 using PantheonApi.Common;
-using PantheonApi.Common.SynchronizationConcepts;
+using PantheonApi.Contracts.DataContracts;
+using static PantheonApi.Common.SynchronizationConcepts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
 using PantheonApi.Data.DbModels.RC;
@@ -726,7 +727,7 @@ namespace PantheonApi.Managers.RC.Processors
                                 system_version_uts = rcItem.system_version_uts,
                                 code = rcItem.code,
 
-                                anprice = rcItem.price_with_tax,
+                                anprice = (decimal)rcItem.price_with_tax,
                                 default_quantity = rcItem.default_quantity,
                                 is_active = (rcItem.is_active == "Y" ? "T" : "F"),
                                 is_for_sale = rcItem.is_for_sale,
@@ -793,7 +794,7 @@ namespace PantheonApi.Managers.RC.Processors
                                         system_version_uts = rcItem.system_version_uts,
                                         code = paItem.code,
 
-                                        anprice = rcItem.price_with_tax,
+                                        anprice = (decimal)rcItem.price_with_tax,
                                         default_quantity = rcItem.default_quantity,
                                         is_active = (rcItem.is_active),
                                         is_for_sale = rcItem.is_for_sale,
@@ -880,7 +881,7 @@ namespace PantheonApi.Managers.RC.Processors
                                 system_version_uts = rcItem.system_version_uts,
                                 code = rcItem.code,
 
-                                anprice = rcItem.price_with_tax,
+                                anprice = (decimal)rcItem.price_with_tax,
                                 default_quantity = rcItem.default_quantity,
                                 is_active = (rcItem.is_active == "Y" ? "T" : "F"),
                                 is_for_sale = rcItem.is_for_sale,
@@ -942,7 +943,7 @@ namespace PantheonApi.Managers.RC.Processors
                                     system_version_uts = rcItem.system_version_uts,
                                     code = rcItem.code,
 
-                                    anprice = rcItem.price_with_tax,
+                                    anprice = (decimal)rcItem.price_with_tax,
                                     default_quantity = rcItem.default_quantity,
                                     is_active = (rcItem.is_active == "Y" ? "T" : "F"),
                                     is_for_sale = rcItem.is_for_sale,

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PantheonApi.Data.Repositories.RcRepositories.Master;
-using PantheonApi.Common.SynchronizationConcepts;
+using static PantheonApi.Common.SynchronizationConcepts;
 using Encryption;
 using PantheonApi.Common;
 using MoreLinq;
@@ -104,7 +104,7 @@ namespace PantheonApi.Managers.RC.Processors
                 currentTime, 
                 skip, 
                 take,
-                changedOnly: true);
+                includeDeleted: true);
 
             // Filter out subject types that are blank in PA for some reason.
             pantheonItemTypesBatch.Types = pantheonItemTypesBatch.Types.Where(itemType => !string.IsNullOrWhiteSpace(itemType.acSetOfItem)).ToList();
@@ -259,7 +259,7 @@ namespace PantheonApi.Managers.RC.Processors
                     currentTime, 
                     skip, 
                     take,
-                    changedOnly: true);
+                    includeDeleted: true);
             }
 
             skip = 0;

@@ -1,7 +1,8 @@
 namespace PantheonApi.Managers.RC.Processors {
 
     using PantheonApi.Common;
-    using PantheonApi.Common.SynchronizationConcepts;
+    using PantheonApi.Contracts.DataContracts;
+    using static PantheonApi.Common.SynchronizationConcepts;
     using PantheonApi.Contracts.DataContracts.Pantheon;
     using PantheonApi.Contracts.DataContracts.RC;
     using PantheonApi.Data.DbModels.RC;
@@ -223,7 +224,7 @@ namespace PantheonApi.Managers.RC.Processors {
                 Dictionary<int, bool> deletedIdsDict = primaryKeyChanges.DeletedAnQIds.ToDictionary(id => id, id => true);
 
                 int[] mu = rcMeasurementUnitsBatch.Select(s => s.measure_id).ToArray();
-                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", local_ids: mu);
+                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", localIds: mu);
 
                 int[] ou = dataMap.Select(map => map.pantheon_id).ToArray();
                 IEnumerable<tRA_SetUm_DestinationContract> pantheonMeasureUnitsBatch =
@@ -486,7 +487,7 @@ namespace PantheonApi.Managers.RC.Processors {
 
                 if (unmappedPaIds.Any()) {
                     // Get insert here IDs shared between Pa and RC
-                    IEnumerable<tRA_SyncDataMapping> commonPaIds = await dataMapRepository.GetDataMappingForTable("tRA_SetUM", pantheon_ids: unmappedPaIds);
+                    IEnumerable<tRA_SyncDataMapping> commonPaIds = await dataMapRepository.GetDataMappingForTable("tRA_SetUM", pantheonIds: unmappedPaIds);
                     if (commonPaIds.Any()) {
                         throw new InvalidOperationException("Error: Possible key colision while mapping measures.");
                     }

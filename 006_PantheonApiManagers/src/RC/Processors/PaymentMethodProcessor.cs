@@ -1,7 +1,7 @@
 using Encryption;
 using MoreLinq;
 using PantheonApi.Common;
-using PantheonApi.Common.SynchronizationConcepts;
+using static PantheonApi.Common.SynchronizationConcepts;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;

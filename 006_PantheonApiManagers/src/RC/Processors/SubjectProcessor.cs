@@ -1,6 +1,6 @@
 using MoreLinq;
 using PantheonApi.Common;
-using PantheonApi.Common.SynchronizationConcepts;
+using static PantheonApi.Common.SynchronizationConcepts;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
@@ -78,7 +78,7 @@ namespace PantheonApi.Managers.RC.Processors
             int take = SUBJECTS_LOAD_BATCH_SIZE;
 
             PrimaryKeyStringChangesData primaryKeyChanges = await apiClient.GetSubjectPrimaryKeyStringChanges(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime);
-            tRA_SubjectsWithDeletes_DestinationContract pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, count: true);
+            tRA_SubjectsWithDeletes_DestinationContract pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, includeDeleted: true);
             pantheonSubjectsBatch.Subjects = pantheonSubjectsBatch.Subjects.Where(subject => !string.IsNullOrWhiteSpace(subject.code)).ToList();
 
             while (pantheonSubjectsBatch.Subjects.Any())
@@ -260,7 +260,7 @@ namespace PantheonApi.Managers.RC.Processors
 
                 skip = skip + take;
 
-                pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, count: false);
+                pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, includeDeleted: false);
             }
 
             skip = 0;
