@@ -1,4 +1,5 @@
 using PantheonApi.Contracts;
+using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
 using PantheonApi.Contracts.DataContracts.RC;
 using PantheonApi.Data.DbModels.Pantheon;
@@ -71,7 +72,7 @@ namespace PantheonApi.Managers.Pantheon
                         anQId = dbChange.anQId
                     };
                 }),
-                DeletedAnQIds = dbSubjectChanges.Select(dbChange =>
+                DeletedAnQIds = dbDeletes.Select(dbChange =>
                 {
                     return dbChange.anQId;
                 }),
