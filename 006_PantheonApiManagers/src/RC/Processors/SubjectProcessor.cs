@@ -279,7 +279,7 @@ namespace PantheonApi.Managers.RC.Processors
                 int[] pantheonSubjectId = dataMap.Select(map => map.pantheon_id).ToArray();
 
                 // load pantheon customer batch using anQIds
-                IEnumerable<tRA_SetSubj_DestinationContract> paSubjectsToRcBatch = await apiClient.GetSubjectsByIds(encryptedPantheonConnectionString, localSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonSubjectId);
+                IEnumerable<tRA_SetSubj_DestinationContract> paSubjectsToRcBatch = await apiClient.GetSubjectsByIds(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonSubjectId);
                 if (paSubjectsToRcBatch == null)
                 {
                     return ResponseCodes.DESTINATION_READ_FAILED;
