@@ -89,5 +89,139 @@ namespace PantheonApi.Tests
                 Assert.Equal(1L, site.Rows("RC", "SELECT count(*) FROM tRA_SyncDataMapping"));
             }
         }
+    
+        [Fact]
+        public void ItemTypeProcessor_MapsByCode_InsertsPantheonTypesInRc_AndRcTypesInPantheon()
+        {
+            using (var site = new RcSyncSite())
+            {
+                site.Rows("Pantheon", @"INSERT INTO tHE_SetItemType (anQId, acSetOfItem, acType, acName, adTimeChg) VALUES
+                    (1, 'BLA', 'B', 'Goods', '2026-01-10 10:00:00'), (2, 'USL', 'U', 'Services', '2026-01-12 10:00:00')");
+                site.Rows("RC", @"INSERT INTO tRA_SetItemType (site_id, acSetOfItem, acType, acName, version_uts, system_version_uts) VALUES
+                    (1, 'BLA', 'B', 'Roba', '2026-01-20 10:00:00', '2026-01-20 10:00:00'), (1, 'RCT', 'B', 'Blagajna', '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+
+                var affected = new ItemTypeProcessor(site.Master, site.Client, site.Mapping, 100)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, affected);
+                Assert.Equal("Services", site.Rows("RC", "SELECT acName FROM tRA_SetItemType WHERE acSetOfItem = 'USL'"));
+                Assert.Equal("Roba", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItemType WHERE anQId = 1"));
+                Assert.Equal("Blagajna", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItemType WHERE acSetOfItem = 'RCT'"));
+                Assert.Equal("BLA=1,USL=2,RCT=3", site.Rows("RC", @"SELECT group_concat(t.acSetOfItem || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                    JOIN tRA_SetItemType t ON t.setItemType_id = m.local_id WHERE m.table_name = 'tRA_SetItemType'"));
+            }
+        }
+
+        [Fact]
+        public void ItemCategoryProcessor_MapsByCode_InsertsPantheonCategoriesInRc_AndRcCategoriesInPantheon()
+        {
+            using (var site = new RcSyncSite())
+            {
+                site.Rows("Pantheon", @"INSERT INTO tHE_SetItemCateg (anQId, acClassif, acName, adTimeChg) VALUES
+                    (1, 'FOOD', 'Food', '2026-01-10 10:00:00'), (2, 'DRINK', 'Drinks', '2026-01-12 10:00:00')");
+                site.Rows("RC", @"INSERT INTO tRA_SetItemCateg (site_id, code, name, version_uts, system_version_uts) VALUES
+                    (1, 'FOOD', 'Hrana', '2026-01-20 10:00:00', '2026-01-20 10:00:00'), (1, 'SWEET', 'Slatkiši', '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+
+                var affected = new ItemCategoryProcessor(site.Master, site.Client, site.Mapping, 100)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, affected);
+                Assert.Equal("Drinks", site.Rows("RC", "SELECT name FROM tRA_SetItemCateg WHERE code = 'DRINK'"));
+                Assert.Equal("Hrana", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItemCateg WHERE anQId = 1"));
+                Assert.Equal("Slatkiši", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItemCateg WHERE acClassif = 'SWEET'"));
+                Assert.Equal("FOOD=1,DRINK=2,SWEET=3", site.Rows("RC", @"SELECT group_concat(c.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                    JOIN tRA_SetItemCateg c ON c.product_category_id = m.local_id WHERE m.table_name = 'tRA_SetItemCateg'"));
+            }
+        }
+
+        [Fact]
+        public void MeasureProcessor_MapsByCode_InsertsPantheonUnitsInRc_AndRcUnitsInPantheon()
+        {
+            using (var site = new RcSyncSite())
+            {
+                site.Rows("Pantheon", @"INSERT INTO tHE_SetUm (anQId, acUM, acName, adTimeChg) VALUES
+                    (1, 'KOM', 'Piece', '2026-01-10 10:00:00'), (2, 'KG', 'Kilogram', '2026-01-12 10:00:00')");
+                site.Rows("RC", @"INSERT INTO tRA_SetUM (site_id, code, pantheon_code, measure_ref, name, unit, quantity, version_uts, system_version_uts) VALUES
+                    (1, 'KOM', 'KOM', 'KOM', 'Komad', 'kom', 1, '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
+                    (1, 'PAK', 'PAK', 'PAK', 'Paket', 'kom', 1, '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+
+                var affected = new MeasureProcessor(site.Master, site.Client, site.Mapping, 100)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, affected);
+                Assert.Equal("Kilogram", site.Rows("RC", "SELECT name FROM tRA_SetUM WHERE code = 'KG'"));
+                Assert.Equal("Komad", site.Rows("Pantheon", "SELECT acName FROM tHE_SetUm WHERE anQId = 1"));
+                Assert.Equal("Paket", site.Rows("Pantheon", "SELECT acName FROM tHE_SetUm WHERE acUM = 'PAK'"));
+                Assert.Equal("KOM=1,KG=2,PAK=3", site.Rows("RC", @"SELECT group_concat(u.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                    JOIN tRA_SetUM u ON u.measure_id = m.local_id WHERE m.table_name = 'tRA_SetUM'"));
+            }
+        }
+    
+        // Type BLA, category FOOD, unit KOM and VAT 25 are on both sides and mapped (tax group 1 is Pantheon's 25).
+        private static RcSyncSite WithItemDependencies()
+        {
+            var site = new RcSyncSite();
+            site.Rows("Pantheon", @"INSERT INTO tHE_SetItemType (anQId, acSetOfItem, acType, acName, adTimeChg) VALUES (1, 'BLA', 'B', 'Goods', '2025-01-01 10:00:00');
+                INSERT INTO tHE_SetItemCateg (anQId, acClassif, acName, adTimeChg) VALUES (1, 'FOOD', 'Food', '2025-01-01 10:00:00');
+                INSERT INTO tHE_SetUm (anQId, acUM, acName, adTimeChg) VALUES (1, 'KOM', 'Piece', '2025-01-01 10:00:00');
+                INSERT INTO tHE_SetTax (anQId, acVATCode, acName, anVAT, adTimeChg) VALUES (1, '25', 'PDV 25%', 25, '2025-01-01 10:00:00')");
+            site.Rows("RC", @"INSERT INTO tRA_SetItemType (setItemType_id, site_id, acSetOfItem, acType, acName) VALUES (1, 1, 'BLA', 'B', 'Goods');
+                INSERT INTO tRA_SetItemCateg (product_category_id, site_id, code, name) VALUES (1, 1, 'FOOD', 'Food');
+                INSERT INTO tRA_SetUM (measure_id, site_id, code, pantheon_code, measure_ref, name) VALUES (1, 1, 'KOM', 'KOM', 'KOM', 'Piece');
+                INSERT INTO tRA_SetTaxGroup (tax_group_id, site_id, code, pantheon_code, is_active) VALUES (1, 1, '25', '25', 'Y');
+                INSERT INTO tRA_SetTax (tax_id, site_id, code, pantheon_code, factor) VALUES (1, 1, '25', '25', 0.25);
+                INSERT INTO tRA_SetTaxGroupTax (tax_group_id, tax_id) VALUES (1, 1);
+                INSERT INTO tRA_SyncTaxesMapping (tax_id, tax_group_id, pantheon_code) VALUES (1, 1, '25');
+                INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetItemType', 1, 1), ('tRA_SetItemCateg', 1, 1), ('tRA_SetUM', 1, 1)");
+            return site;
+        }
+
+        [Fact]
+        public void ItemProcessor_MapsByCode_InsertsPantheonItemsInRc_AndRcItemsInPantheon()
+        {
+            using (var site = WithItemDependencies())
+            {
+                site.Rows("Pantheon", @"INSERT INTO tHE_SetItem (anQId, acIdent, acName, acUm, acVATCode, anVAT, acClassif, acSetOfItem, anRTPrice, anSalePrice, anMinStock, acActive, adTimeChg) VALUES
+                    (1, '1001', 'Bread', 'KOM', '25', 25, 'FOOD', 'BLA', 1, 1.25, 0, 'T', '2026-01-10 10:00:00'),
+                    (2, '1002', 'Juice', 'KOM', '25', 25, 'FOOD', 'BLA', 2, 2.5, 0, 'T', '2026-01-12 10:00:00')");
+                site.Rows("RC", @"INSERT INTO tRA_SetItem (site_id, code, name, measure_id, tax_group_id, product_category_id, setItemType_id, price, price_fee, price_with_tax,
+                    default_quantity, is_active, is_scale, is_whole, is_for_sale, version_uts, system_version_uts) VALUES
+                    (1, '1001', 'Kruh', 1, 1, 1, 1, 1, 0, 1.25, 1, 'Y', 'N', 'Y', 'Y', '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
+                    (1, 'R01', 'Kava', 1, 1, 1, 1, 2, 0, 2.5, 1, 'Y', 'N', 'Y', 'Y', '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+
+                var affected = new ItemProcessor(site.Master, site.Client, site.Mapping, 100)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, affected);
+                Assert.Equal("Juice 1 1 1 1", site.Rows("RC", "SELECT name || ' ' || measure_id || ' ' || tax_group_id || ' ' || product_category_id || ' ' || setItemType_id FROM tRA_SetItem WHERE code = '1002'"));
+                Assert.Equal("Kruh", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItem WHERE anQId = 1"));
+                Assert.Equal("Kava KOM 25 FOOD BLA", site.Rows("Pantheon", "SELECT acName || ' ' || acUm || ' ' || acVATCode || ' ' || acClassif || ' ' || acSetOfItem FROM tHE_SetItem WHERE acIdent = 'R01'"));
+                Assert.Equal("1001=1,1002=2,R01=3", site.Rows("RC", @"SELECT group_concat(i.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                    JOIN tRA_SetItem i ON i.product_id = m.local_id WHERE m.table_name = 'tRA_SetItem'"));
+            }
+        }
+    
+        [Fact]
+        public void StockProcessor_PutsPantheonStockOfMappedItemsInTheirRcWarehouse_OrTheDefaultOne()
+        {
+            using (var site = new RcSyncSite())
+            {
+                site.Rows("Pantheon", @"INSERT INTO tHE_SetItem (anQId, acIdent, acName, adTimeChg) VALUES (1, '1001', 'Bread', '2025-01-01 10:00:00'), (2, '1002', 'Juice', '2025-01-01 10:00:00');
+                    INSERT INTO tHE_SetSubj (anQId, acSubject, acWarehouse, adTimeChg) VALUES (3, 'W1', 'T', '2025-01-01 10:00:00');
+                    INSERT INTO tHE_Stock (acWarehouse, acIdent, anStock, adTimeChg) VALUES
+                    ('W1', '1001', 5, '2026-01-10 10:00:00'), ('WX', '1001', 7, '2026-01-11 10:00:00'), ('W1', '1002', 9, '2026-01-12 10:00:00')");
+                site.Rows("RC", @"INSERT INTO tRA_SetSubj (partner_id, site_id, code, acWarehouse) VALUES (1, 1, 'MAIN', 'Y'), (2, 1, 'W1', 'Y');
+                    INSERT INTO tRA_SetItem (product_id, site_id, code) VALUES (1, 1, '1001');
+                    INSERT INTO tRA_Stock (site_id, warehouse_id, product_id, quantity) VALUES (1, 1, 1, 3);
+                    INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetItem', 1, 1), ('tRA_SetSubj', 2, 3)");
+
+                var affected = new StockProcessor(site.Master, site.Client, site.Mapping)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(2, affected);
+                Assert.Equal("1:7,2:5", site.Rows("RC", "SELECT group_concat(warehouse_id || ':' || CAST(quantity AS INT)) FROM (SELECT * FROM tRA_Stock WHERE product_id = 1 ORDER BY warehouse_id)"));
+                Assert.Equal(2L, site.Rows("RC", "SELECT count(*) FROM tRA_Stock"));
+            }
+        }
     }
 }
