@@ -6,7 +6,9 @@ namespace PantheonApi.Common
 
         PANTHEON_TO_PANTHEON_SYNC = 1,
 
-        SYNCHRONIZATION_API = 2
+        SYNCHRONIZATION_API = 2,
+
+        SAL_CLIENT = 3
 
     }
 

@@ -3,10 +3,7 @@ using System.Linq;
 using PantheonSync.Common.Enumerations;
 using PantheonApi.Contracts;
 using PantheonApi.Contracts.DataContracts;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange.QualityData;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange.QualityData.MultiPk;
 
 namespace PantheonApi.Managers.Helpers
 {    

@@ -1,7 +1,6 @@
 using PantheonApi.Contracts;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
-using PantheonApi.Data.Contexts.PantheonDataContexts.Interfaces;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
 using System;
 using System.Linq;

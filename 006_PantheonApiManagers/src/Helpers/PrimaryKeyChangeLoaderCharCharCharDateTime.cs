@@ -1,5 +1,4 @@
 using PantheonApi.Common;
-using PantheonApi.Common.Enumerations;
 using PantheonApi.Contracts;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;

@@ -3,9 +3,6 @@ using System.Linq;
 using PantheonSync.Common.Enumerations;
 using PantheonApi.Contracts;
 using PantheonApi.Contracts.DataContracts;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange.QualityData;
-using PantheonApi.Contracts.DataContracts.PrimaryKeyChange.QualityData.MultiPk;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
 
 namespace PantheonApi.Managers.Helpers

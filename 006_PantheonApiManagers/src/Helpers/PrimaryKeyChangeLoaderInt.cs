@@ -2,7 +2,6 @@ using PantheonApi.Contracts;
 using PantheonApi.Data.DbModels.Pantheon;
 using PantheonApi.Contracts.DataContracts;
 using PantheonApi.Contracts.DataContracts.Pantheon;
-using PantheonApi.Data.Extensions;
 using PantheonApi.Data.Repositories.PantheonRepositories.Interfaces;
 using System;
 using System.Linq;

@@ -67,7 +67,7 @@ namespace PantheonApi.Managers.Helpers
             return value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
-        public static void Log(string logLevel, string message, string table, string clientId = null, string exception = null, string data = null)
+        public static void Log(object logLevel, string message, string table, string clientId = null, string exception = null, string data = null)
         {
             string deviceID = clientId ?? ConfigurationManager.AppSettings["localDeviceId"];
 

@@ -1,4 +1,5 @@
 using PantheonApi.Contracts.DataContracts.Pantheon;
+using PantheonApi.Managers.Pantheon;
 using PantheonSync.Common.Enumerations;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using PantheonApi.Contracts;
-using PantheonApi.Contracts.DataContracts.Ra;
 using PantheonApi.Contracts.DataContracts.Pantheon;
-using PantheonApi.Contracts.DataContracts.Common;
 using PantheonApi.Common;
 
 namespace PantheonApi.Managers.Pantheon

@@ -4,6 +4,11 @@ namespace PantheonApi.Managers.Pantheon
     {
         REGULAR_TRANSFER,
         CYCLIC_REF_TRANSFER,
-        RECURSIVE_REF_TRANSFER
+        RECURSIVE_REF_TRANSFER,
+        Insert,
+        CustomColumns,
+        SyncChanges,
+        UpdateReferencesFromChildToParent,
+        UpdateReferencesFromParentToChild
     }
 }

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 
 namespace PantheonApi.Managers.Pantheon.Services
 {
-    public interface ISyncAPIService
+    public interface ISyncAPIService : Interfaces.ISyncAPIService
     {
-        Task<CashRegister> InsertCashierRegister(RegisterCashRegistersRequest registerCashRegistersRequest);
+        new Task<CashRegister> InsertCashierRegister(RegisterCashRegistersRequest registerCashRegistersRequest);
     }
 }

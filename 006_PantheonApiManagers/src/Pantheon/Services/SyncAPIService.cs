@@ -55,7 +55,7 @@ namespace PantheonApi.Managers.Pantheon.Services
             if (!result.IsOk)
             {
                 SyncHelper.Log("Error", "Cash register response status code is not OK.", "API",
-                    message: result.Message);
+                    exception: result.Message);
                 return null;
             }
 
@@ -81,7 +81,7 @@ namespace PantheonApi.Managers.Pantheon.Services
             if (!response.IsOk)
             {
                 SyncHelper.Log("Error", "Sync segment schedule response status code is not OK.", "API",
-                    message: response.Message);
+                    exception: response.Message);
                 return null;
             }
 

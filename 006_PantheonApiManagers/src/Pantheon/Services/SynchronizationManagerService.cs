@@ -237,7 +237,7 @@ namespace PantheonApi.Managers.Pantheon.Services
 			{
 
 				SyncHelper.Log(LogLevel.Trace, $"MAPPING: {tableName} MAPPING", tableName, localDeviceId);
-				await _identityMapRepository.InsertIdentityMap(sourceDataTable);
+				await _identityMapRepository.InsertIdentityMap(sourceDataTable, tableName);
 
 				SyncHelper.Log(LogLevel.Trace, $"MAPPING: {tableName} FINISHED", tableName, localDeviceId);
 			}

@@ -1,0 +1,6 @@
+namespace PantheonApi.Contracts.ServiceContracts
+{
+    public interface IPaSyncConfigurationService
+    {
+    }
+}
