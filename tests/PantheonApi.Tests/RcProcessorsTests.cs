@@ -223,5 +223,62 @@ namespace PantheonApi.Tests
                 Assert.Equal(2L, site.Rows("RC", "SELECT count(*) FROM tRA_Stock"));
             }
         }
+    
+        // Invoice 1 of device 1 (doc type 3000) sold two 1001 at 5 with VAT 25 to ACME, paid 10 in cash (G), in closing 7 (doc type 3900);
+        // item, unit, payment method and subject are mapped to Pantheon's.
+        private static RcSyncSite WithSale()
+        {
+            var site = WithItemDependencies();
+            site.Rows("Pantheon", @"INSERT INTO tPA_SetDocType (acDocType, acIssuer, acReceiver, acDept, acType, acPayOrdCurr) VALUES
+                    ('3000', 'MP1', 'KUPAC', 'MP1', 'I', 'EUR'), ('3900', NULL, NULL, 'MP1', 'C', 'EUR');
+                INSERT INTO tHE_SetSubj (anQId, acSubject, acWayOfSale) VALUES (1, 'ACME', 'V');
+                INSERT INTO tHE_SetItem (anQId, acIdent, acName, acUm, acVATCode, anVAT, acClassif, acSetOfItem, anRTPrice, anSalePrice, anMinStock, acActive, adTimeChg) VALUES
+                    (1, '1001', 'Bread', 'KOM', '25', 25, 'FOOD', 'BLA', 4, 5, 0, 'T', '2025-01-01 10:00:00');
+                INSERT INTO tHE_SetPayMet (anQId, acPayMethod, acName) VALUES (1, 'G', 'Cash')");
+            site.Rows("RC", @"INSERT INTO tRA_SetDocType (anDocTypeId, anDevice_id, acDocType, acType) VALUES (1, 1, '3000', 'M'), (2, 9, '3900', 'C');
+                INSERT INTO tRA_SetSubj (partner_id, site_id, code) VALUES (1, 1, 'ACME');
+                INSERT INTO tRA_SetItem (product_id, site_id, code) VALUES (1, 1, '1001');
+                INSERT INTO tRA_SetPayMet (payment_type_id, site_id, code, pantheon_code) VALUES (1, 1, 'G', 'G');
+                INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetSubj', 1, 1), ('tRA_SetItem', 1, 1), ('tRA_SetPayMet', 1, 1);
+                INSERT INTO tRA_CashReg (journal_id, site_id, anDocTypeId, anJournalNum, start_uts, end_uts, total_revenue, version_uts) VALUES
+                    (7, 1, 2, 5, '2026-01-10 08:00:00', '2026-01-10 20:00:00', 10, '2026-01-10 20:00:00');
+                INSERT INTO tRA_Move (invoice_id, site_id, device_id, journal_id, partner_id, invoice_type, invoice_ref, invoice_uts, total_amount, total_tax,
+                    total_amount_with_tax, zki_code, jir_code, is_canceled, version_uts) VALUES
+                    (1, 1, 1, 7, 1, 'I', 'PP1-1-1', '2026-01-10 10:00:00', 8, 2, 10, 'zki1', 'jir1', 'N', '2026-01-10 10:00:00');
+                INSERT INTO tRA_MoveItem (invoice_id, product_id, product_name, quantity, measure_ref, tax_group_id, price, price_with_tax, original_price_with_tax,
+                    original_price_fee, discount_factor) VALUES (1, 1, 'Bread', 2, 'KOM', 1, 4, 5, 5, 0, 0);
+                INSERT INTO tRA_MoveCash (invoice_id, payment_type_id, amount) VALUES (1, 1, 10)");
+            return site;
+        }
+
+        [Fact]
+        public void InvoiceProcessor_WritesTheRcInvoiceInPantheonWithItsItemsAndPayments()
+        {
+            using (var site = WithSale())
+            {
+                var transferred = new InvoiceProcessor(site.Master, site.Client)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, RcSyncSite.LastSync, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, transferred);
+                Assert.Equal("3000 ACME 10", site.Rows("Pantheon", "SELECT acDocType || ' ' || acReceiver || ' ' || anForPay FROM tHE_Move"));
+                Assert.Equal("1001 KOM 2", site.Rows("Pantheon", "SELECT acIdent || ' ' || acUM || ' ' || CAST(anQty AS INT) FROM tHE_MoveItem"));
+                Assert.Equal("G 10", site.Rows("Pantheon", "SELECT acPayMethod || ' ' || CAST(anAmount AS INT) FROM tHE_MoveCash"));
+            }
+        }
+
+        [Fact]
+        public void CashRegisterProcessor_WritesTheRcClosingInPantheonWithItsPaymentsAndInvoices()
+        {
+            using (var site = WithSale())
+            {
+                var transferred = new CashRegisterProcessor(site.Master, site.Client)
+                    .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, RcSyncSite.LastSync, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
+
+                Assert.Equal(1, transferred);
+                Assert.Equal("3900 5 10", site.Rows("Pantheon", "SELECT acDocType || ' ' || CAST(substr(acDoc1, -5) AS INT) || ' ' || CAST(anValue AS INT) FROM tHE_CashReg"));
+                Assert.Equal("G 10", site.Rows("Pantheon", "SELECT acPayMethod || ' ' || CAST(anAmount AS INT) FROM tHE_CashRegItem"));
+                Assert.Equal(1L, site.Rows("Pantheon", "SELECT count(*) FROM tHE_LinkMoveCashReg"));
+            }
+        }
     }
 }
