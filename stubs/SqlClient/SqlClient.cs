@@ -173,27 +173,29 @@ namespace System.Data.SqlClient
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
-            var batch = Prepare(out var statements);
-            if (statements == null) return Run(() => _inner.ExecuteReader(behavior));
-            Run(() => batch.Execute(statements));
-            _inner.CommandText = "SELECT 0 WHERE 0";
+            var statements = Translate();
+            if (statements != null)
+            {
+                RunBatch(statements);
+                _inner.CommandText = "SELECT 0 WHERE 0";
+            }
             return Run(() => _inner.ExecuteReader(behavior));
         }
 
         public override int ExecuteNonQuery()
         {
-            var batch = Prepare(out var statements);
-            return statements == null ? Run(() => _inner.ExecuteNonQuery()) : Run(() => batch.Execute(statements));
+            var statements = Translate();
+            return statements == null ? Run(() => _inner.ExecuteNonQuery()) : RunBatch(statements);
         }
 
         public override object ExecuteScalar()
         {
-            var batch = Prepare(out var statements);
-            if (statements != null) return Run(() => batch.Execute(statements));
-            return Run(() => _inner.ExecuteScalar());
+            var statements = Translate();
+            return statements == null ? Run(() => _inner.ExecuteScalar()) : RunBatch(statements);
         }
 
-        private TSqlTranslator.Batch Prepare(out TSqlTranslator.Statement[] statements)
+        // Translates the command into _inner; a batch with BEGIN … END or IF comes back as statements to run one by one.
+        private TSqlTranslator.Statement[] Translate()
         {
             _inner.Connection = _connection.Inner;
             foreach (SqliteParameter parameter in _inner.Parameters)
@@ -202,12 +204,11 @@ namespace System.Data.SqlClient
                 if (parameter.Value is DateTimeOffset offset) { parameter.DbType = DbType.DateTime; parameter.Value = offset.DateTime; }
                 if (parameter.Value is DateTime && parameter.DbType != DbType.DateTime) parameter.DbType = DbType.DateTime;
             }
-            var sql = TSqlTranslator.Translate(CommandText, _connection.UserId);
-            var batch = new TSqlTranslator.Batch(_inner);
-            statements = TSqlTranslator.NeedsBatch(sql) ? TSqlTranslator.Parse(sql) : null;
-            _inner.CommandText = sql;
-            return batch;
+            _inner.CommandText = TSqlTranslator.Translate(CommandText, _connection.UserId);
+            return TSqlTranslator.NeedsBatch(_inner.CommandText) ? TSqlTranslator.Parse(_inner.CommandText) : null;
         }
+
+        private int RunBatch(TSqlTranslator.Statement[] statements) => Run(() => new TSqlTranslator.Batch(_inner).Execute(statements));
 
         private static T Run<T>(Func<T> action)
         {

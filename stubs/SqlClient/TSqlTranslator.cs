@@ -88,7 +88,7 @@ namespace System.Data.SqlClient
                 {
                     position += 2;
                     var condition = ReadUntil(sql, ref position, stopAtBegin: true);
-                    var body = ParseBlock(sql, ref position, false, single: true);
+                    var body = ParseBody(sql, ref position);
                     statements.Add(new Statement { Condition = condition, Body = body });
                 }
                 else
@@ -99,7 +99,8 @@ namespace System.Data.SqlClient
             return statements.ToArray();
         }
 
-        private static Statement[] ParseBlock(string sql, ref int position, bool untilEnd, bool single)
+        // The body of an IF: a BEGIN … END block or one statement.
+        private static Statement[] ParseBody(string sql, ref int position)
         {
             while (position < sql.Length && char.IsWhiteSpace(sql[position])) position++;
             if (IsWord(sql, position, "BEGIN"))
