@@ -93,7 +93,7 @@ namespace PantheonApi.Tests
             using (var databases = new TestDatabases())
             {
                 var password = PasswordEncrypt.Generate("Api#1");
-                databases.Execute("SyncCentral", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{Hex(password.Salt)}', X'{Hex(password.Key)}', 'x')");
+                databases.Execute("Pantheon", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{Hex(password.Salt)}', X'{Hex(password.Key)}', 'x')");
 
                 Assert.Null(Authorize("rc:Api#1"));
                 Assert.Equal(HttpStatusCode.Unauthorized, Authorize("rc:wrong").StatusCode);

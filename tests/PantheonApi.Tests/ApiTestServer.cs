@@ -15,7 +15,7 @@ using Xunit;
 namespace PantheonApi.Tests
 {
     // The program's Web API (WebApiConfig.Register) in an in-memory HttpServer over fresh test databases, with a client that
-    // sends the Basic credentials of an API user put in SyncCentral.tPA_SyncUsers, and the encrypted DataLink of the test Pantheon db.
+    // sends the Basic credentials of an API user put in Pantheon.tPA_SyncUsers, and the encrypted DataLink of the test Pantheon db.
     public sealed class ApiTestServer : IDisposable
     {
         public const string PantheonConnectionString = "Data Source=localhost;Initial Catalog=Pantheon;User ID=sa;Password=sa";
@@ -25,7 +25,7 @@ namespace PantheonApi.Tests
         public ApiTestServer()
         {
             var password = PasswordEncrypt.Generate("Api#1");
-            Databases.Execute("SyncCentral", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{AccountTests.Hex(password.Salt)}', X'{AccountTests.Hex(password.Key)}', '{PantheonConnectionString}')");
+            Databases.Execute("Pantheon", $"INSERT INTO tPA_SyncUsers (acUserName, acPasswordSalt, acPasswordKey, acDataLink) VALUES ('rc', X'{AccountTests.Hex(password.Salt)}', X'{AccountTests.Hex(password.Key)}', '{PantheonConnectionString}')");
             var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
             WebApiConfig.Register(config);
             _server = new HttpServer(config);

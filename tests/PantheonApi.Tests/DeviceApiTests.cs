@@ -156,7 +156,7 @@ namespace PantheonApi.Tests
         {
             using (var server = new ApiTestServer())
             {
-                server.Databases.Execute("SyncCentral", @"
+                server.Databases.Execute("Pantheon", @"
                     INSERT INTO tPA_SyncTable (anId, acTableName, acPrimaryKey, acTimeColumnName) VALUES
                         (1, 'tHE_SetSubj', '[{""column"":""acSubject"",""type"":""VARCHAR"",""length"":""30""}]', 'adTimeChg'),
                         (2, 'tHE_SetItem', '[{""column"":""acIdent"",""type"":""CHAR"",""length"":""16""},{""column"":""anNo"",""type"":""INT"",""length"":""0""}]', 'adTimeChg');

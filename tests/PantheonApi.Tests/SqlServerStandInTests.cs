@@ -20,7 +20,7 @@ namespace PantheonApi.Tests
         {
             using (var db = new TestDatabases())
             {
-                db.Execute("SyncCentral", "INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'), ('B', '3010')");
+                db.Execute("Pantheon", "INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'), ('B', '3010')");
                 var repository = new PantheonSyncScheduleRepository();
                 var start = new DateTime(2026, 1, 1, 8, 0, 0);
 

@@ -29,7 +29,7 @@ namespace PantheonApi.Tests
                 Assert.IsType<RedirectToRouteResult>(new SyncManagerController().EditConnection(edited));
 
                 Assert.Equal("Data Source=127.0.0.1;Initial Catalog=Pantheon2;Persist Security Info=False;User ID=sa;Password=Api#1",
-                    databases.Execute("SyncCentral", "SELECT acDataLink FROM tPA_SyncUsers WHERE acUserName = 'rc'"));
+                    databases.Execute("Pantheon", "SELECT acDataLink FROM tPA_SyncUsers WHERE acUserName = 'rc'"));
                 Assert.Null(AccountTests.Authorize("rc:Api#1"));
                 Assert.Equal(HttpStatusCode.Unauthorized, AccountTests.Authorize("rc:wrong").StatusCode);
             }
@@ -55,7 +55,7 @@ namespace PantheonApi.Tests
         {
             using (var databases = new TestDatabases())
             {
-                databases.Execute("SyncCentral", "INSERT INTO tPA_SyncServer (anQId, acDatabaseName, acDocType) VALUES (1, 'Shop1', '3000'), (2, 'Shop2', '3100');" +
+                databases.Execute("Pantheon", "INSERT INTO tPA_SyncServer (anQId, acDatabaseName, acDocType) VALUES (1, 'Shop1', '3000'), (2, 'Shop2', '3100');" +
                     "INSERT INTO tPA_SyncServerSchedule (anScheduleId, acDocType, anTimePeriod) VALUES (1, '3000', 60), (1, '3100', 60)");
                 Assert.Equal(2, Model<List<tPA_SyncServer>>(new SyncManagerController().ConnectedDevices()).Count);
                 Assert.Equal(2, Model<List<tPA_SyncServer>>(new SyncManagerController().Cashiers()).Count);
@@ -63,11 +63,11 @@ namespace PantheonApi.Tests
                 var device = Model<tPA_SyncServer>(new SyncManagerController().EditConnectedDevice(1));
                 device.acDatabaseName = "Shop1b";
                 Assert.Equal("ConnectedDevices", Assert.IsType<RedirectToRouteResult>(new SyncManagerController().EditConnectedDevice(device)).RouteValues["action"]);
-                Assert.Equal("Shop1b", databases.Execute("SyncCentral", "SELECT acDatabaseName FROM tPA_SyncServer WHERE anQId = 1"));
+                Assert.Equal("Shop1b", databases.Execute("Pantheon", "SELECT acDatabaseName FROM tPA_SyncServer WHERE anQId = 1"));
 
                 Assert.IsType<JsonResult>(new SyncManagerController().DisconnectConnectedDevice(1, "3000"));
-                Assert.Equal(2L, databases.Execute("SyncCentral", "SELECT (SELECT COUNT(*) FROM tPA_SyncServer WHERE anQId = 2) + (SELECT COUNT(*) FROM tPA_SyncServerSchedule WHERE acDocType = '3100')"));
-                Assert.Equal(0L, databases.Execute("SyncCentral", "SELECT (SELECT COUNT(*) FROM tPA_SyncServer WHERE anQId = 1) + (SELECT COUNT(*) FROM tPA_SyncServerSchedule WHERE acDocType = '3000')"));
+                Assert.Equal(2L, databases.Execute("Pantheon", "SELECT (SELECT COUNT(*) FROM tPA_SyncServer WHERE anQId = 2) + (SELECT COUNT(*) FROM tPA_SyncServerSchedule WHERE acDocType = '3100')"));
+                Assert.Equal(0L, databases.Execute("Pantheon", "SELECT (SELECT COUNT(*) FROM tPA_SyncServer WHERE anQId = 1) + (SELECT COUNT(*) FROM tPA_SyncServerSchedule WHERE acDocType = '3000')"));
             }
         }
 
@@ -76,7 +76,7 @@ namespace PantheonApi.Tests
         {
             using (var databases = new TestDatabases())
             {
-                databases.Execute("SyncCentral", "INSERT INTO tPA_SyncTable (anId, acTableName) VALUES (1, 'tHE_SetItem'), (2, 'tHE_SetSubj');" +
+                databases.Execute("Pantheon", "INSERT INTO tPA_SyncTable (anId, acTableName) VALUES (1, 'tHE_SetItem'), (2, 'tHE_SetSubj');" +
                     "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 60) " +
                     "INSERT INTO tPA_SyncTableStatus (anDeviceId, anTableId, abIsSyncEnabled, acTransferDirection) SELECT i, 1 + i % 2, 1, 'both' FROM n");
                 var home = Model<IPagedList<tPA_SyncTableStatus>>(new SyncManagerController().SyncParametersHome(2));
@@ -88,7 +88,7 @@ namespace PantheonApi.Tests
                 parameter.acTransferDirection = "up";
                 var redirect = Assert.IsType<RedirectToRouteResult>(new SyncManagerController().EditSyncParameter(parameter));
                 Assert.Equal(new object[] { "SyncParameters", 7 }, new[] { redirect.RouteValues["action"], redirect.RouteValues["deviceId"] });
-                Assert.Equal("0up", databases.Execute("SyncCentral", "SELECT abIsSyncEnabled || acTransferDirection FROM tPA_SyncTableStatus WHERE anId = 7"));
+                Assert.Equal("0up", databases.Execute("Pantheon", "SELECT abIsSyncEnabled || acTransferDirection FROM tPA_SyncTableStatus WHERE anId = 7"));
             }
         }
 
@@ -97,7 +97,7 @@ namespace PantheonApi.Tests
         {
             using (var databases = new TestDatabases())
             {
-                databases.Execute("SyncCentral", "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 12) " +
+                databases.Execute("Pantheon", "WITH RECURSIVE n(i) AS (SELECT 1 UNION ALL SELECT i + 1 FROM n WHERE i < 12) " +
                     "INSERT INTO tPA_SyncCycle (acId, anDeviceId, adStarted, acStatus) SELECT 'c' || i, 1, datetime('2026-01-01', '+' || i || ' hours'), 'OK' FROM n;" +
                     "INSERT INTO tPA_SyncCycle (acId, anDeviceId, adStarted) VALUES ('other', 2, '2026-02-01 00:00:00')");
                 Assert.Equal(new[] { "c2", "c1" }, Model<IPagedList<tPA_SyncCycle>>(new SyncManagerController().SyncStatus(2, 1)).Select(c => c.acId));

@@ -26,7 +26,7 @@ namespace PantheonApi.Tests
         {
             using (var db = new TestDatabases())
             {
-                db.Execute("SyncCentral", "INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'), ('B', '3010')");
+                db.Execute("Pantheon", "INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'), ('B', '3010')");
                 var controller = new SyncSchedulesController();
                 Assert.Equal("Schedules", ((RedirectToRouteResult)controller.CreateSchedule(new SegmentSchedule { acName = "Day", abIsDefault = true, adSyncStartTime = Start, adNextSyncTime = Start, anTimePeriod = 60 })).RouteValues["action"]);
                 var id = Model<List<tPA_SyncSchedule>>(controller.Schedules()).Single().anQId;
@@ -73,7 +73,7 @@ namespace PantheonApi.Tests
         {
             using (var db = new TestDatabases())
             {
-                db.Execute("SyncCentral", "INSERT INTO tPA_SyncTable (acTableName) VALUES ('tHE_SetItem'), ('tHE_SetSubj'), ('tHE_Move')");
+                db.Execute("Pantheon", "INSERT INTO tPA_SyncTable (acTableName) VALUES ('tHE_SetItem'), ('tHE_SetSubj'), ('tHE_Move')");
                 var controller = new SyncSchedulesController();
                 controller.AddAvailableTables(new[] { 1, 3 }, 1);
 
@@ -91,12 +91,13 @@ namespace PantheonApi.Tests
         {
             using (var db = new TestDatabases())
             {
-                db.Execute("SyncCentral", "INSERT INTO tPA_SyncTable (acTableName) VALUES ('tPA_SetDocType'); INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'); INSERT INTO tPA_SetDocType (acDocType) VALUES ('3000'), ('')");
+                db.Execute("Pantheon", "INSERT INTO tPA_SyncTable (acTableName) VALUES ('tPA_SetDocType'); INSERT INTO tPA_SyncServer (acDatabaseName, acDocType) VALUES ('A', '3000'); INSERT INTO tPA_SetDocType (acDocType) VALUES ('3000'), ('')");
                 var controller = new PartialSyncController();
                 Assert.Equal("tPA_SetDocType", Model<IEnumerable<TableSyncConfiguration>>(controller.Index()).Single().TableName);
 
                 var model = Model<SyncTableFiltersViewModel>(controller.Edit("tPA_SetDocType"));
                 Assert.Contains("acIssuer", model.ColumnValueModel.ColumnNamesList);
+                Assert.Contains("acSubject", Model<SyncTableFiltersViewModel>(controller.Edit("tHE_SetSubj")).ColumnValueModel.ColumnNamesList);
                 Assert.Equal(new[] { "3000" }, model.ColumnValueModel.DocumentTypesList);
                 var column = model.ColumnValueModel;
                 column.acSourceColumnName = "acType"; column.acValue = "P"; column.acType = "String"; column.anDeviceId = 1; column.abActive = true;
