@@ -5,11 +5,12 @@ using System.Text;
 using System.Web.Http.Controllers;
 using System.Web.Http.Filters;
 using PantheonApi.Data.Repositories.PantheonRepositories;
-using PantheonApi.SyncApi.Utils.PasswordEncryption;
+using PantheonApi.Managers;
+using PantheonApi.Services;
 
 namespace PantheonApi.SyncApi.Filters
 {
-    // Basic credentials of an API user (tPA_SyncUsers), checked as ApiUserConfig checks them; 401 otherwise.
+    // Basic credentials of an API user (tPA_SyncUsers), checked by the program's AuthenticationService; 401 otherwise.
     public class PantheonApiAuthenticationFilterAttribute : AuthorizationFilterAttribute
     {
         public override void OnAuthorization(HttpActionContext actionContext)
@@ -36,8 +37,8 @@ namespace PantheonApi.SyncApi.Filters
                 return false;
             }
 
-            var user = new PantheonUserRepository().GetUserByUserName(credentials[0]).Result;
-            return user != null && PasswordEncrypt.IsValidPassword(credentials.Length > 1 ? credentials[1] : string.Empty, user.acPasswordSalt, user.acPasswordKey);
+            var authenticationService = new AuthenticationService(new UserManager(new PantheonUserRepository()));
+            return authenticationService.AuthenticateUser(credentials[0], credentials.Length > 1 ? credentials[1] : string.Empty).Result != null;
         }
     }
 }
