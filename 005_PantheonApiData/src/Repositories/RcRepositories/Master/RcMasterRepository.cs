@@ -25,7 +25,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories.Master
             using (var conn = new SqlConnection(_connectionString))
             {
                 conn.Open();
-                return await conn.QueryFirstOrDefaultAsync<vRA_LastSyncStatus>("SELECT [api_username],[api_password] FROM [dbo].[vRA_LastSyncStatus] WHERE [site_id] = @masterSiteId", new { masterSiteId });
+                return await conn.QueryFirstOrDefaultAsync<vRA_LastSyncStatus>("SELECT * FROM [dbo].[vRA_LastSyncStatus] WHERE [site_id] = @masterSiteId", new { masterSiteId });
             }
         }
 
