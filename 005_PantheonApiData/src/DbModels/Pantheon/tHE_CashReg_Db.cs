@@ -114,7 +114,7 @@ namespace PantheonApi.Data.DbModels.Pantheon
 				response.AddError($"acNote length is {cashRegister.acNote.Length}. Max length is 4000.");
 			}
 
-			foreach (var cashRegisterItem in cashRegister.Items)
+			foreach (var cashRegisterItem in cashRegister.Items ?? new List<tHE_CashRegItem_Db>())
 			{
 				response.Merge(cashRegisterItem.Validate());
 			}
