@@ -142,12 +142,12 @@ namespace PantheonApi.Data.DbModels.Pantheon
             {
                 r.Merge(move.Fiscalisation.Validate());
             }
-            foreach(var i in move.Items)
+            foreach(var i in move.Items ?? new List<tHE_MoveItem_Db>())
             {
                 r.Merge(i.Validate());
             }
 
-            foreach (var i in move.Payments)
+            foreach (var i in move.Payments ?? new List<tHE_MoveCash_Db>())
             {
                 r.Merge(i.Validate());
             }
