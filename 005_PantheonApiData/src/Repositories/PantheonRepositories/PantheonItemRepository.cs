@@ -141,23 +141,30 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
 
                 using (SqlConnection connection = new SqlConnection(_connectionString))
                 {
-                    foreach (var row in rowsToInsert)
-                    {
-                        int resultInsertId = await connection.ExecuteScalarAsync<int>(insertQuery + "; SELECT SCOPE_IDENTITY();", row);
-                        rowIdCodes.Add(new RowIdCodeData { Id = resultInsertId, Code = code(row) });
-                    }
+                    connection.Open();
 
-                    if (rowsToUpdate.Any())
+                    using (var transaction = connection.BeginTransaction())
                     {
-                        await connection.ExecuteAsync(updateQuery, rowsToUpdate);
-                    }
+                        foreach (var row in rowsToInsert)
+                        {
+                            int resultInsertId = await connection.ExecuteScalarAsync<int>(insertQuery + "; SELECT SCOPE_IDENTITY();", row, transaction);
+                            rowIdCodes.Add(new RowIdCodeData { Id = resultInsertId, Code = code(row) });
+                        }
 
-                    if (afterQuery != null)
-                    {
-                        await connection.ExecuteAsync(afterQuery, rowsToInsert.Concat(rowsToUpdate));
-                    }
+                        if (rowsToUpdate.Any())
+                        {
+                            await connection.ExecuteAsync(updateQuery, rowsToUpdate, transaction);
+                        }
 
-                    return rowIdCodes;
+                        if (afterQuery != null)
+                        {
+                            await connection.ExecuteAsync(afterQuery, rowsToInsert.Concat(rowsToUpdate), transaction);
+                        }
+
+                        transaction.Commit();
+
+                        return rowIdCodes;
+                    }
                 }
             }
             catch (SqlException e)
