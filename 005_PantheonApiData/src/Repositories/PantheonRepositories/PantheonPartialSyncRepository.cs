@@ -255,7 +255,7 @@ WHERE acSourceTableName = @tableName";
         private string GetSyncFilterReferencedTableByIdQuery()
         {
             string query =
-            @"SELECT acSourceTableName, acSourceColumnName, acReferencedTableName, acReferencedColumnName, acReferencedDocTypeColumnName, acCondition, abActive 
+            @"SELECT anQId, acSourceTableName, acSourceColumnName, acReferencedTableName, acReferencedColumnName, acReferencedDocTypeColumnName, acCondition, abActive 
 FROM tPA_SyncFilterReferencedTable
 WHERE anQId = @anQId";
 
