@@ -82,6 +82,10 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                 using (SqlConnection connection = new SqlConnection(_connectionString))
                 {
                     StringBuilder query = new StringBuilder(_SELECT_PAYMENT_METHODS_QUERY);
+                    if (from.HasValue)
+                        query.Append(" AND [adTimeChg] >= @From ");
+                    if (to.HasValue)
+                        query.Append(" AND [adTimeChg] <= @To ");
                     query.Append(_SELECT_PAYMENT_METHODS_ORDER_BY_CLAUSE);
 
                     if (skip.HasValue)
@@ -94,7 +98,9 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                     var parameters = new
                     {
                         Skip = skip,
-                        Take = take
+                        Take = take,
+                        From = from,
+                        To = to
                     };
 
                     connection.Open();
@@ -213,6 +219,9 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
 
                 using (SqlConnection connection = new SqlConnection(_connectionString))
                 {
+                    connection.Open();
+                    var transaction = connection.BeginTransaction();
+
                     /// INSERT PAYMENT METHODS IN PANTHEON
                     if (pantheonPaymentMethodsToInsert.Any())
                     {
@@ -238,7 +247,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                             };
 
                             /// EXECUTION
-                            int resultInsertId = await connection.ExecuteScalarAsync<int>(queryBuilder.ToString(), insertParameters);
+                            int resultInsertId = await connection.ExecuteScalarAsync<int>(queryBuilder.ToString(), insertParameters, transaction);
 
                             /// RESULT SUCCESS PROCESSING
                             rowIdCodes.Add(new RowIdCodeData { Id = resultInsertId, Code = paymentMethod.acPayMethod });
@@ -267,11 +276,13 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                         }).ToList();
 
                         /// EXECUTION
-                        int resultUpdateAffectedRows = await connection.ExecuteAsync(updateQuery, updateParameters);
+                        int resultUpdateAffectedRows = await connection.ExecuteAsync(updateQuery, updateParameters, transaction);
 
                         /// RESULT SUCCESS PROCESSING
                         numberOfRowsAffected += resultUpdateAffectedRows;
                     }
+
+                    transaction.Commit();
 
                     return rowIdCodes;
                 }
