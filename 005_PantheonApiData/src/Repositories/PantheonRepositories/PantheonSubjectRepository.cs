@@ -61,6 +61,10 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
             {
                 query.Append(" AND S.[adTimeChg] BETWEEN @from AND @to ");
             }
+            if (!includeDeleted)
+            {
+                query.Append(" AND S.[acActive] = 'T' ");
+            }
             query.Append(QueryHelper.GenerateSkipTakeClause(skip.HasValue, take.HasValue, "S.[anQId]"));
 
             return _getSubjectsAsync(query.ToString(), new { from, to, skip, take });
@@ -100,18 +104,23 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
 
                 using (SqlConnection connection = new SqlConnection(_connectionString))
                 {
+                    connection.Open();
+                    using (var transaction = connection.BeginTransaction())
+                    {
                     foreach (var subject in pantheonSubjectsToInsert)
                     {
-                        int resultInsertId = await connection.ExecuteScalarAsync<int>(_INSERT_SUBJECT_QUERY, subject);
+                        int resultInsertId = await connection.ExecuteScalarAsync<int>(_INSERT_SUBJECT_QUERY, subject, transaction);
                         rowIdCodes.Add(new RowIdCodeData { Id = resultInsertId, Code = subject.acSubject });
                     }
 
                     if (pantheonSubjectsToUpdate.Any())
                     {
-                        await connection.ExecuteAsync(_UPDATE_SUBJECT_QUERY, pantheonSubjectsToUpdate);
+                        await connection.ExecuteAsync(_UPDATE_SUBJECT_QUERY, pantheonSubjectsToUpdate, transaction);
                     }
 
+                    transaction.Commit();
                     return rowIdCodes;
+                    }
                 }
             }
             catch (SqlException e)
