@@ -167,7 +167,13 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
 
         private static object ConnectionParameters(GetUserConnectionString connection)
         {
-            var dataLink = $"Data Source={connection.DataSource};Initial Catalog={connection.InitialCatalog};Persist Security Info={connection.PersistSecurityInfo};User ID={connection.UserId};Password={connection.Password}";
+            var builder = new SqlConnectionStringBuilder();
+            builder["Data Source"] = connection.DataSource;
+            builder["Initial Catalog"] = connection.InitialCatalog;
+            builder["Persist Security Info"] = connection.PersistSecurityInfo;
+            builder["User ID"] = connection.UserId;
+            builder["Password"] = connection.Password;
+            var dataLink = builder.ConnectionString;
             return new { userName = connection.Username, passwordSalt = connection.PasswordSalt, passwordKey = connection.PasswordKey, dataLink };
         }
         #endregion
