@@ -15,7 +15,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
     {
         private readonly string _connectionString;
 
-        private const string _CHANGED_AND_SUFIX = " AND [system_version_uts] > @from AND [system_version_uts] <= @to ";
+        private const string _CHANGED_AND_SUFIX = " AND (@from IS NULL OR [system_version_uts] > @from) AND (@to IS NULL OR [system_version_uts] <= @to) ";
         private const string _INSERT_DATA_MAPPING_QUERY = " INSERT INTO [dbo].[tRA_SyncDataMapping] ([table_name],[local_id],[pantheon_id]) VALUES ('{0}', SCOPE_IDENTITY(), @PantheonId); ";
 
         private const string _TAX_GROUPS_SELECT_PREFIX = @"
@@ -283,7 +283,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
                     UPDATE [dbo].[tRA_SetItem] SET [site_id] = @site_id,[code] = @code,[name] = @name,[measure_id] = @measure_id,[tax_group_id] = @tax_group_id,
                         [product_category_id] = @product_category_id,[setItemType_id] = @setItemType_id,[price] = @price,[price_fee] = @price_fee,[price_with_tax] = @price_with_tax,
                         [price_commission] = @price_commission,[anPrice] = @anPrice,[min_stock] = @min_stock,[default_quantity] = @default_quantity,[upc_code] = @upc_code,
-                        [is_active] = @is_active,[is_scale] = @is_scale,[is_composite] = @is_composite,[is_for_sale] = @is_for_sale,[is_track_warehouse] = @is_track_warehouse,
+                        [is_active] = @is_active,[is_scale] = @is_scale,[is_whole] = @is_whole,[is_composite] = @is_composite,[is_for_sale] = @is_for_sale,[is_track_warehouse] = @is_track_warehouse,
                         [version_uts] = @version_uts,[system_version_uts] = @system_version_uts
                     WHERE [product_id] = @product_id; ", items.Where(i => i.code != null))
                 + await conn.ExecuteAsync(@"
