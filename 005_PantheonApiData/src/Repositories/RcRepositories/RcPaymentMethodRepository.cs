@@ -165,7 +165,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             {
                 try
                 {
-                    string query = _SELECT_PAYMENT_METHODS_QUERY + _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX + _PAYMENT_METHODS_ORDER_BY_SUFIX;
+                    string query = _SELECT_PAYMENT_METHODS_QUERY + _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX + " AND [site_id] = @localSiteId " + _PAYMENT_METHODS_ORDER_BY_SUFIX;
 
                     if (skip.HasValue)
                     {
