@@ -29,12 +29,10 @@ namespace PantheonApi.Data.Repositories.RcRepositories
 
                     return (await sqlConnection.QueryAsync<tRA_ComSite>(query, new { uid })).FirstOrDefault();
                 }
-                catch (Exception) { }
                 finally
                 {
                     sqlConnection.Close();
                 }
-                return null;
             }
         }
     }
