@@ -65,33 +65,39 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             {
                 using (SqlConnection sqlConnection = new SqlConnection(_connectionString))
                 {
-                    StringBuilder query = new StringBuilder();
-                    query.AppendFormat("INSERT INTO {0}({1}) VALUES ", _stockTableName, _stockInsertColumns);
-
-                    var parameters = new DynamicParameters();
+                    const int batchSize = 1000;
                     int parameterIndex = 0;
-
-                    foreach (var stock in rcStock)
-                    {
-                        string uidParameter = "warehouse_item_uid" + parameterIndex++;
-                        parameters.Add(uidParameter, stock.warehouse_item_uid ?? string.Empty);
-
-                        query.Append("(")
-                            .Append(string.Join(",",
-                            "@" + uidParameter,
-                            stock.site_id.ToString(),
-                            stock.warehouse_id.ToString(),
-                            stock.product_id.ToString(),
-                            SqlParameterHelper.ToSqlString(stock.quantity),
-                            SqlParameterHelper.ToSqlString(stock.version_uts)))
-                            .Append("),");
-                    }
-
-                    query.Remove(query.Length - 1, 1);
+                    int rowsAffected = 0;
 
                     sqlConnection.Open();
 
-                    var rowsAffected = await sqlConnection.ExecuteAsync(query.ToString(), parameters);
+                    for (int batchStart = 0; batchStart < rcStock.Count; batchStart += batchSize)
+                    {
+                        StringBuilder query = new StringBuilder();
+                        query.AppendFormat("INSERT INTO {0}({1}) VALUES ", _stockTableName, _stockInsertColumns);
+
+                        var parameters = new DynamicParameters();
+
+                        foreach (var stock in rcStock.Skip(batchStart).Take(batchSize))
+                        {
+                            string uidParameter = "warehouse_item_uid" + parameterIndex++;
+                            parameters.Add(uidParameter, stock.warehouse_item_uid ?? string.Empty);
+
+                            query.Append("(")
+                                .Append(string.Join(",",
+                                "@" + uidParameter,
+                                stock.site_id.ToString(),
+                                stock.warehouse_id.ToString(),
+                                stock.product_id.ToString(),
+                                SqlParameterHelper.ToSqlString(stock.quantity),
+                                SqlParameterHelper.ToSqlString(stock.version_uts)))
+                                .Append("),");
+                        }
+
+                        query.Remove(query.Length - 1, 1);
+
+                        rowsAffected += await sqlConnection.ExecuteAsync(query.ToString(), parameters);
+                    }
 
                     sqlConnection.Close();
 
