@@ -16,7 +16,7 @@ namespace PantheonApi.Managers.Pantheon
             var connectionString = _decryptDataLink(dataLink);
             var transformationData = await _transformCashRegisters(connectionString, cashRegisters);
 
-            CheckIntegrityOfReceivedData(transformationData, connectionString);
+            await CheckIntegrityOfReceivedData(transformationData, connectionString);
 
             PantheonCashRegisterRepository cashRegisterRepository = new PantheonCashRegisterRepository(connectionString);
 
@@ -44,7 +44,7 @@ namespace PantheonApi.Managers.Pantheon
         }
 
 
-        private async void CheckIntegrityOfReceivedData(CashRegistersTransformationData cashRegisters, string connectionString)
+        private async Task CheckIntegrityOfReceivedData(CashRegistersTransformationData cashRegisters, string connectionString)
         {
             PantheonInvoiceRepository iRepo = new PantheonInvoiceRepository(connectionString);
 
@@ -207,6 +207,7 @@ namespace PantheonApi.Managers.Pantheon
                         if (validationResponse.HasErrors)
                         {
                             cashRegistersTransformationData.TransferResponse.AddValidationResponse(rcCashRegister.JournalId, validationResponse);
+                            continue;
                         }
 
                         // : : : APPEND REQ. FIELDS TO RESULT ARRAY : : :
