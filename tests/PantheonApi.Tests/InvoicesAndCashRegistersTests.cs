@@ -47,7 +47,7 @@ namespace PantheonApi.Tests
                     "SELECT group_concat(acKey || ' ' || acReceiver || ' ' || acWayOfSale || ' ' || anForPay || ' ' || acCurrency || ' ' || anClerk, '|') FROM (SELECT * FROM tHE_Move ORDER BY acKey)"));
                 Assert.Equal("2 20.0 4.0", Rows(server, "SELECT count(*) || ' ' || TOTAL(anPVForPay) || ' ' || TOTAL(anQty) FROM tHE_MoveItem WHERE acIdent = '1001' AND acUM = 'KOM'"));
                 Assert.Equal("2 20.0", Rows(server, "SELECT count(*) || ' ' || TOTAL(anAmount) FROM tHE_MoveCash WHERE acPayMethod = 'G'"));
-                Assert.Equal("2630000000001 PP1 1 1 jir1|2630000000002 2 1 2 jir2", Rows(server,
+                Assert.Equal("2630000000001 PP1 1 1 jir1|2630000000002 PP1 1 2 jir2", Rows(server,
                     "SELECT group_concat(acKey || ' ' || acWorkPlace || ' ' || anFiscalDevice || ' ' || anFiscalNumber || ' ' || acJIR, '|') FROM (SELECT * FROM tHE_MoveFiscalisation ORDER BY acKey)"));
             }
         }

@@ -86,7 +86,7 @@ namespace PantheonApi.Managers.Pantheon
             var currentUserId = (int)await clerkRepo.GetCurrentUserId();
 
             //WAY OF SALE
-            var subjectCodes = rcInvoices.Select(s => s.PantheonSubjectCode);
+            var subjectCodes = allRcInvoices.Select(s => s.PantheonSubjectCode);
             var subjectCodeToWayOfSaleMaps = await pantheonInvoicesRepository.GetSubjectCodeToWayOfSaleMapAsync(subjectCodes);
             var subjectCodeToWayOfSaleDict = subjectCodeToWayOfSaleMaps.ToDictionary(mapItem => mapItem.acSubject.Trim().ToLower(), mapItem => mapItem); //tHE_SetSubj_CodeMap_Db
 
@@ -135,7 +135,7 @@ namespace PantheonApi.Managers.Pantheon
                 //basic info
                 var pantheonInvoice = new tHE_Move_Db()
                 {
-                    acKey = acKeysDict[rcInvoice.InvoiceId],
+                    acKey = acKeysDict.ContainsKey(rcInvoice.InvoiceId) ? acKeysDict[rcInvoice.InvoiceId] : null,
                     acDocType = rcInvoice.AcDocType,
                     adDate = rcInvoice.InvoiceUts.Date,
                     acReceiver = rcInvoice.PantheonSubjectCode,
@@ -227,7 +227,7 @@ namespace PantheonApi.Managers.Pantheon
                         pantheonInvoice.Fiscalisation = new tHE_MoveFiscalisation_Db()
                         {
                             acKey = acKeysDict[rcInvoice.InvoiceId],
-                            acWorkPlace = refParts[0],
+                            acWorkPlace = refParts.SequenceEqual(rcInvoice.InvoiceRef.Split('-')) ? refParts[0] : refParts[1],
                             anFiscalDevice = fiscalDevice,
                             acFiscalDevice = fiscalDevice.ToString(),
                             anFiscalNumber = fiscalNumber,
@@ -257,7 +257,7 @@ namespace PantheonApi.Managers.Pantheon
 
                     var moveItem = new tHE_MoveItem_Db()
                     {
-                        acKey = acKeysDict[rcInvoice.InvoiceId],
+                        acKey = pantheonInvoice.acKey,
                         anNo = currentItemNumber,
                         acIdent = rcInvoiceItem.PantheonProductCode,
                         acName = rcInvoiceItem.ProductName,
@@ -360,7 +360,7 @@ namespace PantheonApi.Managers.Pantheon
                 {
                     var moveCash = new tHE_MoveCash_Db()
                     {
-                        acKey = acKeysDict[rcInvoice.InvoiceId],
+                        acKey = pantheonInvoice.acKey,
                         anNo = currentPaymentNumber,
                         acPayMethod = rcInvoiceCash.PantheonPaymentTypeCode,
                         anAmount = (decimal)rcInvoiceCash.Amount,
@@ -651,7 +651,7 @@ namespace PantheonApi.Managers.Pantheon
                 //basic info
                 var pantheonInvoice = new tHE_Move_Db()
                 {
-                    acKey = acKeysDict[rcInvoice.InvoiceId],
+                    acKey = acKeysDict.ContainsKey(rcInvoice.InvoiceId) ? acKeysDict[rcInvoice.InvoiceId] : null,
                     acDocType = rcInvoice.AcDocType,
                     adDate = rcInvoice.InvoiceUts.Date,
                     acReceiver = rcInvoice.SubjectCode,
@@ -743,7 +743,7 @@ namespace PantheonApi.Managers.Pantheon
                         pantheonInvoice.Fiscalisation = new tHE_MoveFiscalisation_Db()
                         {
                             acKey = acKeysDict[rcInvoice.InvoiceId],
-                            acWorkPlace = refParts[0],
+                            acWorkPlace = refParts.SequenceEqual(rcInvoice.InvoiceRef.Split('-')) ? refParts[0] : refParts[1],
                             anFiscalDevice = fiscalDevice,
                             acFiscalDevice = fiscalDevice.ToString(),
                             anFiscalNumber = fiscalNumber,
@@ -778,7 +778,7 @@ namespace PantheonApi.Managers.Pantheon
                     {
                         invoicesTransformationData.TransferResponse.AddErrorMessage(rcInvoice.InvoiceId, "Measure pantheon code not set");
                     }
-                    else if (!existingMeasuresDict[rcInvoiceItem.MeasurePantheonCode.ToUpper()])
+                    else if (!existingMeasuresDict[rcInvoiceItem.MeasurePantheonCode.Trim().ToUpper()])
                     {
                         invoicesTransformationData.TransferResponse.AddErrorMessage(rcInvoice.InvoiceId, "Invalid measure pantheon code: " + rcInvoiceItem.MeasurePantheonCode.ToUpper());
                     }
@@ -801,7 +801,7 @@ namespace PantheonApi.Managers.Pantheon
 
                     var moveItem = new tHE_MoveItem_Db()
                     {
-                        acKey = acKeysDict[rcInvoice.InvoiceId],
+                        acKey = pantheonInvoice.acKey,
                         anNo = currentItemNumber,
                         acIdent = rcInvoiceItem.ProductCode,
                         acName = rcInvoiceItem.ProductName,
@@ -908,7 +908,7 @@ namespace PantheonApi.Managers.Pantheon
                     }
                     var moveCash = new tHE_MoveCash_Db()
                     {
-                        acKey = acKeysDict[rcInvoice.InvoiceId],
+                        acKey = pantheonInvoice.acKey,
                         anNo = currentPaymentNumber,
                         acPayMethod = rcInvoiceCash.PaymentTypeCode,
                         anAmount = (decimal)rcInvoiceCash.Amount,
