@@ -151,7 +151,13 @@ namespace PantheonApi.Managers.Pantheon
             var pantheonPaymentMethodsToUpdate = new List<tHE_SetPayMet_Db>();
             var codesToFetch = paymentMethodsToInsert.Select(tti => tti.code).ToList();
             codesToFetch.AddRange(paymentMethodsToUpdate.Select(ttu => ttu.code));
-            var foundPaymentMethods = (await paymentMethodRepository.GetPaymentMethodsByCodesAsync(codesToFetch))
+            var dbFoundPaymentMethods = await paymentMethodRepository.GetPaymentMethodsByCodesAsync(codesToFetch);
+            if (dbFoundPaymentMethods == null)
+            {
+                paymentMethodsDataTransferResponse.AddErrorMessage(0, "FATAL ERROR WHILE FETCHING PAYMENT METHODS!");
+                return paymentMethodsDataTransferResponse;
+            }
+            var foundPaymentMethods = dbFoundPaymentMethods
                 .ToDictionary(et => ((tHE_SetPayMet_Code_Db)et).acPayMethod.Trim(), et => et);
 
             #region inserts
