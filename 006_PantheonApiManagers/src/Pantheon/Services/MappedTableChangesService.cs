@@ -395,7 +395,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                 skip += take;
 
                 // fetch next working table data 
-                sourceData = await sourceRepository.GetDataAsync(tableName, selectColumnNamesList, dateCompareColumnName,orderColumnName, from, to, skip, take);
+                sourceData = await sourceRepository.GetDataAsync_WithSelectQuery(tableName, selectColumnNamesList, orderColumnName, dateCompareColumnName, from, to, skip, take, selectQueryData);
             }
 
             return transferResult;
