@@ -431,8 +431,14 @@ namespace PantheonApi.Managers.Pantheon.Services
                     serializer.Deserialize<List<Dictionary<string, string>>>(
                         pkChange.Value);
 
-                pkChangeRow[newPkValues[0]["Key"]] = newPkValues[0]["Value"];
-                pkChangeRow[oldPkValues[0]["Key"] + "_new"] = oldPkValues[0]["Value"];
+                foreach (var pkValue in newPkValues)
+                {
+                    pkChangeRow[pkValue["Key"]] = pkValue["Value"];
+                }
+                foreach (var pkValue in oldPkValues)
+                {
+                    pkChangeRow[pkValue["Key"] + "_new"] = pkValue["Value"];
+                }
                 result.DestinationPkUpdateData.Rows.Add(pkChangeRow);
             }
 
@@ -440,7 +446,10 @@ namespace PantheonApi.Managers.Pantheon.Services
             foreach (var pkChange in sourcePrimaryKeyDeletes)
             {
                 var row = result.DestinationDeleteData.NewRow();
-                row[pkChange.Value.Values.First().Key] = pkChange.Value.Values.First().Value;
+                foreach (var pkValue in pkChange.Value.Values)
+                {
+                    row[pkValue.Key] = pkValue.Value;
+                }
                 result.DestinationDeleteData.Rows.Add(row);
             }
 
@@ -559,7 +568,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                 var original = result.SourcePkUpdateData.NewRow();
                                 original = _helperService.PopulatePrimaryKeyChangesDataRow(newDestinationPrimaryKey, newSourcePrimaryKey, original);
                                 result.SourcePkUpdateData.Rows.Add(original);
-                                var updatedRow = sourceTable.NewRow();
+                                var updatedRow = result.DestinationUpdateData.NewRow();
                                 foreach (DataColumn column in sourceTable.Columns)
                                 {
                                     updatedRow[column.ColumnName] = sourceRow[column.ColumnName];
@@ -570,7 +579,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                     updatedRow[pkCol.ColumnName] = newDestinationPrimaryKey.Values[pkCol.ColumnName];
                                 }
 
-                                result.DestinationUpdateData.ImportRow(updatedRow);
+                                result.DestinationUpdateData.Rows.Add(updatedRow);
                             }
                             else
                             {
@@ -658,10 +667,13 @@ namespace PantheonApi.Managers.Pantheon.Services
                                 original = _helperService.PopulatePrimaryKeyChangesDataRow(newSourcePrimaryKey, newDestinationPrimaryKey, original);
                                 result.DestinationPkUpdateData.Rows.Add(original);
 
-                                var updatedRow = destinationTable.NewRow();
+                                var updatedRow = result.SourceUpdateData.NewRow();
                                 foreach (DataColumn column in destinationTable.Columns)
                                 {
-                                    updatedRow[column.ColumnName] = destinationRow[column.ColumnName];
+                                    if (updatedRow.Table.Columns.Contains(column.ColumnName))
+                                    {
+                                        updatedRow[column.ColumnName] = destinationRow[column.ColumnName];
+                                    }
                                 }
 
                                 foreach (var pkCol in primaryKeyDefinition.Definition.Values)
@@ -674,7 +686,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                     result.DestinationDeleteData.ImportRow(destinationRow);
                                 }
 
-                                result.SourceUpdateData.ImportRow(updatedRow);
+                                result.SourceUpdateData.Rows.Add(updatedRow);
                             }
                             else
                             {
