@@ -57,6 +57,7 @@ namespace PantheonApi.Managers.Pantheon.Services
 		public async Task<bool> SyncChanges(string cycleId, DateTimeOffset from, DateTimeOffset to, TablesSyncConfiguration tablesConfiguration)
 		{
 			TransferResult transferResult = null;
+			var syncSucceeded = true;
 
 			var databaseVersion = await _syncConfigurationManager.GetDatabaseVersion();
 			var hash = await _syncConfigurationManager.GetDatabaseSchemaHash(databaseVersion);
@@ -143,11 +144,12 @@ namespace PantheonApi.Managers.Pantheon.Services
 				catch (Exception ex)
 				{
 					SyncHelper.Log(LogLevel.Error, ex.Message, tableName, clientId, ex.ToString());
+					syncSucceeded = false;
 				}
 
 			} // while (tableQueue.Any())
 
-			return true;
+			return syncSucceeded;
 		}
 
 
