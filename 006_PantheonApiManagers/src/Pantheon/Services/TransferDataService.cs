@@ -212,7 +212,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                 transferResult = await GetTransferResult(mergedData, sourceTransfer, transferResult);
 
                 skip += take;
-                sourceData = await sourceTransfer.SourceRepository.GetDataAsync(sourceTransfer.TableName, selectColumnNamesList, sourceTransfer.OrderColumnName, sourceTransfer.DataCompareColumnName, sourceTransfer.From, sourceTransfer.To, skip, take);
+                sourceData = await sourceTransfer.SourceRepository.GetDataAsync_WithSelectQuery(sourceTransfer.TableName, selectColumnNamesList, sourceTransfer.OrderColumnName, sourceTransfer.DataCompareColumnName, sourceTransfer.From, sourceTransfer.To, skip, take, selectQueryData);
             }
 
             return transferResult;
@@ -371,11 +371,15 @@ namespace PantheonApi.Managers.Pantheon.Services
                 var pkRow = result.DestinationPkUpdateData.NewRow();
                 var newDataDictionaryList = serializer.Deserialize<List<Dictionary<string, string>>>(item.Key);
                 var oldDataDictionaryList = serializer.Deserialize<List<Dictionary<string, string>>>(item.Value);
-                var oldData = oldDataDictionaryList[0];
-                pkRow[oldData["Key"]] = oldData["Value"];
+                foreach (var oldData in oldDataDictionaryList)
+                {
+                    pkRow[oldData["Key"]] = oldData["Value"];
+                }
 
-                var newData = newDataDictionaryList[0];
-                pkRow[newData["Key"] + "_new"] = newData["Value"];
+                foreach (var newData in newDataDictionaryList)
+                {
+                    pkRow[newData["Key"] + "_new"] = newData["Value"];
+                }
 
                 result.DestinationPkUpdateData.Rows.Add(pkRow);
             }
@@ -384,7 +388,10 @@ namespace PantheonApi.Managers.Pantheon.Services
             foreach (var deleteRow in sourcePrimaryKeyDeletes)
             {
                 var destinationDeleteRow = result.DestinationDeleteData.NewRow();
-                destinationDeleteRow[deleteRow.Value.Values.First().Key] = deleteRow.Value.Values.First().Value;
+                foreach (var keyValue in deleteRow.Value.Values)
+                {
+                    destinationDeleteRow[keyValue.Key] = keyValue.Value;
+                }
                 result.DestinationDeleteData.Rows.Add(destinationDeleteRow);
             }
 
@@ -512,7 +519,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                 sourcePkRow = this.PopulatePrimaryKeyChangesDataRow(destinationPrimaryKeysToLoad, sourcePrimaryKeysToLoad, sourcePkRow);
                                 result.SourcePkUpdateData.Rows.Add(sourcePkRow);
 
-                                var nextRow = regularData.SourceTable.NewRow();
+                                var nextRow = result.DestinationUpdateData.NewRow();
                                 foreach (DataColumn column in regularData.SourceTable.Columns)
                                 {
                                     var columnName = column.ColumnName;
@@ -525,7 +532,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                     nextRow[columnName] = destinationPrimaryKeysToLoad.Values[columnName];
                                 }
 
-                                result.DestinationUpdateData.ImportRow(nextRow);
+                                result.DestinationUpdateData.Rows.Add(nextRow);
                             }
                             else
                             {
@@ -624,8 +631,8 @@ namespace PantheonApi.Managers.Pantheon.Services
                                 pkRow = this.PopulatePrimaryKeyChangesDataRow(sourcePrimaryKeysToLoad, destinationPrimaryKeysToLoad, pkRow);
                                 result.DestinationPkUpdateData.Rows.Add(pkRow);
 
-                                var destinationNextRow = regularData.DestinationTable.NewRow();
-                                foreach (DataColumn column in regularData.DestinationTable.Columns)
+                                var destinationNextRow = result.SourceUpdateData.NewRow();
+                                foreach (DataColumn column in result.SourceUpdateData.Columns)
                                 {
                                     var columnName = column.ColumnName;
                                     destinationNextRow[columnName] = destinationRow[columnName];
@@ -642,7 +649,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                                     result.DestinationDeleteData.ImportRow(destinationRow);
                                 }
 
-                                result.SourceUpdateData.ImportRow(destinationNextRow);
+                                result.SourceUpdateData.Rows.Add(destinationNextRow);
                             }
                             else
                             {
@@ -946,14 +953,14 @@ namespace PantheonApi.Managers.Pantheon.Services
         {
             return new MergeResult
             {
-                SourceInsertData = clonedSource,
-                SourceUpdateData = clonedSource,
-                SourceDeleteData = clonedSource,
-                SourcePkUpdateData = pkUpdateData,
-                DestinationInsertData = clonedSource,
-                DestinationUpdateData = clonedSource,
-                DestinationDeleteData = clonedSource,
-                DestinationPkUpdateData = pkUpdateData,
+                SourceInsertData = clonedSource.Clone(),
+                SourceUpdateData = clonedSource.Clone(),
+                SourceDeleteData = clonedSource.Clone(),
+                SourcePkUpdateData = pkUpdateData.Clone(),
+                DestinationInsertData = clonedSource.Clone(),
+                DestinationUpdateData = clonedSource.Clone(),
+                DestinationDeleteData = clonedSource.Clone(),
+                DestinationPkUpdateData = pkUpdateData.Clone(),
                 TransferWarnings = new Dictionary<string, List<SyncTransferLogData>>(),
                 DestinationDeleteAnQIds = new List<int>(),
                 SourceDeleteAnQIds = new List<int>()
@@ -1037,6 +1044,11 @@ namespace PantheonApi.Managers.Pantheon.Services
             if (mergedData.DestinationPkUpdateData.Rows.Count > 0)
             {
                 await _CRUDService.UpdateDestinationPrimaryKeyData(sourceTransfer, transferResult, mergedData);
+            }
+
+            if (mergedData.DestinationUpdateData.Rows.Count > 0)
+            {
+                await _CRUDService.UpdateDestinationData(sourceTransfer, transferResult, mergedData);
             }
 
             return transferResult;
