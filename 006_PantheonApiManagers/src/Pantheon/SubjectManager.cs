@@ -180,7 +180,7 @@ namespace PantheonApi.Managers.Pantheon
                 {
                     subject.zip_code = "";
                 }
-                var newcountry = countries.Where(c => c.acISOCode == subject.countryISOCode).Select(c => c.acCountry).FirstOrDefault();
+                var newcountry = countries.Where(c => c.acISOCode != null && c.acISOCode.Trim() == subject.countryISOCode).Select(c => c.acCountry).FirstOrDefault();
                 if (newcountry == null)
                 {
                     newcountry = countries.Where(c => c.acCountry.Trim() == "").Select(c => c.acCountry).First();
