@@ -152,6 +152,26 @@ namespace PantheonApi.Tests
         }
 
         [Fact]
+        public void SynchronizationConfiguration_AnswersAnErrorForAnUnknownKeyColumnType()
+        {
+            using (var server = new ApiTestServer())
+            {
+                server.Databases.Execute("Pantheon", @"
+                    INSERT INTO tPA_SyncTable (anId, acTableName, acPrimaryKey, acTimeColumnName) VALUES
+                        (1, 'tHE_SetSubj', '[{""column"":""acSubject"",""type"":""NVARCHAR"",""length"":""30""}]', 'adTimeChg');
+                    INSERT INTO tPA_SyncTableStatus (anDeviceId, anTableId, abIsSyncEnabled, acTransferDirection) VALUES (7, 1, 1, '');
+                    INSERT INTO tPA_SyncSegmentTable (anTableId, anScheduleId) VALUES (1, 5)");
+
+                foreach (var url in new[] { "api/pa/SynchronizationConfiguration/Get", "api/GetSegmentTablesConfiguration" })
+                {
+                    var response = server.Post<TablesSyncConfiguration>(url, new { DeviceId = 7, ScheduleId = 5 });
+                    Assert.Null(response.TablesConfiguration);
+                    Assert.Equal("Unknown Database type string: NVARCHAR", response.Errors["TablesSyncConfiguration"].Single());
+                }
+            }
+        }
+
+        [Fact]
         public void SynchronizationConfiguration_GivesADevicesTablesSegmentTablesAndActiveFiltersFromTheCentralDb()
         {
             using (var server = new ApiTestServer())

@@ -359,8 +359,9 @@ namespace PantheonApi.Managers.Pantheon
 					response.TablesConfiguration = tablesConfiguration.Select(dbTableConfiguration => GenerateTableSyncConfigurationModel(dbTableConfiguration))
 						.ToList();
 				}
-				catch (ArgumentException)
+				catch (ArgumentException ex)
 				{
+					response.AddError("TablesSyncConfiguration", ex.Message);
 				}
 			}
 			return response;
@@ -381,8 +382,9 @@ namespace PantheonApi.Managers.Pantheon
 					response.TablesConfiguration = tablesConfiguration.Select(dbTableConfiguration => GenerateTableSyncConfigurationModel(dbTableConfiguration))
 						.ToList();
 				}
-				catch (ArgumentException)
+				catch (ArgumentException ex)
 				{
+					response.AddError("TablesSyncConfiguration", ex.Message);
 				}
 			}
 			return response;
