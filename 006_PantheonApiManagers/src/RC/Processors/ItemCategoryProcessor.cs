@@ -286,6 +286,8 @@ namespace PantheonApi.Managers.RC.Processors
                                                 skip,
                                                 take,
                                                 false);
+
+                pantheonCategoriesBatch.Categories = pantheonCategoriesBatch.Categories.Where(category => !string.IsNullOrWhiteSpace(category.code)).ToList();
             }
 
             skip = 0;
@@ -448,6 +450,11 @@ namespace PantheonApi.Managers.RC.Processors
             foreach (DataContracts.tRA_SetItemCateg_DestinationContract pantheonCategory in pantheonCategories)
             {
                 int idFromMap = idsMap.ContainsKey(pantheonCategory.anQId) ? idsMap[pantheonCategory.anQId] : 0;
+                if (idFromMap != 0 && !dic_rcSubjects.ContainsKey(idFromMap))
+                {
+                    continue;
+                }
+
                 tRA_SetItemCateg rcCategory = idFromMap != 0 ? dic_rcSubjects[idFromMap] : null;
 
                 if (rcCategory == null)
@@ -534,6 +541,11 @@ namespace PantheonApi.Managers.RC.Processors
             foreach (tRA_SetItemCateg rcCategoy in rcCategories)
             {
                 int idFromMap = idsMap.ContainsKey(rcCategoy.product_category_id) ? idsMap[rcCategoy.product_category_id] : 0;
+                if (idFromMap != 0 && !dic_paSubjects.ContainsKey(idFromMap))
+                {
+                    continue;
+                }
+
                 DataContracts.tRA_SetItemCateg_DestinationContract pantheonCategory = idFromMap != 0 ? dic_paSubjects[idFromMap] : null;
 
                 if (pantheonCategory == null)
