@@ -300,7 +300,7 @@ namespace PantheonApi.Managers.RC.Processors
                                         is_whole = item.ItemValue.is_whole,
                                         min_stock = item.ItemValue.min_stock,
                                         picture_id = item.ItemValue.picture_id,
-                                        price = item.ItemValue.price - item.ItemValue.price_fee,
+                                        price = item.ItemValue.price,
                                         price_commission = item.ItemValue.price_commission,
                                         price_fee = item.ItemValue.price_fee,
                                         price_with_tax = item.ItemValue.price_with_tax,
