@@ -260,6 +260,9 @@ namespace PantheonApi.Managers.RC.Processors
                     skip, 
                     take,
                     includeDeleted: true);
+
+                // Filter out subject types that are blank in PA for some reason.
+                pantheonItemTypesBatch.Types = pantheonItemTypesBatch.Types.Where(itemType => !string.IsNullOrWhiteSpace(itemType.acSetOfItem)).ToList();
             }
 
             skip = 0;
@@ -437,6 +440,12 @@ namespace PantheonApi.Managers.RC.Processors
             {
                 var localId = foreignToLocalDataMap.ContainsKey(paItemType.anQId) ? foreignToLocalDataMap[paItemType.anQId] : 0;
 
+                // mapped, but the local item type is gone: skip it, inserting it again would map the foreign id twice
+                if (localId != 0 && !rcItemTypesDict.ContainsKey(localId))
+                {
+                    continue;
+                }
+
                 tRA_SetItemType local = (localId == 0 ? null : rcItemTypesDict[localId]);
 
                 // if there is no matching local id, it is a new one
@@ -539,6 +548,12 @@ namespace PantheonApi.Managers.RC.Processors
             foreach (var rcItemType in rcItemTypes)
             {
                 var foreignId = localToForeignDataMap.ContainsKey(rcItemType.setItemType_id) ? localToForeignDataMap[rcItemType.setItemType_id] : 0;
+
+                // mapped, but the foreign item type is gone: skip it, inserting it again would map the local id twice
+                if (foreignId != 0 && !pantheonItemTypesDict.ContainsKey(foreignId))
+                {
+                    continue;
+                }
 
                 tRA_SetItemType_DestinationContract pa = (foreignId == 0 ? null : pantheonItemTypesDict[foreignId]);
 
