@@ -212,6 +212,7 @@ namespace PantheonApi.Managers.RC.Processors {
                 skip += take;
                 pantheonMeasurementUnitsBatch =
                     await apiClient.GetUnitsOfMeasure(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, true);
+                pantheonMeasurementUnitsBatch.MeasurementUnits = pantheonMeasurementUnitsBatch.MeasurementUnits.Where(itemType => !string.IsNullOrWhiteSpace(itemType.code)).ToList();
             }
 #endregion
 
@@ -327,6 +328,10 @@ namespace PantheonApi.Managers.RC.Processors {
             foreach (var pantheonMU in pantheonMeasurementUnits) {
 
                 int rcId = rcPantheonMap.ContainsKey(pantheonMU.anQId) ? rcPantheonMap[pantheonMU.anQId] : 0;
+                // mapped, but the RC unit is gone: skip it, inserting it again would map the Pantheon unit twice
+                if (rcId != 0 && !rcMeasurementsDict.ContainsKey(rcId))
+                    continue;
+
                 tRA_SetUm rcMU = rcId == 0 ? null : rcMeasurementsDict[rcId];
 
                 // insert to rc
@@ -413,6 +418,10 @@ namespace PantheonApi.Managers.RC.Processors {
             foreach (var rcMU in rcMeasurementUnits) {
 
                 int pantheonId = rcPantheonMap.ContainsKey(rcMU.measure_id) ? rcPantheonMap[rcMU.measure_id] : 0;
+                // mapped, but the Pantheon unit is gone: skip it, inserting it again would map the RC unit twice
+                if (pantheonId != 0 && !pantheonMeasurementUnitsDict.ContainsKey(pantheonId))
+                    continue;
+
                 tRA_SetUm_DestinationContract pantheonMU = pantheonId == 0 ? null : pantheonMeasurementUnitsDict[pantheonId];
 
                 // insert to Pantheon
