@@ -375,6 +375,12 @@ namespace PantheonApi.Managers.RC.Processors
                     pantheonToRcIds.ContainsKey(pantheonPaymentMethod.anQId) ?
                     pantheonToRcIds[pantheonPaymentMethod.anQId] : 0;
 
+                // Pm is mapped but the RC record is gone: skip it, inserting it again would map the Pantheon id twice
+                if (RcId != 0 && !pairs.ContainsKey(RcId))
+                {
+                    continue;
+                }
+
                 tRA_SetPayMet rcPaymentMethod = RcId == 0 ? null : pairs[RcId];
 
                 // Pm is modified and not present in Local
@@ -443,9 +449,9 @@ namespace PantheonApi.Managers.RC.Processors
                                     system_version_uts = rcPaymentMethod.system_version_uts,
                                     code= pantheonPaymentMethod.code,
                                     anQId = pantheonPaymentMethod.anQId,
-                                    name = pantheonPaymentMethod.name,
+                                    name = rcPaymentMethod.name,
                                     PantheonId = pantheonPaymentMethod.PantheonId,
-                                    payment_method = pantheonPaymentMethod.payment_method
+                                    payment_method = rcPaymentMethod.payment_method
                                 }
                             }
                             );
@@ -454,6 +460,7 @@ namespace PantheonApi.Managers.RC.Processors
 
                 }
             }
+
             return items;
         }
 
@@ -480,6 +487,12 @@ namespace PantheonApi.Managers.RC.Processors
                 int pantheonId =
                     rcToPantheonids.ContainsKey(rcPaymentMethod.payment_type_id) ?
                     rcToPantheonids[rcPaymentMethod.payment_type_id  ] : 0;
+
+                // Pm is mapped but the Pantheon record is gone (deleted in Pantheon): skip it, inserting it again would map the RC id twice
+                if (pantheonId != 0 && !pairs.ContainsKey(pantheonId))
+                {
+                    continue;
+                }
 
                 tRA_SetPayMet_DestinationContract pantheonPaymentMethod = pantheonId == 0 ? null: pairs[pantheonId];
 
