@@ -57,7 +57,7 @@ namespace PantheonApi.Managers.RC.Processors
 
                 stockSkip += pantheonStocks.Count();
 
-                var pantheonStocksIdents = pantheonStocks.Select(ps => ps.tHE_Stock_acIdent.TrimEnd()).ToList();
+                var pantheonStocksIdents = pantheonStocks.Select(ps => ps.tHE_Stock_acIdent = ps.tHE_Stock_acIdent.TrimEnd()).ToList();
                 var paItemsCodeToIdMap = (await apiClient.GetItemsMapByCodes(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonStocksIdents))
                     .ToDictionary(i => i.Code, i => i.Id);
 
@@ -100,6 +100,8 @@ namespace PantheonApi.Managers.RC.Processors
                             }
                         }
                     }
+                    else
+                        pantheonStocks.Remove(pantheonStock);
                 }
 
                 var rcItemIds = itemsPaIdToRcIdMap.Values.ToList();
@@ -146,7 +148,8 @@ namespace PantheonApi.Managers.RC.Processors
                         rcStock.version_uts = pantheonStock.version_uts ?? currentTime;
                         rcStock.warehouse_id = rcWarehouseId;
                         rcStock.product_id = rcItemId;
-                        stockToUpdate.Add(rcStock);
+                        if (!stockToInsert.Contains(rcStock))
+                            stockToUpdate.Add(rcStock);
                     }
                     else
                     {
@@ -160,6 +163,9 @@ namespace PantheonApi.Managers.RC.Processors
                         };
 
                         stockToInsert.Add(rcStock);
+                        if (!stockPerItemPerWarehouse.ContainsKey(rcItemId))
+                            stockPerItemPerWarehouse.Add(rcItemId, new Dictionary<int, tRA_Stock>());
+                        stockPerItemPerWarehouse[rcItemId][rcWarehouseId] = rcStock;
                     }
                 }
 
