@@ -260,7 +260,8 @@ namespace PantheonApi.Managers.RC.Processors
 
                 skip = skip + take;
 
-                pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, includeDeleted: false);
+                pantheonSubjectsBatch = await apiClient.GetSubjects(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, includeDeleted: true);
+                pantheonSubjectsBatch.Subjects = pantheonSubjectsBatch.Subjects.Where(subject => !string.IsNullOrWhiteSpace(subject.code)).ToList();
             }
 
             skip = 0;
@@ -550,7 +551,9 @@ namespace PantheonApi.Managers.RC.Processors
             {
                 int pantheonSubjectId = rcIdPantheonMap.ContainsKey(rcSubject.partner_id) ? rcIdPantheonMap[rcSubject.partner_id] : 0;
 
-                // customer is deleted on pa
+                // customer is deleted on pa: skip it, inserting it again would map the rc subject twice
+                if (pantheonSubjectId != 0 && !pantheonSubjectsDict.ContainsKey(pantheonSubjectId)) { continue; }
+
                 tRA_SetSubj_DestinationContract pantheonSubject = pantheonSubjectId == 0 ? null : pantheonSubjectsDict[pantheonSubjectId];
 
                 string oib = rcSubject.oib;
