@@ -124,9 +124,9 @@ namespace PantheonApi.Managers.RC
             foreach (var taxGroup in taxGroups)
             {
                 var taxRef = taxGroup.tax_ref.TrimEnd();
-                if (!taxRef.StartsWith(taxGroup.code))
+                if (!taxRef.StartsWith(taxGroup.code.TrimEnd()))
                 {
-                    taxRef = taxGroup.code + " " + taxRef;
+                    taxRef = taxGroup.code.TrimEnd() + " " + taxRef;
                 }
 
                 if (taxRef.Length > 50)
@@ -138,7 +138,7 @@ namespace PantheonApi.Managers.RC
                 {
                     version_uts = DateTime.Now,
                     system_version_uts = taxGroup.system_version_uts ?? currentTime,
-                    factor = (float)taxGroup.factor / 100,
+                    factor = (float)taxGroup.factor,
                     code = taxGroup.code.TrimEnd(),
                     tax_group_ref = taxRef
                 });
@@ -148,9 +148,9 @@ namespace PantheonApi.Managers.RC
             foreach (var tax in taxes)
             {
                 var taxRef = tax.tax_ref.Trim();
-                if (!taxRef.StartsWith(tax.code))
+                if (!taxRef.StartsWith(tax.code.TrimEnd()))
                 {
-                    taxRef = tax.code + " " + taxRef;
+                    taxRef = tax.code.TrimEnd() + " " + taxRef;
                 }
 
                 if (taxRef.Length > 50)
