@@ -1,5 +1,6 @@
 using PantheonApi.Data.Repositories.RcRepositories.Master;
 using System;
+using System.Diagnostics;
 
 namespace PantheonApi.Managers.RC
 {
@@ -7,7 +8,14 @@ namespace PantheonApi.Managers.RC
     {
         public static async void InsertLog(int? masterSiteId, string exceptionStatus, string exceptionMessage, DateTime currentTime)
         {
-            await new RcMasterRepository().InsertSyncErrorLog(masterSiteId, exceptionStatus, exceptionMessage, currentTime);
+            try
+            {
+                await new RcMasterRepository().InsertSyncErrorLog(masterSiteId, exceptionStatus, exceptionMessage, currentTime);
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.ToString());
+            }
         }
     }
 }
