@@ -32,8 +32,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             FROM [dbo].[tRA_SetPayMet] ";
 
         private const string _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX = @"
-            WHERE [system_version_uts] > @from 
-            AND [system_version_uts] <= @to ";
+            WHERE (@from IS NULL OR [system_version_uts] > @from) 
+            AND (@to IS NULL OR [system_version_uts] <= @to) ";
         private const string _PAYMENT_METHODS_ORDER_BY_SUFIX = @"
             ORDER BY [payment_type_id] ASC ";
 

@@ -26,8 +26,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
         private const string _SUBJECTS_SELECT_WITHOUT_WAREHOUSES_AND_SUFIX = @" 
             AND [acWarehouse] <> 'Y' ";
         private const string _SUBJECTS_SELECT_CHANGED_AND_SUFIX = @"
-            AND [system_version_uts] > @from 
-            AND [system_version_uts] <= @to ";
+            AND (@from IS NULL OR [system_version_uts] > @from) 
+            AND (@to IS NULL OR [system_version_uts] <= @to) ";
         private const string _SUBJECTS_ORDER_BY_SUFIX = @"
             ORDER BY [partner_id] ASC ";
 
