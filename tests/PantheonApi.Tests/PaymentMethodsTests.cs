@@ -32,6 +32,8 @@ namespace PantheonApi.Tests
                 Assert.Equal("Cheque", first.PaymentMethods.First().name);
                 var second = server.Post<tRA_PaymentMethodsWithDeletes_DestinationContract>(Url + "Get", new { server.DataLink, Skip = 2, Take = 2 });
                 Assert.Equal(new[] { "K" }, second.PaymentMethods.Select(pm => pm.code));
+                var window = server.Post<tRA_PaymentMethodsWithDeletes_DestinationContract>(Url + "Get", new { server.DataLink, From = new DateTime(2026, 1, 2), To = new DateTime(2026, 1, 2, 12, 0, 0) });
+                Assert.Equal(new[] { "K" }, window.PaymentMethods.Select(pm => pm.code));
             }
         }
 

@@ -113,6 +113,23 @@ namespace PantheonApi.Tests
         }
 
         [Fact]
+        public void ItemTypeProcessor_SkipsAMappingWhoseRcRowIsGone_RunAfterRun()
+        {
+            using (var site = new RcSyncSite())
+            {
+                site.Rows("Pantheon", "INSERT INTO tHE_SetItemType (anQId, acSetOfItem, acType, acName, adTimeChg) VALUES (1, 'BLA', 'B', 'Goods', '2026-01-10 10:00:00')");
+                site.Rows("RC", "INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetItemType', 42, 1)");
+
+                for (int run = 0; run < 2; run++)
+                {
+                    Assert.Equal(0, new ItemTypeProcessor(site.Master, site.Client, site.Mapping, 100)
+                        .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result);
+                }
+                Assert.Equal(1L, site.Rows("RC", "SELECT count(*) FROM tRA_SyncDataMapping"));
+            }
+        }
+
+        [Fact]
         public void ItemCategoryProcessor_MapsByCode_InsertsPantheonCategoriesInRc_AndRcCategoriesInPantheon()
         {
             using (var site = new RcSyncSite())
@@ -186,7 +203,7 @@ namespace PantheonApi.Tests
                     (2, '1002', 'Juice', 'KOM', '25', 25, 'FOOD', 'BLA', 2, 2.5, 0, 'T', '2026-01-12 10:00:00')");
                 site.Rows("RC", @"INSERT INTO tRA_SetItem (site_id, code, name, measure_id, tax_group_id, product_category_id, setItemType_id, price, price_fee, price_with_tax,
                     default_quantity, is_active, is_scale, is_whole, is_for_sale, version_uts, system_version_uts) VALUES
-                    (1, '1001', 'Kruh', 1, 1, 1, 1, 1, 0, 1.25, 1, 'Y', 'N', 'Y', 'Y', '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
+                    (1, '1001', 'Kruh', 1, 1, 1, 1, 1, 0.25, 1.25, 1, 'Y', 'N', 'Y', 'Y', '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
                     (1, 'R01', 'Kava', 1, 1, 1, 1, 2, 0, 2.5, 1, 'Y', 'N', 'Y', 'Y', '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
 
                 var affected = new ItemProcessor(site.Master, site.Client, site.Mapping, 100)
@@ -195,6 +212,7 @@ namespace PantheonApi.Tests
                 Assert.Equal(1, affected);
                 Assert.Equal("Juice 1 1 1 1", site.Rows("RC", "SELECT name || ' ' || measure_id || ' ' || tax_group_id || ' ' || product_category_id || ' ' || setItemType_id FROM tRA_SetItem WHERE code = '1002'"));
                 Assert.Equal("Kruh", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItem WHERE anQId = 1"));
+                Assert.Equal(1.0, site.Rows("Pantheon", "SELECT anRTPrice FROM tHE_SetItem WHERE anQId = 1"));
                 Assert.Equal("Kava KOM 25 FOOD BLA", site.Rows("Pantheon", "SELECT acName || ' ' || acUm || ' ' || acVATCode || ' ' || acClassif || ' ' || acSetOfItem FROM tHE_SetItem WHERE acIdent = 'R01'"));
                 Assert.Equal("1001=1,1002=2,R01=3", site.Rows("RC", @"SELECT group_concat(i.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
                     JOIN tRA_SetItem i ON i.product_id = m.local_id WHERE m.table_name = 'tRA_SetItem'"));
@@ -209,7 +227,7 @@ namespace PantheonApi.Tests
                 site.Rows("Pantheon", @"INSERT INTO tHE_SetItem (anQId, acIdent, acName, adTimeChg) VALUES (1, '1001', 'Bread', '2025-01-01 10:00:00'), (2, '1002', 'Juice', '2025-01-01 10:00:00');
                     INSERT INTO tHE_SetSubj (anQId, acSubject, acWarehouse, adTimeChg) VALUES (3, 'W1', 'T', '2025-01-01 10:00:00');
                     INSERT INTO tHE_Stock (acWarehouse, acIdent, anStock, adTimeChg) VALUES
-                    ('W1', '1001', 5, '2026-01-10 10:00:00'), ('WX', '1001', 7, '2026-01-11 10:00:00'), ('W1', '1002', 9, '2026-01-12 10:00:00')");
+                    ('W1', '1001', 5, '2026-01-10 10:00:00'), ('WX', '1001', 7, '2026-01-11 10:00:00'), ('W1', '1002', 9, '2026-01-12 10:00:00'), ('W1', '9999', 4, '2026-01-12 10:00:00')");
                 site.Rows("RC", @"INSERT INTO tRA_SetSubj (partner_id, site_id, code, acWarehouse) VALUES (1, 1, 'MAIN', 'Y'), (2, 1, 'W1', 'Y');
                     INSERT INTO tRA_SetItem (product_id, site_id, code) VALUES (1, 1, '1001');
                     INSERT INTO tRA_Stock (site_id, warehouse_id, product_id, quantity) VALUES (1, 1, 1, 3);

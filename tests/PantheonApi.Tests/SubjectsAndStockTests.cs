@@ -96,6 +96,11 @@ namespace PantheonApi.Tests
                 Assert.Equal("Novi kupac|Hrvatska|HR-10000|T|T|F", server.Databases.Execute("Pantheon", "SELECT acName2 || '|' || acCountry || '|' || acPost || '|' || acActive || '|' || acBuyer || '|' || acSupplier FROM tHE_SetSubj WHERE acSubject = 'N1'"));
                 Assert.Equal("Kupac 2|Slovenija|SI-10000", server.Databases.Execute("Pantheon", "SELECT acName2 || '|' || acCountry || '|' || acPost FROM tHE_SetSubj WHERE anQId = 2"));
                 Assert.Equal("Kupac d.o.o.", server.Databases.Execute("Pantheon", "SELECT acName2 FROM tHE_SetSubj WHERE anQId = 1"));
+
+                // S1 is there already: the batch fails whole, N3 before it is not left behind
+                var failed = server.Post<DataTransferResponse>(Url + "Subjects/Transfer", new { server.DataLink, SubjectsToInsert = new[] { Subject("N3", "Treći", "HR"), Subject("S1", "Dupli", "SI", 26) }, SubjectsToUpdate = new object[0] });
+                Assert.Contains(0, failed.Errors.Keys);
+                Assert.Equal(0L, server.Databases.Execute("Pantheon", "SELECT count(*) FROM tHE_SetSubj WHERE acSubject = 'N3'"));
             }
         }
 
