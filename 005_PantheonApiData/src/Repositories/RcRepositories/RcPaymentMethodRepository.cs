@@ -32,8 +32,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             FROM [dbo].[tRA_SetPayMet] ";
 
         private const string _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX = @"
-            WHERE [system_version_uts] > @from 
-            AND [system_version_uts] <= @to ";
+            WHERE (@from IS NULL OR [system_version_uts] > @from) 
+            AND (@to IS NULL OR [system_version_uts] <= @to) ";
         private const string _PAYMENT_METHODS_ORDER_BY_SUFIX = @"
             ORDER BY [payment_type_id] ASC ";
 
@@ -165,7 +165,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             {
                 try
                 {
-                    string query = _SELECT_PAYMENT_METHODS_QUERY + _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX + _PAYMENT_METHODS_ORDER_BY_SUFIX;
+                    string query = _SELECT_PAYMENT_METHODS_QUERY + _PAYMENT_METHODS_SELECT_CHANGED_WHERE_SUFIX + " AND [site_id] = @localSiteId " + _PAYMENT_METHODS_ORDER_BY_SUFIX;
 
                     if (skip.HasValue)
                     {
