@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
 # Builds the web application, creates the missing databases from db/ and starts it as IIS would:
-# mono-fastcgi-server4 serves 004 over FastCGI and nginx forwards http://127.0.0.1:${PORT:-8080} to it.
+# mono-fastcgi-server4 serves PantheonApi.SyncApi over FastCGI and nginx forwards http://127.0.0.1:${PORT:-8080} to it.
 # `bash start.sh stop` stops both.
 set -euo pipefail
 cd "$(dirname "$0")"
-root=$PWD; web=$root/004_PantheonApiSyncApiControllers; run=$root/.run; port=${PORT:-8080}
+root=$PWD; web=$root/PantheonApi.SyncApi; run=$root/.run; port=${PORT:-8080}
 stop() {
   [ -f "$run/nginx.pid" ] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
   [ -f "$run/fastcgi.pid" ] && kill "$(cat "$run/fastcgi.pid")" 2>/dev/null || true

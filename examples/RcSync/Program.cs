@@ -1,5 +1,5 @@
 // Does the RC sync host's part, which is not in this tree: for one RC master site (the argument), runs each RC processor
-// (006 RC/Processors) once, in the order of SynchronizationConcepts, from the site's last sync to now, against the API at
+// (PantheonApi.Managers RC/Processors) once, in the order of SynchronizationConcepts, from the site's last sync to now, against the API at
 // apiBaseAddress, and prints each concept and the count it returns. It writes no status tables of its own.
 using System;
 using System.Threading.Tasks;
