@@ -680,7 +680,7 @@ namespace PantheonApi.Managers.Pantheon
                 pantheonCategoriesToUpdate.Add(dbCategory);
             }
 
-            var idCodes = await itemRepository.ProcessItemCategoriesAsync_newnew(pantheonCategoriesToInsert, pantheonCategoriesToUpdate);
+            var idCodes = await itemRepository.ProcessItemCategoriesAsync(pantheonCategoriesToInsert, pantheonCategoriesToUpdate);
 
             if (idCodes == null)
             {

@@ -213,7 +213,7 @@ namespace PantheonApi.Managers.Pantheon
                 }
             }
 
-            var rezults = await subjectRepository.ProcessSubjectsAsync_newnew(pantheonSubjectsToInsert, pantheonSubjectsToUpdate);
+            var rezults = await subjectRepository.ProcessSubjectsAsync(pantheonSubjectsToInsert, pantheonSubjectsToUpdate);
 
             if (rezults == null)
             {

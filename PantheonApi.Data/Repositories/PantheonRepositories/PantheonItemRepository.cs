@@ -230,7 +230,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
         public Task<IEnumerable<RowIdCodeData>> GetItemCategoriesIdCodeMapByCodesAsync(IEnumerable<string> codes) =>
             _getIdCodeMapByCodesAsync("tHE_SetItemCateg", "acClassif", codes);
 
-        public Task<IEnumerable<RowIdCodeData>> ProcessItemCategoriesAsync_newnew(List<tHE_SetItemCateg_Db> categoriesToInsert, List<tHE_SetItemCateg_Db> categoriesToUpdate) =>
+        public Task<IEnumerable<RowIdCodeData>> ProcessItemCategoriesAsync(List<tHE_SetItemCateg_Db> categoriesToInsert, List<tHE_SetItemCateg_Db> categoriesToUpdate) =>
             _processAsync(categoriesToInsert, categoriesToUpdate, _INSERT_ITEM_CATEGORY_QUERY, _UPDATE_ITEM_CATEGORY_QUERY, category => category.acClassif);
 
         #endregion

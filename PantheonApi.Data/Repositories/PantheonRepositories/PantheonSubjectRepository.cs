@@ -96,7 +96,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
             }
         }
 
-        public async Task<IEnumerable<RowIdCodeData>> ProcessSubjectsAsync_newnew(List<tHE_SetSubj_Db> pantheonSubjectsToInsert, List<tHE_SetSubj_Db> pantheonSubjectsToUpdate)
+        public async Task<IEnumerable<RowIdCodeData>> ProcessSubjectsAsync(List<tHE_SetSubj_Db> pantheonSubjectsToInsert, List<tHE_SetSubj_Db> pantheonSubjectsToUpdate)
         {
             try
             {

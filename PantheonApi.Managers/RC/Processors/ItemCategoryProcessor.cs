@@ -66,7 +66,7 @@ namespace PantheonApi.Managers.RC.Processors
                 return -1;
             }
 
-            return await this._syncItemCategories_newnew(
+            return await this._syncItemCategories(
                   masterSiteId,
                   localSiteId,
                   lastSynchronizationTime,
@@ -76,7 +76,7 @@ namespace PantheonApi.Managers.RC.Processors
                   rcConnectionString);
         }
 
-        private async Task<int> _syncItemCategories_newnew(
+        private async Task<int> _syncItemCategories(
             int masterSiteId,
             int localSiteId,
             DateTime lastSynchronizationTime,
@@ -145,7 +145,7 @@ namespace PantheonApi.Managers.RC.Processors
                     return ResponseCodes.DESTINATION_READ_FAILED;
                 }
                 
-                IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> mergedCategories = this._mergeItemCategoriesPaToRc_newnew(
+                IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> mergedCategories = this._mergeItemCategoriesPaToRc(
                     lastSynchronizationTime,
                     rcCategories,
                     pantheonCategoriesBatch.Categories,
@@ -327,7 +327,7 @@ namespace PantheonApi.Managers.RC.Processors
                     return ResponseCodes.DESTINATION_READ_FAILED;
                 }
 
-                IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> mergedCategories = this._mergeItemCategoriesRcToPa_newnew(
+                IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> mergedCategories = this._mergeItemCategoriesRcToPa(
                     lastSynchronizationTime,
                     rcCategoriesBatch,
                     pantheonCategories,
@@ -428,7 +428,7 @@ namespace PantheonApi.Managers.RC.Processors
             return totalNumberOfAffectedCategories;
         }
 
-        private IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> _mergeItemCategoriesPaToRc_newnew(
+        private IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> _mergeItemCategoriesPaToRc(
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemCateg> rcCategories,
             IEnumerable<DataContracts.tRA_SetItemCateg_DestinationContract> pantheonCategories,
@@ -521,7 +521,7 @@ namespace PantheonApi.Managers.RC.Processors
             return categoriesToProcess;
         }
 
-        private IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> _mergeItemCategoriesRcToPa_newnew(
+        private IEnumerable<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> _mergeItemCategoriesRcToPa(
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemCateg> rcCategories,
             IEnumerable<DataContracts.tRA_SetItemCateg_DestinationContract> pantheonCategories,

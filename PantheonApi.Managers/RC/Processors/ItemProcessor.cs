@@ -250,7 +250,7 @@ namespace PantheonApi.Managers.RC.Processors
 
 
                         //Nakon svih potrebnih zavisnosti, spajanje svih stavki iz baze i pristiglih iz RCa
-                        IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> mergedItems = _mergeItemsPaToRc_newnew(localSiteId, lastSynchronizationTime, rcItemsToPaBatch, paItemsToProcess, deletedIdsDict, changedIdsDict, dataMap, rcDependencies, pantheonDependencies);
+                        IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> mergedItems = _mergeItemsPaToRc(localSiteId, lastSynchronizationTime, rcItemsToPaBatch, paItemsToProcess, deletedIdsDict, changedIdsDict, dataMap, rcDependencies, pantheonDependencies);
 
                         List<tHE_SetItem_DestinationContract> paItemsToUpdate = new List<tHE_SetItem_DestinationContract>();
                         List<tRA_SetItem_DestinationContract> rcItemsToUpdate = new List<tRA_SetItem_DestinationContract>();
@@ -480,7 +480,7 @@ namespace PantheonApi.Managers.RC.Processors
 
 
                 //Nakon svih potrebnih zavisnosti, spajanje svih stavki iz baze i pristiglih iz RCa
-                IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> mergedItems = _mergeItemsRcToPa_newnew(localSiteId, lastSynchronizationTime, rcItemsBatch, paItemsToRcBatch, dataMap, rcDependencies, pantheonDependencies);
+                IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> mergedItems = _mergeItemsRcToPa(localSiteId, lastSynchronizationTime, rcItemsBatch, paItemsToRcBatch, dataMap, rcDependencies, pantheonDependencies);
 
                 List<tHE_SetItem_DestinationContract> paItemsToUpdate = new List<tHE_SetItem_DestinationContract>();
                 List<tHE_SetItem_DestinationContract> pantheonItemsToUpdate = new List<tHE_SetItem_DestinationContract>();
@@ -616,7 +616,7 @@ namespace PantheonApi.Managers.RC.Processors
             return totalNumberOfAffectedItems;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> _mergeItemsPaToRc_newnew(int siteId, DateTime synchronizationIntervalStartTime, IEnumerable<tRA_SetItem> rcItems, IEnumerable<tRA_SetItem_DestinationContract> pantheonItems, Dictionary<int, bool> deletedPantheonItems, Dictionary<int, CodeChanges> pkChanges, IEnumerable<tRA_SyncDataMapping> dataMap, RcSynchronizationManager.RcItemDependencies rcItemDependencies, RcSynchronizationManager.PantheonItemDependencies paItemDependencies)
+        private IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> _mergeItemsPaToRc(int siteId, DateTime synchronizationIntervalStartTime, IEnumerable<tRA_SetItem> rcItems, IEnumerable<tRA_SetItem_DestinationContract> pantheonItems, Dictionary<int, bool> deletedPantheonItems, Dictionary<int, CodeChanges> pkChanges, IEnumerable<tRA_SyncDataMapping> dataMap, RcSynchronizationManager.RcItemDependencies rcItemDependencies, RcSynchronizationManager.PantheonItemDependencies paItemDependencies)
         {
             Dictionary<int, int> paIdToRaIdMap = dataMap.ToDictionary(m => m.pantheon_id, m => m.local_id);
             Dictionary<int, tRA_SetItem> rcItemIdDataMap = rcItems.ToDictionary(s => s.product_id, s => s);
@@ -831,7 +831,7 @@ namespace PantheonApi.Managers.RC.Processors
             return mergedItemsList;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> _mergeItemsRcToPa_newnew(int siteId, DateTime synchronizationIntervalStartTime, IEnumerable<tRA_SetItem> rcItems, IEnumerable<tRA_SetItem_DestinationContract> pantheonItems, IEnumerable<tRA_SyncDataMapping> dataMap, RcSynchronizationManager.RcItemDependencies rcItemDependencies, RcSynchronizationManager.PantheonItemDependencies paItemDependencies)
+        private IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> _mergeItemsRcToPa(int siteId, DateTime synchronizationIntervalStartTime, IEnumerable<tRA_SetItem> rcItems, IEnumerable<tRA_SetItem_DestinationContract> pantheonItems, IEnumerable<tRA_SyncDataMapping> dataMap, RcSynchronizationManager.RcItemDependencies rcItemDependencies, RcSynchronizationManager.PantheonItemDependencies paItemDependencies)
         {
             Dictionary<int, int> raIdToPaIdMap = dataMap.ToDictionary(m => m.local_id, m => m.pantheon_id);
             Dictionary<int, tRA_SetItem_DestinationContract> paItemIdDataMap = pantheonItems.ToDictionary(s => s.anQId, s => s);

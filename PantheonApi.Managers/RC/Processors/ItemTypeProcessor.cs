@@ -138,7 +138,7 @@ namespace PantheonApi.Managers.RC.Processors
                     return ResponseCodes.DESTINATION_READ_FAILED;
                 }
 
-                var dli = _mergeItemTypesPaToRc_newnew(
+                var dli = _mergeItemTypesPaToRc(
                    lastSynchronizationTime,
                    mappedRcItemTypes,
                    pantheonItemTypesBatch.Types,
@@ -306,7 +306,7 @@ namespace PantheonApi.Managers.RC.Processors
                 }
 
                 // Merge by creating operations to be performed on the foreign db.
-                var mergedItemTypes = _mergeItemTypesRcToPa_newnew(
+                var mergedItemTypes = _mergeItemTypesRcToPa(
                    lastSynchronizationTime,
                    rcItemTypesBatch,
                    mappedPantheonItemTypes,
@@ -414,7 +414,7 @@ namespace PantheonApi.Managers.RC.Processors
             return totalNumberOfAffectedItemTypes;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetItemType_DestinationContract>> _mergeItemTypesPaToRc_newnew(
+        private IEnumerable<DataProcessingItem<tRA_SetItemType_DestinationContract>> _mergeItemTypesPaToRc(
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemType> rcItemTypes,
             IEnumerable<tRA_SetItemType_DestinationContract> pantheonItemTypes,
@@ -528,7 +528,7 @@ namespace PantheonApi.Managers.RC.Processors
             return synchronizationOperations;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetItemType_DestinationContract>> _mergeItemTypesRcToPa_newnew(
+        private IEnumerable<DataProcessingItem<tRA_SetItemType_DestinationContract>> _mergeItemTypesRcToPa(
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemType> rcItemTypes,
             IEnumerable<tRA_SetItemType_DestinationContract> pantheonItemTypes,

@@ -122,7 +122,7 @@ namespace PantheonApi.Managers.RC.Processors {
                     return ResponseCodes.DESTINATION_READ_FAILED;
                 }
 
-                var dli = _mergeMeasurementUnitsPaToRc_newnew(lastSynchronizationTime, measurementUnitsInRc, pantheonMeasurementUnitsBatch.MeasurementUnits, deletedIdsDict, changedIdsDict, dataMap);
+                var dli = _mergeMeasurementUnitsPaToRc(lastSynchronizationTime, measurementUnitsInRc, pantheonMeasurementUnitsBatch.MeasurementUnits, deletedIdsDict, changedIdsDict, dataMap);
 
                 List<tHE_SetUm_DestinationContract> paMeasurementUnitsToUpdate = new List<tHE_SetUm_DestinationContract>();
                 List<tRA_SetUm_DestinationContract> rcMeasurementUnitsToUpdate = new List<tRA_SetUm_DestinationContract>();
@@ -235,7 +235,7 @@ namespace PantheonApi.Managers.RC.Processors {
                     return ResponseCodes.DESTINATION_READ_FAILED;
                 }
 
-                var mergedMeasurementUnits = _mergeMeasurementUnitsRcToPa_newnew(lastSynchronizationTime, rcMeasurementUnitsBatch, pantheonMeasureUnitsBatch, dataMap);
+                var mergedMeasurementUnits = _mergeMeasurementUnitsRcToPa(lastSynchronizationTime, rcMeasurementUnitsBatch, pantheonMeasureUnitsBatch, dataMap);
 
                 List<tHE_SetUm_DestinationContract> paMeasurementUnitsToUpdate = new List<tHE_SetUm_DestinationContract>();
                 List<tHE_SetUm_DestinationContract> paMeasurementUnitsToInsert = new List<tHE_SetUm_DestinationContract>();
@@ -310,7 +310,7 @@ namespace PantheonApi.Managers.RC.Processors {
         /// 'from' means affected items from Pantheon
         /// 'to' means affected place
         /// </summary>
-        private IEnumerable<DataProcessingItem<tRA_SetUm_DestinationContract>> _mergeMeasurementUnitsPaToRc_newnew(
+        private IEnumerable<DataProcessingItem<tRA_SetUm_DestinationContract>> _mergeMeasurementUnitsPaToRc(
             DateTime synchronizationIntervalStartTime,
 
             IEnumerable<tRA_SetUm> rcMeasurementUnits,
@@ -402,7 +402,7 @@ namespace PantheonApi.Managers.RC.Processors {
             return resultList;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetUm_DestinationContract>> _mergeMeasurementUnitsRcToPa_newnew(
+        private IEnumerable<DataProcessingItem<tRA_SetUm_DestinationContract>> _mergeMeasurementUnitsRcToPa(
             DateTime synchronizationIntervalStartTime,
 
             IEnumerable<tRA_SetUm> rcMeasurementUnits,

@@ -109,7 +109,7 @@ namespace PantheonApi.Managers.RC.Processors
                 // compare RC to PA
 
                 IEnumerable<DataProcessingItem<tRA_SetPayMet_DestinationContract>> processableItems =
-                    _mergePaymentMethodsPaToRc_newnew(lastSynchronizationTime, rcPaymentMethods,
+                    _mergePaymentMethodsPaToRc(lastSynchronizationTime, rcPaymentMethods,
                         pantheonPaymentMethodsBatch.PaymentMethods, deletedIdsDict, changedIdsDict, dataMap);
 
                 List<tHE_SetPayMet_DestinationContract> pantheonPaymentMethodsToUpdate = new List<tHE_SetPayMet_DestinationContract>();
@@ -260,7 +260,7 @@ namespace PantheonApi.Managers.RC.Processors
                 }
 
                 IEnumerable<DataProcessingItem<tRA_SetPayMet_DestinationContract>> mergedPaymentMethods =
-                    _mergePaymentMethodsRcToPa_newnew(lastSynchronizationTime,
+                    _mergePaymentMethodsRcToPa(lastSynchronizationTime,
                     rcPaymentMethodsBatch, pantheonPaymentMethods, dataMap);
 
                 List<tHE_SetPayMet_DestinationContract> pantheonPaymentMethodsToInsert =
@@ -352,7 +352,7 @@ namespace PantheonApi.Managers.RC.Processors
         }
 
         private IEnumerable<DataProcessingItem<tRA_SetPayMet_DestinationContract>>
-            _mergePaymentMethodsPaToRc_newnew(DateTime synchronizationIntervalStartTime, 
+            _mergePaymentMethodsPaToRc(DateTime synchronizationIntervalStartTime, 
             IEnumerable<tRA_SetPayMet> rcPaymentMethods, 
             IEnumerable<tRA_SetPayMet_DestinationContract> pantheonPaymentMethods,
             Dictionary<int, bool> deletedPantheonPaymentMethods,         
@@ -466,7 +466,7 @@ namespace PantheonApi.Managers.RC.Processors
 
 
         private IEnumerable<DataProcessingItem<tRA_SetPayMet_DestinationContract>>
-            _mergePaymentMethodsRcToPa_newnew(DateTime synchronizationIntervalStartTime, 
+            _mergePaymentMethodsRcToPa(DateTime synchronizationIntervalStartTime, 
             IEnumerable<tRA_SetPayMet> rcPaymentMethods, 
             IEnumerable<tRA_SetPayMet_DestinationContract> pantheonPaymentMethods,
             IEnumerable<tRA_SyncDataMapping> dataMap )

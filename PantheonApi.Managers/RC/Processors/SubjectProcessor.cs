@@ -112,7 +112,7 @@ namespace PantheonApi.Managers.RC.Processors
                     paSubjectsToRCBatch.RemoveAll(s => missingCountryCodes.Contains(s.countryISOCode));
                 }
 
-                IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> mergedSubjectsBatch = _mergeSubjectsPaToRc_newnew(lastSynchronizationTime, rcSubjectsToPaBatch, paSubjectsToRCBatch, deletedIdsDict, changedIdsDict, dataMap, countries);
+                IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> mergedSubjectsBatch = _mergeSubjectsPaToRc(lastSynchronizationTime, rcSubjectsToPaBatch, paSubjectsToRCBatch, deletedIdsDict, changedIdsDict, dataMap, countries);
 
                 var mergedSubjectsBatchCount = mergedSubjectsBatch.Count();
 
@@ -288,7 +288,7 @@ namespace PantheonApi.Managers.RC.Processors
 
                 IEnumerable<tRA_SetCountry> countries = await rcCountryManager.GetCountryByIdsAsync(rcConnectionString, localSiteId, rcSubjectsBatch.Select(s => s.anCountryId).ToList());
 
-                IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> mergedSubjects = _mergeSubjectsRcToPa_newnew(lastSynchronizationTime, rcSubjectsBatch, paSubjectsToRcBatch, dataMap, countries);
+                IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> mergedSubjects = _mergeSubjectsRcToPa(lastSynchronizationTime, rcSubjectsBatch, paSubjectsToRcBatch, dataMap, countries);
 
                 List<tHE_SetSubj_DestinationContract> pantheonSubjectsToUpdate = new List<tHE_SetSubj_DestinationContract>();
                 List<tHE_SetSubj_DestinationContract> pantheonSubjectsToInsert = new List<tHE_SetSubj_DestinationContract>();
@@ -400,7 +400,7 @@ namespace PantheonApi.Managers.RC.Processors
             return totalNumberOfAffectedSubjects;
         }
 
-        private IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> _mergeSubjectsPaToRc_newnew(DateTime synchronizationIntervalStartTime,
+        private IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> _mergeSubjectsPaToRc(DateTime synchronizationIntervalStartTime,
                                                                                                     IEnumerable<tRA_SetSubj> rcSubjects,
                                                                                                     IEnumerable<tRA_SetSubj_DestinationContract> pantheonSubjects,
                                                                                                     Dictionary<int, bool> deletedPantheonSubjects,
@@ -533,7 +533,7 @@ namespace PantheonApi.Managers.RC.Processors
         /// <param name="rcSubjects">rc site data</param>
         /// <param name="pantheonSubjects">pantheon site data</param>
         /// <returns></returns>
-        private IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> _mergeSubjectsRcToPa_newnew(DateTime synchronizationIntervalStartTime,
+        private IEnumerable<DataProcessingItem<tRA_SetSubj_DestinationContract>> _mergeSubjectsRcToPa(DateTime synchronizationIntervalStartTime,
                                                                                                     IEnumerable<tRA_SetSubj> rcSubjects,
                                                                                                     IEnumerable<tRA_SetSubj_DestinationContract> pantheonSubjects,
                                                                                                     IEnumerable<tRA_SyncDataMapping> dataMap,
