@@ -15,12 +15,12 @@ namespace PantheonApi.Managers.RC
     {
         internal Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByIdsAsync(string rcConnectionString, List<int> ids)
         {
-            return new RcItemRepository(rcConnectionString).GetTaxGroupsByIdsAsync_NEW(ids);
+            return new RcItemRepository(rcConnectionString).GetTaxGroupsByIdsAsync(ids);
         }
 
 		internal Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodesAsync(string rcConnectionString, List<string> codes)
 		{
-			return new RcItemRepository(rcConnectionString).GetTaxGroupsByCodesAsync_NEW(codes);
+			return new RcItemRepository(rcConnectionString).GetTaxGroupsByCodesAsync(codes);
 		}
 
         public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodeAsync(string plainTextConnectionString, IEnumerable<string> codes)
@@ -35,7 +35,7 @@ namespace PantheonApi.Managers.RC
 
         public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodeAndChangedAsync(string plainTextConnectionString, IEnumerable<string> codes, DateTime from, DateTime to)
         {
-            return new RcItemRepository(plainTextConnectionString).GetTaxGroupsByCodeAndChangedNEWAsync(codes, from, to);
+            return new RcItemRepository(plainTextConnectionString).GetTaxGroupsByCodesAndChangedAsync(codes, from, to);
         }
 
         internal async Task<int> InsertTaxesAsync(string rcConnectionString, int localSiteId, DateTime currentTime, List<tRA_SetTax_DestinationContract> taxes, List<tRA_SetTax_DestinationContract> taxGroups, List<tRA_SetTaxGroupTax_DestinationContract> taxGroupTaxes)

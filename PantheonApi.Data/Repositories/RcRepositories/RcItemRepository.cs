@@ -46,14 +46,9 @@ namespace PantheonApi.Data.Repositories.RcRepositories
         }
 
         #region Taxes
-        public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByIdsAsync_NEW(List<int> ids)
+        public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByIdsAsync(List<int> ids)
         {
             return QueryAsync<tRA_SetTaxGroup>(_TAX_GROUPS_SELECT_PREFIX + " WHERE tg.[tax_group_id] IN @ids ", new { ids }, "tRA_SetTaxGroup by ids");
-        }
-
-        public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodesAsync_NEW(List<string> codes)
-        {
-            return GetTaxGroupsByCodesAsync(codes);
         }
 
         public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodesAsync(IEnumerable<string> codes)
@@ -61,7 +56,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             return QueryAsync<tRA_SetTaxGroup>(_TAX_GROUPS_SELECT_PREFIX + " WHERE tg.[code] IN @codes ", new { codes }, "tRA_SetTaxGroup by codes");
         }
 
-        public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodeAndChangedNEWAsync(IEnumerable<string> codes, DateTime from, DateTime to)
+        public Task<IEnumerable<tRA_SetTaxGroup>> GetTaxGroupsByCodesAndChangedAsync(IEnumerable<string> codes, DateTime from, DateTime to)
         {
             return QueryAsync<tRA_SetTaxGroup>(_TAX_GROUPS_SELECT_PREFIX + " WHERE tg.[code] IN @codes OR (tg.[system_version_uts] > @from AND tg.[system_version_uts] <= @to) ", new { codes, from, to }, "tRA_SetTaxGroup by codes and changed");
         }
