@@ -64,12 +64,12 @@ namespace PantheonApi.Managers.RC.Processors
                 catch (InvalidOperationException ex)
                 {
                     await _rcMasterRepository.InsertSyncErrorDataLog(masterSiteId, ErrorDataType.QUEUE_ADD, ex.Message, null, ex.StackTrace);
-                    return (int)ResponseCodes.TRANSFER_FAILED;
+                    return ResponseCodes.TRANSFER_FAILED;
                 }
                 catch (Exception ex)
                 {
                     await _rcMasterRepository.InsertSyncErrorDataLog(masterSiteId, ErrorDataType.MAPPING, "Mapping: " + ex.Message, null, ex.StackTrace);
-                    return (int)ResponseCodes.TRANSFER_FAILED;
+                    return ResponseCodes.TRANSFER_FAILED;
                 }
 
                 while (invoiceQueue.Any())
@@ -109,7 +109,7 @@ namespace PantheonApi.Managers.RC.Processors
                     string subjectCode = null;
                     if (invoice.RcSubjectId.HasValue && invoice.RcSubjectId.Value > 0)
                     {
-                        subjectId = rcInvoiceDependencies.SubjectsRcToPaIdMap[(int)invoice.RcSubjectId.Value];
+                        subjectId = rcInvoiceDependencies.SubjectsRcToPaIdMap[invoice.RcSubjectId.Value];
                         subjectCode = rcInvoiceDependencies.SubjectsPaIdToCodeMap[subjectId];
                     }
 
@@ -119,7 +119,7 @@ namespace PantheonApi.Managers.RC.Processors
                     {
                         if (invoice.CancelledByInvoice.RcSubjectId.HasValue && invoice.CancelledByInvoice.RcSubjectId.Value > 0)
                         {
-                            cancelSubjectId = rcInvoiceDependencies.SubjectsRcToPaIdMap[(int)invoice.CancelledByInvoice.RcSubjectId.Value];
+                            cancelSubjectId = rcInvoiceDependencies.SubjectsRcToPaIdMap[invoice.CancelledByInvoice.RcSubjectId.Value];
                             cancelSubjectCode = rcInvoiceDependencies.SubjectsPaIdToCodeMap[cancelSubjectId];
                         }
                     }

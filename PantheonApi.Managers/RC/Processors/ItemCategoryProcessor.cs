@@ -126,13 +126,13 @@ namespace PantheonApi.Managers.RC.Processors
                     id => id,
                     id => true);
 
-                List<int> rcSubjectIdsToLoad = pantheonCategoriesBatch.Categories.Select(paCategory => paCategory.anQId).ToList();
-                rcSubjectIdsToLoad.AddRange(deletedIdsDict.Keys);
+                List<int> pantheonCategoryIdsToLoad = pantheonCategoriesBatch.Categories.Select(paCategory => paCategory.anQId).ToList();
+                pantheonCategoryIdsToLoad.AddRange(deletedIdsDict.Keys);
 
                 IEnumerable<tRA_SyncDataMapping> dataMap = await this.rcDataMappingManager.GetDataMappingForTable(
                     "tRA_SetItemCateg",
                     null,
-                    rcSubjectIdsToLoad.ToArray());
+                    pantheonCategoryIdsToLoad.ToArray());
 
                 int[] rcIdsToGet = dataMap.Select(map => map.local_id).ToArray();
 
@@ -185,7 +185,7 @@ namespace PantheonApi.Managers.RC.Processors
                             break;
 
                         case ProcessingOperationType.UPDATE_PANTHEON:
-                            DataContracts.tHE_SetItemCateg_DestinationContract pantheonSubjectForUpdate =
+                            DataContracts.tHE_SetItemCateg_DestinationContract pantheonCategoryForUpdate =
                                 new DataContracts.tHE_SetItemCateg_DestinationContract
                                 {
                                     RcId = dataProcessingItem.RcId,
@@ -195,7 +195,7 @@ namespace PantheonApi.Managers.RC.Processors
                                     code = dataProcessingItem.ItemValue.code,
                                     system_version_uts = dataProcessingItem.ItemValue.system_version_uts
                                 };
-                            paCategoriesToUpdate.Add(pantheonSubjectForUpdate);
+                            paCategoriesToUpdate.Add(pantheonCategoryForUpdate);
                             break;
                     }
                 }
@@ -218,34 +218,34 @@ namespace PantheonApi.Managers.RC.Processors
 
                 if (rcCategoriesToUpdate.Any())
                 {
-                    int numberOfUpdatedSubjects = await rcItemManager.UpdateItemCategoriesAsync(
+                    int numberOfUpdatedCategories = await rcItemManager.UpdateItemCategoriesAsync(
                         rcConnectionString,
                         localSiteId,
                         currentTime,
                         rcCategoriesToUpdate);
 
-                    if (numberOfUpdatedSubjects < 0)
+                    if (numberOfUpdatedCategories < 0)
                     {
                         return ResponseCodes.UPDATE_FAILED;
                     }
 
-                    totalNumberOfAffectedCategories += numberOfUpdatedSubjects;
+                    totalNumberOfAffectedCategories += numberOfUpdatedCategories;
                 }
 
                 if (rcCategoriesToDelete.Any())
                 {
-                    int numberOfUpdatedSubjects = await rcItemManager.DeleteItemCategoriesAsync(
+                    int numberOfDeletedCategories = await rcItemManager.DeleteItemCategoriesAsync(
                         rcConnectionString,
                         localSiteId,
                         currentTime,
                         rcCategoriesToDelete);
 
-                    if (numberOfUpdatedSubjects < 0)
+                    if (numberOfDeletedCategories < 0)
                     {
                         return ResponseCodes.UPDATE_FAILED;
                     }
 
-                    totalNumberOfAffectedCategories += numberOfUpdatedSubjects;
+                    totalNumberOfAffectedCategories += numberOfDeletedCategories;
                 }
 
                 if (paCategoriesToUpdate.Any())
@@ -341,7 +341,7 @@ namespace PantheonApi.Managers.RC.Processors
                     switch (category.OperationType)
                     {
                         case ProcessingOperationType.INSERT_PANTHEON:
-                            DataContracts.tHE_SetItemCateg_DestinationContract subjectForInsertion =
+                            DataContracts.tHE_SetItemCateg_DestinationContract categoryForInsertion =
                                new DataContracts.tHE_SetItemCateg_DestinationContract
                                {
                                    PantheonId = category.PantheonId,
@@ -351,11 +351,11 @@ namespace PantheonApi.Managers.RC.Processors
                                    code = category.ItemValue.code,
                                    system_version_uts = category.ItemValue.system_version_uts
                                };
-                            pantheonCategoriesForInsert.Add(subjectForInsertion);
+                            pantheonCategoriesForInsert.Add(categoryForInsertion);
                             break;
 
                         case ProcessingOperationType.UPDATE_PANTHEON:
-                            DataContracts.tHE_SetItemCateg_DestinationContract supplierForUpdate =
+                            DataContracts.tHE_SetItemCateg_DestinationContract categoryForUpdate =
                                 new DataContracts.tHE_SetItemCateg_DestinationContract
                                 {
                                     PantheonId = category.PantheonId,
@@ -365,7 +365,7 @@ namespace PantheonApi.Managers.RC.Processors
                                     code = category.ItemValue.code,
                                     system_version_uts = category.ItemValue.system_version_uts
                                 };
-                            pantheonCategoriesForUpdate.Add(supplierForUpdate);
+                            pantheonCategoriesForUpdate.Add(categoryForUpdate);
                             break;
 
                     }
@@ -432,7 +432,7 @@ namespace PantheonApi.Managers.RC.Processors
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemCateg> rcCategories,
             IEnumerable<DataContracts.tRA_SetItemCateg_DestinationContract> pantheonCategories,
-            Dictionary<int, bool> deletedPantheonSubjects,
+            Dictionary<int, bool> deletedPantheonCategories,
             Dictionary<int, DataContracts.CodeChanges> pkChanges,
             IEnumerable<tRA_SyncDataMapping> dataMap)
         {
@@ -440,7 +440,7 @@ namespace PantheonApi.Managers.RC.Processors
                 (m) => m.pantheon_id,
                 (m) => m.local_id);
 
-            Dictionary<int, tRA_SetItemCateg> dic_rcSubjects = rcCategories.ToDictionary(
+            Dictionary<int, tRA_SetItemCateg> rcCategoriesById = rcCategories.ToDictionary(
                 (s) => s.product_category_id,
                 (s) => s);
 
@@ -450,12 +450,12 @@ namespace PantheonApi.Managers.RC.Processors
             foreach (DataContracts.tRA_SetItemCateg_DestinationContract pantheonCategory in pantheonCategories)
             {
                 int idFromMap = idsMap.ContainsKey(pantheonCategory.anQId) ? idsMap[pantheonCategory.anQId] : 0;
-                if (idFromMap != 0 && !dic_rcSubjects.ContainsKey(idFromMap))
+                if (idFromMap != 0 && !rcCategoriesById.ContainsKey(idFromMap))
                 {
                     continue;
                 }
 
-                tRA_SetItemCateg rcCategory = idFromMap != 0 ? dic_rcSubjects[idFromMap] : null;
+                tRA_SetItemCateg rcCategory = idFromMap != 0 ? rcCategoriesById[idFromMap] : null;
 
                 if (rcCategory == null)
                 {
@@ -531,35 +531,35 @@ namespace PantheonApi.Managers.RC.Processors
                 (m) => m.local_id,
                 (m) => m.pantheon_id);
 
-            Dictionary<int, DataContracts.tRA_SetItemCateg_DestinationContract> dic_paSubjects = pantheonCategories.ToDictionary(
+            Dictionary<int, DataContracts.tRA_SetItemCateg_DestinationContract> pantheonCategoriesById = pantheonCategories.ToDictionary(
                 (s) => s.anQId,
                 (s) => s);
 
             List<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>> categoriesToProcess =
                 new List<DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>>();
 
-            foreach (tRA_SetItemCateg rcCategoy in rcCategories)
+            foreach (tRA_SetItemCateg rcCategory in rcCategories)
             {
-                int idFromMap = idsMap.ContainsKey(rcCategoy.product_category_id) ? idsMap[rcCategoy.product_category_id] : 0;
-                if (idFromMap != 0 && !dic_paSubjects.ContainsKey(idFromMap))
+                int idFromMap = idsMap.ContainsKey(rcCategory.product_category_id) ? idsMap[rcCategory.product_category_id] : 0;
+                if (idFromMap != 0 && !pantheonCategoriesById.ContainsKey(idFromMap))
                 {
                     continue;
                 }
 
-                DataContracts.tRA_SetItemCateg_DestinationContract pantheonCategory = idFromMap != 0 ? dic_paSubjects[idFromMap] : null;
+                DataContracts.tRA_SetItemCateg_DestinationContract pantheonCategory = idFromMap != 0 ? pantheonCategoriesById[idFromMap] : null;
 
                 if (pantheonCategory == null)
                 {
                     categoriesToProcess.Add(new DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>
                     {
                         OperationType = ProcessingOperationType.INSERT_PANTHEON,
-                        RcId = rcCategoy.product_category_id,
+                        RcId = rcCategory.product_category_id,
                         PantheonId = 0,
                         ItemValue = new DataContracts.tRA_SetItemCateg_DestinationContract
                         {
-                            system_version_uts = rcCategoy.system_version_uts,
-                            code = rcCategoy.code,
-                            acName = rcCategoy.name,
+                            system_version_uts = rcCategory.system_version_uts,
+                            code = rcCategory.code,
+                            acName = rcCategory.name,
                             anQId = 0
                         }
                     });
@@ -567,20 +567,20 @@ namespace PantheonApi.Managers.RC.Processors
                     continue;
                 }
 
-                if (rcCategoy.system_version_uts != pantheonCategory.system_version_uts)
+                if (rcCategory.system_version_uts != pantheonCategory.system_version_uts)
                 {
-                    if (rcCategoy.system_version_uts > pantheonCategory.system_version_uts)
+                    if (rcCategory.system_version_uts > pantheonCategory.system_version_uts)
                     {
                         categoriesToProcess.Add(new DataProcessingItem<DataContracts.tRA_SetItemCateg_DestinationContract>
                         {
                             OperationType = ProcessingOperationType.UPDATE_PANTHEON,
-                            RcId = rcCategoy.product_category_id,
+                            RcId = rcCategory.product_category_id,
                             PantheonId = idFromMap,
                             ItemValue = new DataContracts.tRA_SetItemCateg_DestinationContract
                             {
-                                system_version_uts = rcCategoy.system_version_uts,
-                                code = rcCategoy.code,
-                                acName = rcCategoy.name,
+                                system_version_uts = rcCategory.system_version_uts,
+                                code = rcCategory.code,
+                                acName = rcCategory.name,
                                 anQId = pantheonCategory.anQId
                             }
                         });

@@ -482,7 +482,7 @@ namespace PantheonApi.Managers.RC.Processors
                 //Nakon svih potrebnih zavisnosti, spajanje svih stavki iz baze i pristiglih iz RCa
                 IEnumerable<DataProcessingItem<tRA_SetItem_DestinationContract>> mergedItems = _mergeItemsRcToPa(localSiteId, lastSynchronizationTime, rcItemsBatch, paItemsToRcBatch, dataMap, rcDependencies, pantheonDependencies);
 
-                List<tHE_SetItem_DestinationContract> paItemsToUpdate = new List<tHE_SetItem_DestinationContract>();
+                List<tHE_SetItem_DestinationContract> paItemsToInsert = new List<tHE_SetItem_DestinationContract>();
                 List<tHE_SetItem_DestinationContract> pantheonItemsToUpdate = new List<tHE_SetItem_DestinationContract>();
 
                 foreach (var item in mergedItems)
@@ -522,7 +522,7 @@ namespace PantheonApi.Managers.RC.Processors
                                 anVat = item.ItemValue.anVat,
                             };
 
-                            paItemsToUpdate.Add(itemsToInsertSet);
+                            paItemsToInsert.Add(itemsToInsertSet);
                             break;
 
                         case ProcessingOperationType.UPDATE_PANTHEON:
@@ -566,16 +566,16 @@ namespace PantheonApi.Managers.RC.Processors
                 }
 
 
-                if (paItemsToUpdate.Any() || pantheonItemsToUpdate.Any())
+                if (paItemsToInsert.Any() || pantheonItemsToUpdate.Any())
                 {
-                    var transferItemsResponse = await apiClient.TransferItems(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, paItemsToUpdate, pantheonItemsToUpdate);
+                    var transferItemsResponse = await apiClient.TransferItems(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, paItemsToInsert, pantheonItemsToUpdate);
 
                     if (transferItemsResponse.HasAnyErrors)
                     {
-                        var rcIds1 = paItemsToUpdate.Select(i => i.RcId).ToList();
-                        var rcIds2 = pantheonItemsToUpdate.Select(i => i.RcId).ToList();
+                        var rcIdsToInsert = paItemsToInsert.Select(i => i.RcId).ToList();
+                        var rcIdsToUpdate = pantheonItemsToUpdate.Select(i => i.RcId).ToList();
 
-                        string errorData = "ERROR ITEMS INSERT RC -> PA, RcIds: [" + string.Join(",", rcIds1) + "], ERROR ITEMS UPDATE RC-> PA, RcIds: [" + string.Join(",", rcIds2) + "] ||  ";
+                        string errorData = "ERROR ITEMS INSERT RC -> PA, RcIds: [" + string.Join(",", rcIdsToInsert) + "], ERROR ITEMS UPDATE RC-> PA, RcIds: [" + string.Join(",", rcIdsToUpdate) + "] ||  ";
 
                         var errorDataList = transferItemsResponse.Errors.Select(error => new tRA_SyncErrorData()
                         {
@@ -850,22 +850,22 @@ namespace PantheonApi.Managers.RC.Processors
                     if (paItem == null)
                     {
                         //RC Jedinica mere Id
-                        int rcUnitId = rcItemDependencies.MeasurementUnitRcToPaIdMap[rcItem.measure_id];
+                        int paUnitId = rcItemDependencies.MeasurementUnitRcToPaIdMap[rcItem.measure_id];
                         //RC kategorija stavke Id
-                        int rcCategoryId = rcItemDependencies.ItemCategoriesRcToPaIdMap[rcItem.product_category_id];
+                        int paCategoryId = rcItemDependencies.ItemCategoriesRcToPaIdMap[rcItem.product_category_id];
                         //RC tip stavke Id
-                        int rcTypeId = rcItemDependencies.ItemTypesRcToPaIdMap[rcItem.setItemType_id.Value];
+                        int paTypeId = rcItemDependencies.ItemTypesRcToPaIdMap[rcItem.setItemType_id.Value];
                         //RC poreska grupa Id
                         float? rcTaxGroupFactor = rcItemDependencies.ItemTaxesRcIdToRcDataMap[rcItem.tax_group_id].factor;
                         //RC kod poreske grupe 
-                        string rcTaxCode = rcItemDependencies.ItemTaxesRcIdToPaCodeMap[rcItem.tax_group_id];
+                        string paTaxCode = rcItemDependencies.ItemTaxesRcIdToPaCodeMap[rcItem.tax_group_id];
 
                         //PA jedinica mere kod
-                        string paUnitCode = rcItemDependencies.MeasurementUnitsPaIdToPaCodeMap[rcUnitId];
+                        string paUnitCode = rcItemDependencies.MeasurementUnitsPaIdToPaCodeMap[paUnitId];
                         //PA kategorija stavke kod
-                        string paCategoryCode = rcItemDependencies.ItemCategoriesPaIdToPaCodeMap[rcCategoryId];
+                        string paCategoryCode = rcItemDependencies.ItemCategoriesPaIdToPaCodeMap[paCategoryId];
                         //PA tip stavke kod
-                        string paTypeCode = rcItemDependencies.ItemTypesPaIdToPaCodeMap[rcTypeId];
+                        string paTypeCode = rcItemDependencies.ItemTypesPaIdToPaCodeMap[paTypeId];
 
                         //novi pantheon set item u destination
 
@@ -899,13 +899,13 @@ namespace PantheonApi.Managers.RC.Processors
                                 anQId = 0,
                                 upc_code = rcItem.upc_code,
                                 anVat = rcTaxGroupFactor == null ? 0 : (decimal)rcTaxGroupFactor.Value * 100,
-                                acVatCode = rcTaxCode,
+                                acVatCode = paTaxCode,
                                 tHE_SetItem_acClassif = paCategoryCode,
                                 tHE_SetItem_acSetOfItem = paTypeCode,
                                 tHE_SetItem_acUm = paUnitCode,
-                                PaCategoryId = rcCategoryId,
-                                PaMeasurementUnitId = rcUnitId,
-                                PaTypeId = rcTypeId
+                                PaCategoryId = paCategoryId,
+                                PaMeasurementUnitId = paUnitId,
+                                PaTypeId = paTypeId
                             }
                         });
                     }
@@ -914,22 +914,22 @@ namespace PantheonApi.Managers.RC.Processors
                         //azuriranje setitem u Pantheon-u
                         if (rcItem.system_version_uts != paItem.system_version_uts && rcItem.system_version_uts > paItem.system_version_uts)
                         {       
-                            int rcUnitId = rcItemDependencies.MeasurementUnitRcToPaIdMap[rcItem.measure_id];
+                            int paUnitId = rcItemDependencies.MeasurementUnitRcToPaIdMap[rcItem.measure_id];
                             //RC kategorija stavke
-                            int rcCategoryId = rcItemDependencies.ItemCategoriesRcToPaIdMap[rcItem.product_category_id];
+                            int paCategoryId = rcItemDependencies.ItemCategoriesRcToPaIdMap[rcItem.product_category_id];
                             //RC tip stavke
-                            int rcTypeId = rcItemDependencies.ItemTypesRcToPaIdMap[rcItem.setItemType_id.Value];
+                            int paTypeId = rcItemDependencies.ItemTypesRcToPaIdMap[rcItem.setItemType_id.Value];
                             //RC poreska grupa
                             float? rcTaxGroupFactor = rcItemDependencies.ItemTaxesRcIdToRcDataMap[rcItem.tax_group_id].factor;
                             //RC kod poreske grupe 
-                            string rcTaxCode = rcItemDependencies.ItemTaxesRcIdToPaCodeMap[rcItem.tax_group_id];
+                            string paTaxCode = rcItemDependencies.ItemTaxesRcIdToPaCodeMap[rcItem.tax_group_id];
 
                             //PA jedinica mere kod
-                            string paUnitCode = rcItemDependencies.MeasurementUnitsPaIdToPaCodeMap[rcUnitId];
+                            string paUnitCode = rcItemDependencies.MeasurementUnitsPaIdToPaCodeMap[paUnitId];
                             //PA kategorija stavke kod
-                            string paCategoryCode = rcItemDependencies.ItemCategoriesPaIdToPaCodeMap[rcCategoryId];
+                            string paCategoryCode = rcItemDependencies.ItemCategoriesPaIdToPaCodeMap[paCategoryId];
                             //PA tip stavke kod
-                            string paTypeCode = rcItemDependencies.ItemTypesPaIdToPaCodeMap[rcTypeId];
+                            string paTypeCode = rcItemDependencies.ItemTypesPaIdToPaCodeMap[paTypeId];
 
                             mergedItemsList.Add(new DataProcessingItem<tRA_SetItem_DestinationContract>
                             {
@@ -961,13 +961,13 @@ namespace PantheonApi.Managers.RC.Processors
                                     anQId = paItem.anQId,
                                     upc_code = rcItem.upc_code,
                                     anVat = rcTaxGroupFactor == null ? 0 : (decimal)rcTaxGroupFactor.Value * 100,
-                                    acVatCode = rcTaxCode,
+                                    acVatCode = paTaxCode,
                                     tHE_SetItem_acClassif = paCategoryCode,
                                     tHE_SetItem_acSetOfItem = paTypeCode,
                                     tHE_SetItem_acUm = paUnitCode,
-                                    PaCategoryId = rcCategoryId,
-                                    PaMeasurementUnitId = rcUnitId,
-                                    PaTypeId = rcTypeId
+                                    PaCategoryId = paCategoryId,
+                                    PaMeasurementUnitId = paUnitId,
+                                    PaTypeId = paTypeId
                                 }
                             });
                         }

@@ -418,7 +418,7 @@ namespace PantheonApi.Managers.RC.Processors
             DateTime synchronizationIntervalStartTime,
             IEnumerable<tRA_SetItemType> rcItemTypes,
             IEnumerable<tRA_SetItemType_DestinationContract> pantheonItemTypes,
-            Dictionary<int, bool> deletedPantheonSubjects,
+            Dictionary<int, bool> deletedPantheonItemTypes,
             Dictionary<int, CodeChanges> pkChanges,
             IEnumerable<tRA_SyncDataMapping> dataMap)
         {

@@ -103,17 +103,17 @@ namespace PantheonApi.Managers.RC.Processors {
 #endregion
             
 #region FROM PA TO RC
-            pantheonMeasurementUnitsBatch.MeasurementUnits = pantheonMeasurementUnitsBatch.MeasurementUnits.Where(itemType => !string.IsNullOrWhiteSpace(itemType.code)).ToList();
+            pantheonMeasurementUnitsBatch.MeasurementUnits = pantheonMeasurementUnitsBatch.MeasurementUnits.Where(unit => !string.IsNullOrWhiteSpace(unit.code)).ToList();
 
             while (pantheonMeasurementUnitsBatch.MeasurementUnits.Any()) {
 
                 Dictionary<int, CodeChanges> changedIdsDict = primaryKeyChanges.ChangedKeys.ToDictionary(keyChange => keyChange.anQId, keyChange => keyChange);
                 Dictionary<int, bool> deletedIdsDict = primaryKeyChanges.DeletedAnQIds.ToDictionary(id => id, id => true);
 
-                List<int> allPantheonItemIds = pantheonMeasurementUnitsBatch.MeasurementUnits.Select(unit => unit.anQId).ToList();
-                allPantheonItemIds.AddRange(deletedIdsDict.Keys);
+                List<int> allPantheonMeasurementUnitIds = pantheonMeasurementUnitsBatch.MeasurementUnits.Select(unit => unit.anQId).ToList();
+                allPantheonMeasurementUnitIds.AddRange(deletedIdsDict.Keys);
 
-                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", null, allPantheonItemIds.ToArray());
+                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", null, allPantheonMeasurementUnitIds.ToArray());
 
                 int[] measureIdsToLookFor = dataMap.Select(map => map.local_id).ToArray();
                 IEnumerable<tRA_SetUm> measurementUnitsInRc = await rcItemManager.GetMeasurementUnitsByIdsAsync(rcConnectionString, measureIdsToLookFor);
@@ -212,7 +212,7 @@ namespace PantheonApi.Managers.RC.Processors {
                 skip += take;
                 pantheonMeasurementUnitsBatch =
                     await apiClient.GetUnitsOfMeasure(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, skip, take, true);
-                pantheonMeasurementUnitsBatch.MeasurementUnits = pantheonMeasurementUnitsBatch.MeasurementUnits.Where(itemType => !string.IsNullOrWhiteSpace(itemType.code)).ToList();
+                pantheonMeasurementUnitsBatch.MeasurementUnits = pantheonMeasurementUnitsBatch.MeasurementUnits.Where(unit => !string.IsNullOrWhiteSpace(unit.code)).ToList();
             }
 #endregion
 
@@ -224,12 +224,12 @@ namespace PantheonApi.Managers.RC.Processors {
                 Dictionary<int, CodeChanges> changedIdsDict = primaryKeyChanges.ChangedKeys.ToDictionary(keyChange => keyChange.anQId, keyChange => keyChange);
                 Dictionary<int, bool> deletedIdsDict = primaryKeyChanges.DeletedAnQIds.ToDictionary(id => id, id => true);
 
-                int[] mu = rcMeasurementUnitsBatch.Select(s => s.measure_id).ToArray();
-                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", localIds: mu);
+                int[] rcMeasurementUnitIds = rcMeasurementUnitsBatch.Select(s => s.measure_id).ToArray();
+                IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetUM", localIds: rcMeasurementUnitIds);
 
-                int[] ou = dataMap.Select(map => map.pantheon_id).ToArray();
+                int[] pantheonMeasurementUnitIds = dataMap.Select(map => map.pantheon_id).ToArray();
                 IEnumerable<tRA_SetUm_DestinationContract> pantheonMeasureUnitsBatch =
-                    await apiClient.GetUnitsOfMeasureByIds(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, ou);
+                    await apiClient.GetUnitsOfMeasureByIds(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonMeasurementUnitIds);
 
                 if (pantheonMeasureUnitsBatch == null) {
                     return ResponseCodes.DESTINATION_READ_FAILED;

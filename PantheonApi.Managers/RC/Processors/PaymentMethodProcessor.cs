@@ -159,15 +159,15 @@ namespace PantheonApi.Managers.RC.Processors
                 if (rcPaymentMethodsToInsert.Any())
                 {
                     // Call managers
-                    int totalNumberOfSegmentsToUpdate =
+                    int numberOfInsertedPaymentMethods =
                         await rcPaymentMethodManager.InsertPaymentMethodsAsync(rcConnectionString,
                             localSiteId, currentTime, rcPaymentMethodsToInsert);
 
-                    if (totalNumberOfSegmentsToUpdate < 0)
+                    if (numberOfInsertedPaymentMethods < 0)
                     {
                         return ResponseCodes.INSERT_FAILED;
                     }
-                    totalNumberOfAffectedPaymentMethods += totalNumberOfSegmentsToUpdate;
+                    totalNumberOfAffectedPaymentMethods += numberOfInsertedPaymentMethods;
                 }
 
                 // 2. Update RC payment methods
@@ -175,25 +175,25 @@ namespace PantheonApi.Managers.RC.Processors
                 {
 
                     // Call managers
-                    int totalNumberOfSegmentsToUpdate =
+                    int numberOfUpdatedPaymentMethods =
                         await rcPaymentMethodManager.UpdatePaymentMethodsAsync(rcConnectionString,
                             localSiteId, currentTime, rcPaymentMethodsToUpdate);
 
-                    if (totalNumberOfSegmentsToUpdate < 0)
+                    if (numberOfUpdatedPaymentMethods < 0)
                     {
                         return ResponseCodes.UPDATE_FAILED;
                     }
-                    totalNumberOfAffectedPaymentMethods += totalNumberOfSegmentsToUpdate;
+                    totalNumberOfAffectedPaymentMethods += numberOfUpdatedPaymentMethods;
                 }
 
                 // 3. Delete RC payment methods
                 if (rcPaymentMethodsToDelete.Any())
                 {
                     // Call managers
-                    int totalNumberOfSegmentsToUpdate =
+                    int numberOfDeletedPaymentMethods =
                         await rcPaymentMethodManager.DeletePaymentMethodsAsync(rcConnectionString,
                             localSiteId, currentTime, rcPaymentMethodsToDelete);
-                    totalNumberOfAffectedPaymentMethods += totalNumberOfSegmentsToUpdate;
+                    totalNumberOfAffectedPaymentMethods += numberOfDeletedPaymentMethods;
                 }
 
                 if (pantheonPaymentMethodsToUpdate.Any())
@@ -249,10 +249,10 @@ namespace PantheonApi.Managers.RC.Processors
                     GetDataMappingForTable("tRA_SetPayMet", rcPaymentMethodIds, null);
 
                 // Get Pantheon Ids and retrieve payment methods modified in Pantheon
-                int[] pantheonSegmentIds = dataMap.Select(map => map.pantheon_id).ToArray();
+                int[] pantheonPaymentMethodIds = dataMap.Select(map => map.pantheon_id).ToArray();
                 IEnumerable<tRA_SetPayMet_DestinationContract> pantheonPaymentMethods =
                     await apiClient.GetPaymentMethodsByIds(encryptedPantheonConnectionString,
-                    masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonSegmentIds);
+                    masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonPaymentMethodIds);
 
                 if (pantheonPaymentMethods == null)
                 {
@@ -273,7 +273,7 @@ namespace PantheonApi.Managers.RC.Processors
                     switch (processableItem.OperationType)
                     {
                         case ProcessingOperationType.INSERT_PANTHEON:
-                            tHE_SetPayMet_DestinationContract payment_method = new tHE_SetPayMet_DestinationContract
+                            tHE_SetPayMet_DestinationContract paymentMethodToInsert = new tHE_SetPayMet_DestinationContract
                             {
                                 ReferredId = processableItem.RcId,
                                 system_version_uts = processableItem.ItemValue.system_version_uts,
@@ -281,10 +281,10 @@ namespace PantheonApi.Managers.RC.Processors
                                 name = processableItem.ItemValue.name,
                                 payment_method = processableItem.ItemValue.payment_method
                             };
-                            pantheonPaymentMethodsToInsert.Add(payment_method);
+                            pantheonPaymentMethodsToInsert.Add(paymentMethodToInsert);
                             break;
                         case ProcessingOperationType.UPDATE_PANTHEON:
-                            tHE_SetPayMet_DestinationContract ppayment_method = new tHE_SetPayMet_DestinationContract
+                            tHE_SetPayMet_DestinationContract paymentMethodToUpdate = new tHE_SetPayMet_DestinationContract
                             {
                                 ReferredId = processableItem.RcId,
                                 system_version_uts = processableItem.ItemValue.system_version_uts,
@@ -293,7 +293,7 @@ namespace PantheonApi.Managers.RC.Processors
                                 payment_method = processableItem.ItemValue.payment_method,
                                 PantheonId = processableItem.PantheonId
                             };
-                            pantheonPaymentMethodsToUpdate.Add(ppayment_method);
+                            pantheonPaymentMethodsToUpdate.Add(paymentMethodToUpdate);
                             break;
                     }
                 }

@@ -80,10 +80,10 @@ namespace PantheonApi.Managers.RC.Processors
                 var defaultWarehouse = await rcSubjectManager.GetDefaultWarehouseAsync(rcConnectionString, localSiteId);
 
                 //ignore stocks that does not have a matching item
-                var pantheonIdentsEnumerator = new Queue<tRA_Stock_DestinationContract>(pantheonStocks);
-                while (pantheonIdentsEnumerator.Any())
+                var pantheonStocksToCheck = new Queue<tRA_Stock_DestinationContract>(pantheonStocks);
+                while (pantheonStocksToCheck.Any())
                 {
-                    var pantheonStock = pantheonIdentsEnumerator.Dequeue();
+                    var pantheonStock = pantheonStocksToCheck.Dequeue();
                     if (paItemsCodeToIdMap.ContainsKey(pantheonStock.tHE_Stock_acIdent))
                     {
                         if (!itemsPaIdToRcIdMap.ContainsKey(paItemsCodeToIdMap[pantheonStock.tHE_Stock_acIdent]))

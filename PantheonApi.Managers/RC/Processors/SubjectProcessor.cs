@@ -42,7 +42,7 @@ namespace PantheonApi.Managers.RC.Processors
                 string _encryptedPantheonConnectionString = Encryption.PantheonEncryptor.GenerateEncryptor().Encrypt(pantheonConnectionString);
 
                 //write pantheon data
-                await apiClient.GetSubjects(_encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, 0, 1000, true);
+                await apiClient.GetSubjects(_encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, lastSynchronizationTime, currentTime, 0, SUBJECTS_LOAD_BATCH_SIZE, true);
 
                 //init map
                 await _initializeSubjectsDataMap(rcConnectionString, pantheonConnectionString, masterSiteId, localSiteId, currentTime, 0, 0);
@@ -91,8 +91,8 @@ namespace PantheonApi.Managers.RC.Processors
                 paSubjectIds.AddRange(deletedIdsDict.Keys);
 
                 IEnumerable<tRA_SyncDataMapping> dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetSubj", localIds: null, pantheonIds: paSubjectIds.ToArray());
-                int[] localSubjectId = dataMap.Select(map => map.local_id).ToArray();
-                IEnumerable<tRA_SetSubj> rcSubjectsToPaBatch = await rcSubjectManager.GetSubjectsByIdsAsync(rcConnectionString, localSiteId, localSubjectId);
+                int[] localSubjectIds = dataMap.Select(map => map.local_id).ToArray();
+                IEnumerable<tRA_SetSubj> rcSubjectsToPaBatch = await rcSubjectManager.GetSubjectsByIdsAsync(rcConnectionString, localSiteId, localSubjectIds);
                 if (rcSubjectsToPaBatch == null)
                 {
                     return ResponseCodes.DESTINATION_READ_FAILED;
@@ -243,8 +243,8 @@ namespace PantheonApi.Managers.RC.Processors
                         await _rcMasterRepository.InsertMultipleSyncErrorDataLog(warningLogs);
                     }
                     if (response.HasAnyErrors) {
-                        var subjectRcIds1 = pantheonSubjectsToUpdate.Select(i => i.RcId).ToList();
-                        string errorData = "ERROR SUBJECTS TRANSFER RC -> PA, RcIds: [" + String.Join(",", subjectRcIds1) + "]  ||  ";
+                        var subjectRcIds = pantheonSubjectsToUpdate.Select(i => i.RcId).ToList();
+                        string errorData = "ERROR SUBJECTS TRANSFER RC -> PA, RcIds: [" + String.Join(",", subjectRcIds) + "]  ||  ";
                         IEnumerable<tRA_SyncErrorData> errorLogs = response.Errors.Select(error => new tRA_SyncErrorData
                         {
                             created = currentTime,
@@ -277,10 +277,10 @@ namespace PantheonApi.Managers.RC.Processors
                 int[] rcIds = rcSubjectsBatch.Select(s => s.partner_id).ToArray();
                 var dataMap = await rcDataMappingManager.GetDataMappingForTable("tRA_SetSubj", pantheonIds: null, localIds: rcIds);
 
-                int[] pantheonSubjectId = dataMap.Select(map => map.pantheon_id).ToArray();
+                int[] pantheonSubjectIds = dataMap.Select(map => map.pantheon_id).ToArray();
 
                 // load pantheon customer batch using anQIds
-                IEnumerable<tRA_SetSubj_DestinationContract> paSubjectsToRcBatch = await apiClient.GetSubjectsByIds(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonSubjectId);
+                IEnumerable<tRA_SetSubj_DestinationContract> paSubjectsToRcBatch = await apiClient.GetSubjectsByIds(encryptedPantheonConnectionString, masterSiteId, lastSyncStatus.build, lastSyncStatus.revision, pantheonSubjectIds);
                 if (paSubjectsToRcBatch == null)
                 {
                     return ResponseCodes.DESTINATION_READ_FAILED;
@@ -297,7 +297,7 @@ namespace PantheonApi.Managers.RC.Processors
                     switch (subject.OperationType)
                     {
                         case ProcessingOperationType.INSERT_PANTHEON:
-                            tHE_SetSubj_DestinationContract itemToInser = new tHE_SetSubj_DestinationContract()
+                            tHE_SetSubj_DestinationContract itemToInsert = new tHE_SetSubj_DestinationContract()
                             {
                                 PantheonId = subject.PantheonId,
                                 RcId = subject.RcId,
@@ -319,7 +319,7 @@ namespace PantheonApi.Managers.RC.Processors
                                 countryISOCode = subject.ItemValue.countryISOCode
                             };
 
-                            pantheonSubjectsToInsert.Add(itemToInser);
+                            pantheonSubjectsToInsert.Add(itemToInsert);
                             break;
                         case ProcessingOperationType.UPDATE_PANTHEON:
                             tHE_SetSubj_DestinationContract itemToUpdate = new tHE_SetSubj_DestinationContract()
@@ -367,9 +367,9 @@ namespace PantheonApi.Managers.RC.Processors
                         await _rcMasterRepository.InsertMultipleSyncErrorDataLog(warningLogs);
                     }
                     if (response.HasAnyErrors) {
-                        var subjectRcIds1 = pantheonSubjectsToInsert.Select(i => i.RcId).ToList();
-                        var subjectRcIds2 = pantheonSubjectsToUpdate.Select(i => i.RcId).ToList();
-                        string errorData = "ERROR SUBJECTS INSERT RC -> PA, RcIds: [" + String.Join(",", subjectRcIds1) + "]  ||  ERROR SUBJECTS UPDATE RC -> PA, RcIds: [" + String.Join(",", subjectRcIds2) + "]  ||  ";
+                        var subjectRcIdsToInsert = pantheonSubjectsToInsert.Select(i => i.RcId).ToList();
+                        var subjectRcIdsToUpdate = pantheonSubjectsToUpdate.Select(i => i.RcId).ToList();
+                        string errorData = "ERROR SUBJECTS INSERT RC -> PA, RcIds: [" + String.Join(",", subjectRcIdsToInsert) + "]  ||  ERROR SUBJECTS UPDATE RC -> PA, RcIds: [" + String.Join(",", subjectRcIdsToUpdate) + "]  ||  ";
                         IEnumerable<tRA_SyncErrorData> errorLogs = response.Errors.Select(error => new tRA_SyncErrorData
                         {
                             created = currentTime,
