@@ -71,18 +71,18 @@ namespace PantheonApi.Managers.Helpers
             {
                 primaryKeyDataChanges.LocalToCentralDeleteIdentityMap.Add(pkdelete.anQId, -1);
 
-                var pkddelete = new PrimaryKeyData(_primaryKeyDefinition.PrimaryKeyType)
+                var deletedPrimaryKeyData = new PrimaryKeyData(_primaryKeyDefinition.PrimaryKeyType)
                 {
                     Definition = _primaryKeyDefinition.Definition.ToDictionary(def => def.Key,
                         def => def.Value)
                 };
 
-                pkddelete.Values.Add(pkdelete.StringColumnName1,
+                deletedPrimaryKeyData.Values.Add(pkdelete.StringColumnName1,
                     pkdelete.StringKey1);
-                pkddelete.Values.Add(pkdelete.StringColumnName2,
+                deletedPrimaryKeyData.Values.Add(pkdelete.StringColumnName2,
                     pkdelete.StringKey2);
 
-                primaryKeyDataChanges.LocalDeletedPrimaryKeyValues.Add(pkdelete.anQId, pkddelete);
+                primaryKeyDataChanges.LocalDeletedPrimaryKeyValues.Add(pkdelete.anQId, deletedPrimaryKeyData);
             }
 
             // load central changes
@@ -132,18 +132,18 @@ namespace PantheonApi.Managers.Helpers
             {
                 primaryKeyDataChanges.CentralToLocalDeleteIdentityMap.Add(pkdelete.anQId, -1);
 
-                var pkddelete = new PrimaryKeyData(_primaryKeyDefinition.PrimaryKeyType)
+                var deletedPrimaryKeyData = new PrimaryKeyData(_primaryKeyDefinition.PrimaryKeyType)
                 {
                     Definition = _primaryKeyDefinition.Definition.ToDictionary(def => def.Key,
                         def => def.Value)
                 };
 
-                pkddelete.Values.Add(pkdelete.StringColumnName1,
+                deletedPrimaryKeyData.Values.Add(pkdelete.StringColumnName1,
                     pkdelete.StringKey1);
-                pkddelete.Values.Add(pkdelete.StringColumnName2,
+                deletedPrimaryKeyData.Values.Add(pkdelete.StringColumnName2,
                     pkdelete.StringKey2);
 
-                primaryKeyDataChanges.CentralDeletedPrimaryKeyValues.Add(pkdelete.anQId, pkddelete);
+                primaryKeyDataChanges.CentralDeletedPrimaryKeyValues.Add(pkdelete.anQId, deletedPrimaryKeyData);
             }
 
             return primaryKeyDataChanges;

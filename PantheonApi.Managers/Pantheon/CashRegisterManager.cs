@@ -78,11 +78,11 @@ namespace PantheonApi.Managers.Pantheon
             // : : : Get all Cash registers : : :
             var rcCashRegistersDict = rcCashRegisters.ToDictionary(cri => PantheonKeyHelper.GenerateCashRegisterKey(cri.JournalId, cri.EndUts, cri.AcDocType), cri => cri);
 
-            PantheonCashRegisterRepository pm = new PantheonCashRegisterRepository(connectionString);
+            PantheonCashRegisterRepository cashRegisterRepository = new PantheonCashRegisterRepository(connectionString);
             PantheonDocTypeRepository pantheonDocTypeRepository = new PantheonDocTypeRepository(connectionString);
             PantheonClerkRepository repo = new PantheonClerkRepository(connectionString);
 
-            var existingPantheonCashRegisters = await pm.GetCashRegistersByKeys(rcCashRegistersDict.Keys.ToList());
+            var existingPantheonCashRegisters = await cashRegisterRepository.GetCashRegistersByKeys(rcCashRegistersDict.Keys.ToList());
             var existingPantheonCashRegistersDict = existingPantheonCashRegisters.ToDictionary(pcr => pcr.acKey, pcr => pcr);
 
             // Check all existing docTypes for the cash register
@@ -116,7 +116,7 @@ namespace PantheonApi.Managers.Pantheon
                         // : : : Cash registers are not existing in PA so Insert them : : :
 
 
-                        tHE_CashReg_Db tHE_casRegister = new tHE_CashReg_Db
+                        tHE_CashReg_Db pantheonCashRegister = new tHE_CashReg_Db
                         {
                             acKey = generatedKey,
                             acDocType = rcCashRegister.AcDocType,
@@ -145,7 +145,7 @@ namespace PantheonApi.Managers.Pantheon
 
 
                         // : : : INSERT CASH REGISTER ITEMS : : :
-                        tHE_casRegister.Items = new List<tHE_CashRegItem_Db>();
+                        pantheonCashRegister.Items = new List<tHE_CashRegItem_Db>();
                         int itemCounter = 0;
                         foreach (var rcCrItem in rcCashRegister.Items)
                         {
@@ -170,11 +170,11 @@ namespace PantheonApi.Managers.Pantheon
                                 acTrvlType = null
                             };
 
-                            tHE_casRegister.Items.Add(item);
+                            pantheonCashRegister.Items.Add(item);
                         }
 
                         // : : : INSERT INVOICES : : :
-                        tHE_casRegister.Invoices = new List<tHE_LinkMoveCashReg_Db>();
+                        pantheonCashRegister.Invoices = new List<tHE_LinkMoveCashReg_Db>();
                         foreach (var rcCrInv in rcCashRegister.Invoices)
                         {
                             string invoiceKey = PantheonKeyHelper.GenerateMoveKeyDirect(rcCrInv.InvoiceRef, rcCrInv.InvoiceUts, rcCrInv.AcDocType);
@@ -198,12 +198,12 @@ namespace PantheonApi.Managers.Pantheon
                                 anUserIns = null
                             };
 
-                            tHE_casRegister.Invoices.Add(invoice);
+                            pantheonCashRegister.Invoices.Add(invoice);
                         }
 
                         // : : : VALIDATION : : :
 
-                        var validationResponse = tHE_CashReg_Db_Validator.Validate(tHE_casRegister);
+                        var validationResponse = tHE_CashReg_Db_Validator.Validate(pantheonCashRegister);
                         if (validationResponse.HasErrors)
                         {
                             cashRegistersTransformationData.TransferResponse.AddValidationResponse(rcCashRegister.JournalId, validationResponse);
@@ -211,7 +211,7 @@ namespace PantheonApi.Managers.Pantheon
                         }
 
                         // : : : APPEND REQ. FIELDS TO RESULT ARRAY : : :
-                        resultingCashRegisters.Add(tHE_casRegister);
+                        resultingCashRegisters.Add(pantheonCashRegister);
 
                     }
                 } // Cash register exists on the PA side -> skipping

@@ -870,7 +870,7 @@ namespace PantheonApi.Managers.Pantheon
                     continue;
                 }
 
-                var dbType = new tHE_SetUm_Db
+                var dbMeasurementUnit = new tHE_SetUm_Db
                                  {
                                          acUM = item.code,
                                          acName = item.name,
@@ -879,11 +879,11 @@ namespace PantheonApi.Managers.Pantheon
 
                 if (dbMeasuresByCodes.ContainsKey(item.code))
                 {
-                    pantheonMeasuresToUpdate.Add(dbType);
+                    pantheonMeasuresToUpdate.Add(dbMeasurementUnit);
                 }
                 else
                 {
-                    pantheonMeasuresToInsert.Add(dbType);
+                    pantheonMeasuresToInsert.Add(dbMeasurementUnit);
                 }
             }
 
@@ -897,7 +897,7 @@ namespace PantheonApi.Managers.Pantheon
                     continue;
                 }
 
-                var dbType = new tHE_SetUm_Db
+                var dbMeasurementUnit = new tHE_SetUm_Db
                                  {
                                          acUM = item.code,
                                          acName = item.name,
@@ -906,7 +906,7 @@ namespace PantheonApi.Managers.Pantheon
                                          
                                  };
 
-                pantheonMeasuresToUpdate.Add(dbType);
+                pantheonMeasuresToUpdate.Add(dbMeasurementUnit);
             }
 
             var idCodes = await itemRepository.ProcessMeasurementUnitsAsync(pantheonMeasuresToInsert, pantheonMeasuresToUpdate);

@@ -76,9 +76,9 @@ namespace PantheonApi.Managers.Pantheon
                     }
                 }
             }
-            foreach (var oneMore in toCutOut)
+            foreach (var changeToRemove in toCutOut)
             {
-                dbPaymentMethodChanges.Remove(oneMore);
+                dbPaymentMethodChanges.Remove(changeToRemove);
             }
 
             var paymentMethodChangesToReturn = new PrimaryKeyStringChangesData
@@ -158,7 +158,7 @@ namespace PantheonApi.Managers.Pantheon
                 return paymentMethodsDataTransferResponse;
             }
             var foundPaymentMethods = dbFoundPaymentMethods
-                .ToDictionary(et => ((tHE_SetPayMet_Code_Db)et).acPayMethod.Trim(), et => et);
+                .ToDictionary(et => et.acPayMethod.Trim(), et => et);
 
             #region inserts
             foreach (var paymentMethod in paymentMethodsToInsert)
@@ -178,7 +178,7 @@ namespace PantheonApi.Managers.Pantheon
                     adTimeChg = paymentMethod.system_version_uts,
                     acFiscalGroup = paymentMethod.payment_method
                 };
-                ((tHE_SetPayMet_Code_Db)pantheonToInsert).acPayMethod = paymentMethod.code;
+                pantheonToInsert.acPayMethod = paymentMethod.code;
 
                 //creating or updateing
                 if (foundPaymentMethods.ContainsKey(paymentMethod.code))
@@ -211,7 +211,7 @@ namespace PantheonApi.Managers.Pantheon
                     adTimeChg = paymentMethod.system_version_uts,
                     acFiscalGroup = paymentMethod.payment_method
                 };
-                ((tHE_SetPayMet_Code_Db)pantheonToUpdate).acPayMethod = paymentMethod.code;
+                pantheonToUpdate.acPayMethod = paymentMethod.code;
                 pantheonToUpdate.anQId = paymentMethod.PantheonId;
 
                 pantheonPaymentMethodsToUpdate.Add(pantheonToUpdate);

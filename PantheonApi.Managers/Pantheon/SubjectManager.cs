@@ -138,8 +138,8 @@ namespace PantheonApi.Managers.Pantheon
                 {
                     if (!String.IsNullOrWhiteSpace(subject.zip_code))
                     {
-                        var sufix = GetNumbers(subject.zip_code);
-                        subject.zip_code = subject.countryISOCode + '-' + sufix;
+                        var suffix = GetNumbers(subject.zip_code);
+                        subject.zip_code = subject.countryISOCode + '-' + suffix;
                     }
                     else
                     {
@@ -173,8 +173,8 @@ namespace PantheonApi.Managers.Pantheon
             {
                 if (!String.IsNullOrWhiteSpace(subject.zip_code))
                 {
-                    var sufix = GetNumbers(subject.zip_code);
-                    subject.zip_code = subject.countryISOCode + '-' + sufix;
+                    var suffix = GetNumbers(subject.zip_code);
+                    subject.zip_code = subject.countryISOCode + '-' + suffix;
                 }
                 else
                 {

@@ -67,7 +67,7 @@ namespace PantheonApi.Managers.Pantheon
                 }
             }
 
-            await _transferLogRepository.InsertTransferLog((IEnumerable<tPA_SyncTransferLog>)logsToInsert);
+            await _transferLogRepository.InsertTransferLog(logsToInsert);
         }
 
         #endregion

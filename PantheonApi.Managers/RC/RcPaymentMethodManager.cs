@@ -76,17 +76,17 @@ namespace PantheonApi.Managers.RC
         {
             IEnumerable<tRA_SetPayMet> unformattedPaymentMethods = await new RcPaymentMethodRepository(plainTextConnectionString).GetPaymentMethodsAsync(localSiteId, from, to, skip, take);
 
-            foreach (tRA_SetPayMet unformatedPaymentMethod in unformattedPaymentMethods)
+            foreach (tRA_SetPayMet unformattedPaymentMethod in unformattedPaymentMethods)
             {
-                unformatedPaymentMethod.code = unformatedPaymentMethod.code.TrimEnd();
+                unformattedPaymentMethod.code = unformattedPaymentMethod.code.TrimEnd();
             }
 
             return unformattedPaymentMethods;
         }
 
-        internal async Task<int> DeletePaymentMethodsAsync(string rcConnectionString, int localSiteId, DateTime currentTime, List<tRA_SetPayMet_DestinationContract> rcItemTypesToDelete)
+        internal async Task<int> DeletePaymentMethodsAsync(string rcConnectionString, int localSiteId, DateTime currentTime, List<tRA_SetPayMet_DestinationContract> rcPaymentMethodsToDelete)
         {
-            return rcItemTypesToDelete.Count;
+            return rcPaymentMethodsToDelete.Count;
         }
     }
 }

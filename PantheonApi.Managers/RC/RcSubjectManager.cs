@@ -150,14 +150,14 @@ namespace PantheonApi.Managers.RC
         {
             RcSubjectRepository rcSubjectRepository = new RcSubjectRepository(rcConnectionString);
 
-            List<tRA_SetSubj> rcSubjectstoDelete = new List<tRA_SetSubj>();
+            List<tRA_SetSubj> rcSubjectsToDelete = new List<tRA_SetSubj>();
             foreach (tRA_SetSubj_DestinationContract subjectItem in subjects)
             {
                 tRA_SetSubj rcSubjectToDelete = new tRA_SetSubj() { version_uts = DateTime.Now, system_version_uts = subjectItem.system_version_uts ?? currentTime, partner_id = subjectItem.RcId };
-                rcSubjectstoDelete.Add(rcSubjectToDelete);
+                rcSubjectsToDelete.Add(rcSubjectToDelete);
             }
 
-            return rcSubjectRepository.DeleteSubjects(rcSubjectstoDelete);
+            return rcSubjectRepository.DeleteSubjects(rcSubjectsToDelete);
         }
 
         internal Task<tRA_SetSubj> GetDefaultWarehouseAsync(string plainTextConnectionString, int localSiteId)

@@ -73,7 +73,7 @@ namespace PantheonApi.Managers.Pantheon.Services
         public DataRow PopulatePrimaryKeyChangesDataRow(PrimaryKeyData newPrimaryKeyValues, PrimaryKeyData oldPrimaryKeyValues, DataRow destinationRow)
         {
 
-            foreach (var primaryKeyColumn in ((PrimaryKeyDefinitionData)newPrimaryKeyValues).Definition.Values)
+            foreach (var primaryKeyColumn in newPrimaryKeyValues.Definition.Values)
             {
                 destinationRow[primaryKeyColumn.ColumnName + "_new"] = newPrimaryKeyValues.Values[primaryKeyColumn.ColumnName];
                 destinationRow[primaryKeyColumn.ColumnName] = oldPrimaryKeyValues.Values[primaryKeyColumn.ColumnName];

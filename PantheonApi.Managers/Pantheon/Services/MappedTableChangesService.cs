@@ -251,7 +251,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                             sourcePrimaryKeys.Add(primaryKeyData);
                         }
 
-                        if (((Dictionary<string, object>)sourcePrimaryKeys.First().Values).Count != primaryKeyDefinition.Definition.Count)
+                        if (sourcePrimaryKeys.First().Values.Count != primaryKeyDefinition.Definition.Count)
                         {
                             throw new ArgumentException(string.Format("_transferSourceToDestination: Invalid number of primary key columns."));
                         }
@@ -328,7 +328,7 @@ namespace PantheonApi.Managers.Pantheon.Services
 
                         }
 
-                        if (((Dictionary<string, object>)destinationPrimaryKeys.First().Values).Count != primaryKeyDefinition.Definition.Count)
+                        if (destinationPrimaryKeys.First().Values.Count != primaryKeyDefinition.Definition.Count)
                         {
                             throw new ArgumentException(string.Format("_transferSourceToDestination: Invalid number of primary key columns."));
                         }
@@ -443,7 +443,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                     primaryKeyData.AddValue(column.ColumnName, row[column.ColumnName]);
                 }
 
-                var keyId = serializer.Serialize(((Dictionary<string, object>)primaryKeyData.Values).OrderBy(v => v.Key).ToList());
+                var keyId = serializer.Serialize(primaryKeyData.Values.OrderBy(v => v.Key).ToList());
 
                 row[keyIdColumnName] = keyId;
             }
@@ -457,7 +457,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                     primaryKeyData.AddValue(column.ColumnName, row[column.ColumnName]);
                 }
 
-                var keyId = serializer.Serialize(((Dictionary<string, object>)primaryKeyData.Values).OrderBy(v => v.Key).ToList());
+                var keyId = serializer.Serialize(primaryKeyData.Values.OrderBy(v => v.Key).ToList());
 
                 row[keyIdColumnName] = keyId;
             }
@@ -817,11 +817,11 @@ namespace PantheonApi.Managers.Pantheon.Services
         private PrimaryKeyData GeneratePrimaryKeyDataFromRow(DataRow row, PrimaryKeyDefinitionData primaryKeyDefinition)
         {
             var primaryKeyData = new PrimaryKeyData(primaryKeyDefinition.PrimaryKeyType);
-            ((PrimaryKeyDefinitionData)primaryKeyData).Definition = primaryKeyDefinition.Definition.ToDictionary(d => d.Key, d => d.Value);
+            primaryKeyData.Definition = primaryKeyDefinition.Definition.ToDictionary(d => d.Key, d => d.Value);
 
             foreach (var kv in primaryKeyDefinition.Definition.OrderBy(v => v.Key))
             {
-                ((Dictionary<string, object>)primaryKeyData.Values).Add(kv.Value.ColumnName, row[kv.Value.ColumnName]);
+                primaryKeyData.Values.Add(kv.Value.ColumnName, row[kv.Value.ColumnName]);
             }
             return primaryKeyData;
         }

@@ -81,7 +81,7 @@ namespace PantheonApi.Managers.Pantheon.Services
                     }
                 }
 
-                if ((TransferDirection)row.TransferDirection == TransferDirection.SourceToDestination)
+                if (row.TransferDirection == TransferDirection.SourceToDestination)
                 {
                     sourceKeyValues.Add(primaryKeyData);
                 }
