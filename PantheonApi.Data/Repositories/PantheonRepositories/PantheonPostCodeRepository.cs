@@ -31,7 +31,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                 FROM dbo.the_setpostcode
                 WHERE 
             ";
-            StringBuilder bob = new StringBuilder(selectQuery);
+            StringBuilder queryBuilder = new StringBuilder(selectQuery);
 
             var parametersDict = new DynamicParameters();
             int i = 0;
@@ -44,7 +44,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                 parametersDict.Add(paramKey, code);
             }
 
-            bob.Append("(").Append(string.Join(" OR ", likes)).Append(")");
+            queryBuilder.Append("(").Append(string.Join(" OR ", likes)).Append(")");
 
             try
             {
@@ -52,7 +52,7 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
                 {
                     connection.Open();
 
-                    IEnumerable<tHE_SetPostCode> result = await connection.QueryAsync<tHE_SetPostCode>(bob.ToString(), parametersDict);
+                    IEnumerable<tHE_SetPostCode> result = await connection.QueryAsync<tHE_SetPostCode>(queryBuilder.ToString(), parametersDict);
                     connection.Close();
 
                     return result;

@@ -43,12 +43,12 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
             using (SqlConnection connection = new SqlConnection(GetConnectionString()))
             {
                 connection.Open();
-                var new_schedule = connection.Query<SegmentSchedule>(query, parameters).FirstOrDefault();
-                if (new_schedule == null)
+                var schedule = connection.Query<SegmentSchedule>(query, parameters).FirstOrDefault();
+                if (schedule == null)
                 {
                     return null;
                 }
-                return new_schedule;
+                return schedule;
             }
         }
 
@@ -159,12 +159,12 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
             using (SqlConnection connection = new SqlConnection(GetConnectionString()))
             {
                 connection.Open();
-                var new_segmentTable = connection.Query<tPA_SyncSegmentTable>(query, parameters).FirstOrDefault();
-                if (new_segmentTable == null)
+                var segmentTable = connection.Query<tPA_SyncSegmentTable>(query, parameters).FirstOrDefault();
+                if (segmentTable == null)
                 {
                     return null;
                 }
-                return new_segmentTable;
+                return segmentTable;
             }
         }
 
@@ -283,12 +283,12 @@ namespace PantheonApi.Data.Repositories.PantheonRepositories
             using (SqlConnection connection = new SqlConnection(GetConnectionString()))
             {
                 connection.Open();
-                var new_serverScheduleTable = connection.Query<tPA_SyncServerSchedule>(query, parameters).FirstOrDefault();
-                if (new_serverScheduleTable == null)
+                var serverSchedule = connection.Query<tPA_SyncServerSchedule>(query, parameters).FirstOrDefault();
+                if (serverSchedule == null)
                 {
                     return null;
                 }
-                return new_serverScheduleTable;
+                return serverSchedule;
             }
         }
 

@@ -173,10 +173,10 @@ namespace PantheonApi.Data.Repositories.RcRepositories
                     };
 
                     conn.Open();
-                    var invoiceItems = await conn.QueryAsync<tRA_CashRegItem_Sync>(query, param);
+                    var cashRegisterItems = await conn.QueryAsync<tRA_CashRegItem_Sync>(query, param);
                     conn.Close();
 
-                    return invoiceItems;
+                    return cashRegisterItems;
                 }
             }
             catch (SqlException sqle)

@@ -36,12 +36,12 @@ namespace PantheonApi.Data.Repositories.RcRepositories
 
                     sqlConnection.Open();
 
-                    var paymentMethodsResult = await sqlConnection
+                    var countries = await sqlConnection
                         .QueryAsync<tRA_SetCountry>(query, new { Ids = ids });
 
                     sqlConnection.Close();
 
-                    return paymentMethodsResult;
+                    return countries;
                 }
             }
             catch (SqlException ex)
@@ -72,12 +72,12 @@ namespace PantheonApi.Data.Repositories.RcRepositories
 
                     sqlConnection.Open();
 
-                    var paymentMethodsResult = await sqlConnection
+                    var countries = await sqlConnection
                         .QueryAsync<tRA_SetCountry>(query, new { Codes = codes });
 
                     sqlConnection.Close();
 
-                    return paymentMethodsResult;
+                    return countries;
                 }
             }
             catch (SqlException ex)

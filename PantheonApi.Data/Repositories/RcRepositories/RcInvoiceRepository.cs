@@ -27,7 +27,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             AND m.invoice_type = 'I' 
             AND dt.acType = 'M'; ";
 
-        private const string _GET_INVOICES_BY_CODES_QUERY_SUFIX =
+        private const string _GET_INVOICES_BY_IDS_QUERY_SUFIX =
         @"
             WHERE m.invoice_id IN @invoiceIds 
             AND ((m.invoice_type = 'I' AND dt.acType = 'M') OR (m.invoice_type = 'Z' AND dt.acType = 'I')) ";
@@ -153,8 +153,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             }
             catch (Exception ex)
             {
-                var pantheonRepository = new RcMasterRepository();
-                await pantheonRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices by cash registers.", DateTime.Now);
+                var masterRepository = new RcMasterRepository();
+                await masterRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices by cash registers.", DateTime.Now);
 
                 return null;
             }
@@ -185,7 +185,7 @@ namespace PantheonApi.Data.Repositories.RcRepositories
                     var invoiceIdsToRemove = new List<int>();
                     if (cancelInvoiceIds.Any())
                     {
-                        var q2 = _INVOICES_SELECT_PREFIX + _GET_INVOICES_BY_CODES_QUERY_SUFIX;
+                        var q2 = _INVOICES_SELECT_PREFIX + _GET_INVOICES_BY_IDS_QUERY_SUFIX;
                         var p2 = new { invoiceIds = cancelInvoiceIds };
 
                         var dictCancelledInvoices = (await conn.QueryAsync<tRA_Move_Sync>(q2, p2)).ToDictionary(dm => dm.invoice_id, dm => dm);
@@ -221,8 +221,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             }
             catch (Exception ex)
             {
-                var pantheonRepository = new RcMasterRepository();
-                await pantheonRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices to insert to PANTHEON.", DateTime.Now);
+                var masterRepository = new RcMasterRepository();
+                await masterRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices to insert to PANTHEON.", DateTime.Now);
 
                 return null;
             }
@@ -253,8 +253,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             }
             catch (Exception ex)
             {
-                var pantheonRepository = new RcMasterRepository();
-                await pantheonRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices to insert to PANTHEON.", DateTime.Now);
+                var masterRepository = new RcMasterRepository();
+                await masterRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoices to insert to PANTHEON.", DateTime.Now);
 
                 return null;
             }
@@ -285,8 +285,8 @@ namespace PantheonApi.Data.Repositories.RcRepositories
             }
             catch (Exception ex)
             {
-                var pantheonRepository = new RcMasterRepository();
-                await pantheonRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoice payments to insert to PANTHEON.", DateTime.Now);
+                var masterRepository = new RcMasterRepository();
+                await masterRepository.InsertSyncErrorLog(_masterSiteId, ex.Message, "Error RC: General error while loading RC invoice payments to insert to PANTHEON.", DateTime.Now);
 
                 return null;
             }

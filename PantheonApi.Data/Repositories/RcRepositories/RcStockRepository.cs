@@ -33,12 +33,12 @@ namespace PantheonApi.Data.Repositories.RcRepositories
 
                     sqlConnection.Open();
 
-                    var paymentMethodsResult = await sqlConnection
+                    var stock = await sqlConnection
                         .QueryAsync<tRA_Stock>(query, new { itemIds = itemIds });
 
                     sqlConnection.Close();
 
-                    return paymentMethodsResult;
+                    return stock;
                 }
             }
             catch (SqlException ex)
