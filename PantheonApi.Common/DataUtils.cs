@@ -10,7 +10,7 @@ namespace PantheonApi.Common
     {
         public static string GetNewUid(int siteId)
         {
-            string inputAssci = "0123456789abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string inputAscii = "0123456789abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ";
             UUID uuid = UUID.randomUUID();
 
             BigInteger lsb = new BigInteger(uuid.getLeastSignificantBits().ToString());
@@ -22,9 +22,9 @@ namespace PantheonApi.Common
 
             while (!bInt.equals(BigInteger.ZERO))
             {
-                BigInteger[] dnr = bInt.divideAndRemainder(new BigInteger(java.lang.String.valueOf(inputAssci.Length)));
+                BigInteger[] dnr = bInt.divideAndRemainder(new BigInteger(java.lang.String.valueOf(inputAscii.Length)));
                 bInt = dnr[0];
-                b.append(inputAssci.ToCharArray()[dnr[1].intValue()]);
+                b.append(inputAscii.ToCharArray()[dnr[1].intValue()]);
             }
             b.reverse();
             return siteId + b.toString();

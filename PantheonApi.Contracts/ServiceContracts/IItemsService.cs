@@ -26,7 +26,7 @@ namespace PantheonApi.Contracts.ServiceContracts
 
         Task<PrimaryKeyStringChangesData> GetItemCategoryPrimaryKeyChanges(GetPrimaryKeyChangesRequest request);
 
-		Task<DataTransferResponse> TransferItemCategoriesAsync(string dataLink, IEnumerable<tHE_SetItemCateg_DestinationContract> taxesToInsert, IEnumerable<tHE_SetItemCateg_DestinationContract> taxesToUpdate);
+		Task<DataTransferResponse> TransferItemCategoriesAsync(string dataLink, IEnumerable<tHE_SetItemCateg_DestinationContract> categoriesToInsert, IEnumerable<tHE_SetItemCateg_DestinationContract> categoriesToUpdate);
 
 		Task<tRA_ItemTypesWithDeletes_DestinationContract> GetItemTypesAsync(GetItemTypesServiceRequest request);
 

@@ -27,53 +27,53 @@ namespace PantheonApi.Data.DbModels.Pantheon
 
 	public static class tHE_MoveFiscalisation_Db_Validator
 	{
-		public static ValidationResponse Validate(this tHE_MoveFiscalisation_Db cashRegister)
+		public static ValidationResponse Validate(this tHE_MoveFiscalisation_Db fiscalisation)
 		{
 			ValidationResponse r = new ValidationResponse();
 
-			if (String.IsNullOrWhiteSpace(cashRegister.acKey))
+			if (String.IsNullOrWhiteSpace(fiscalisation.acKey))
 			{
 				r.AddError("acKey is not set.");
 			}
-			else if (cashRegister.acKey.Length > 13)
+			else if (fiscalisation.acKey.Length > 13)
 			{
-				r.AddError($"acKey length is {cashRegister.acKey.Length}. Max length is 13.");
+				r.AddError($"acKey length is {fiscalisation.acKey.Length}. Max length is 13.");
 			}
 
-			if (String.IsNullOrWhiteSpace(cashRegister.acWorkPlace))
+			if (String.IsNullOrWhiteSpace(fiscalisation.acWorkPlace))
 			{
 				r.AddError("acWorkPlace is not set.");
 			}
-			else if (cashRegister.acWorkPlace.Length > 20)
+			else if (fiscalisation.acWorkPlace.Length > 20)
 			{
-				r.AddError($"acWorkPlace length is {cashRegister.acWorkPlace.Length}. Max length is 20.");
+				r.AddError($"acWorkPlace length is {fiscalisation.acWorkPlace.Length}. Max length is 20.");
 			}
 
-			if (!String.IsNullOrWhiteSpace(cashRegister.acZIK) && cashRegister.acZIK.Length > 100)
+			if (!String.IsNullOrWhiteSpace(fiscalisation.acZIK) && fiscalisation.acZIK.Length > 100)
 			{
-				r.AddError($"acZIK length is {cashRegister.acZIK.Length}. Max length is 100.");
+				r.AddError($"acZIK length is {fiscalisation.acZIK.Length}. Max length is 100.");
 			}
-			if (!String.IsNullOrWhiteSpace(cashRegister.acJIR) && cashRegister.acJIR.Length > 100)
+			if (!String.IsNullOrWhiteSpace(fiscalisation.acJIR) && fiscalisation.acJIR.Length > 100)
 			{
-				r.AddError($"acJIR length is {cashRegister.acJIR.Length}. Max length is 100.");
+				r.AddError($"acJIR length is {fiscalisation.acJIR.Length}. Max length is 100.");
 			}
 
-			if (String.IsNullOrWhiteSpace(cashRegister.acDocType))
+			if (String.IsNullOrWhiteSpace(fiscalisation.acDocType))
 			{
 				r.AddError("acDocType is not set.");
 			}
-			else if (cashRegister.acDocType.Length > 4)
+			else if (fiscalisation.acDocType.Length > 4)
 			{
-				r.AddError($"acDocType length is {cashRegister.acDocType.Length}. Max length is 4.");
+				r.AddError($"acDocType length is {fiscalisation.acDocType.Length}. Max length is 4.");
 			}
 
-			if (String.IsNullOrWhiteSpace(cashRegister.acYearInv))
+			if (String.IsNullOrWhiteSpace(fiscalisation.acYearInv))
 			{
 				r.AddError("acYearInv is not set.");
 			}
-			else if (cashRegister.acYearInv.Length > 4)
+			else if (fiscalisation.acYearInv.Length > 4)
 			{
-				r.AddError($"acYearInv length is {cashRegister.acYearInv.Length}. Max length is 4.");
+				r.AddError($"acYearInv length is {fiscalisation.acYearInv.Length}. Max length is 4.");
 			}
 
 			return r;

@@ -92,47 +92,47 @@ namespace PantheonApi.Data.DbModels.Pantheon
 
     public static class tHE_MoveItem_Db_Validator
     {
-        public static ValidationResponse Validate(this tHE_MoveItem_Db cashRegister)
+        public static ValidationResponse Validate(this tHE_MoveItem_Db moveItem)
         {
             ValidationResponse r = new ValidationResponse();
 
-            if (String.IsNullOrWhiteSpace(cashRegister.acKey))
+            if (String.IsNullOrWhiteSpace(moveItem.acKey))
             {
                 r.AddError("acKey is not set.");
             }
-            else if (cashRegister.acKey.Length > 13)
+            else if (moveItem.acKey.Length > 13)
             {
-                r.AddError($"acKey length is {cashRegister.acKey.Length}. Max length is 13.");
+                r.AddError($"acKey length is {moveItem.acKey.Length}. Max length is 13.");
             }
 
-            if(cashRegister.anNo < 1)
+            if(moveItem.anNo < 1)
             {
-                r.AddError($"Invalid invoice payment number: {cashRegister.anNo}");
+                r.AddError($"Invalid invoice payment number: {moveItem.anNo}");
             }
 
-            if(!String.IsNullOrWhiteSpace(cashRegister.acIdent) && cashRegister.acIdent.Length > 16)
+            if(!String.IsNullOrWhiteSpace(moveItem.acIdent) && moveItem.acIdent.Length > 16)
             {
-                r.AddError($"acIdent length is {cashRegister.acIdent.Length}. Max length is 16.");
+                r.AddError($"acIdent length is {moveItem.acIdent.Length}. Max length is 16.");
             }
 
-            if (!String.IsNullOrWhiteSpace(cashRegister.acName) && cashRegister.acName.Length > 80)
+            if (!String.IsNullOrWhiteSpace(moveItem.acName) && moveItem.acName.Length > 80)
             {
-                r.AddError($"acName length is {cashRegister.acName.Length}. Max length is 80.");
+                r.AddError($"acName length is {moveItem.acName.Length}. Max length is 80.");
             }
 
-            if (!String.IsNullOrWhiteSpace(cashRegister.acUM) && cashRegister.acUM.Length > 3)
+            if (!String.IsNullOrWhiteSpace(moveItem.acUM) && moveItem.acUM.Length > 3)
             {
-                r.AddError($"acUM length is {cashRegister.acUM.Length}. Max length is 3.");
+                r.AddError($"acUM length is {moveItem.acUM.Length}. Max length is 3.");
             }
 
-            if (!String.IsNullOrWhiteSpace(cashRegister.acVATCode) && cashRegister.acVATCode.Length > 2)
+            if (!String.IsNullOrWhiteSpace(moveItem.acVATCode) && moveItem.acVATCode.Length > 2)
             {
-                r.AddError($"acVATCode length is {cashRegister.acVATCode.Length}. Max length is 2.");
+                r.AddError($"acVATCode length is {moveItem.acVATCode.Length}. Max length is 2.");
             }
 
-            if (!String.IsNullOrWhiteSpace(cashRegister.acVATCodeTR) && cashRegister.acVATCodeTR.Length > 2)
+            if (!String.IsNullOrWhiteSpace(moveItem.acVATCodeTR) && moveItem.acVATCodeTR.Length > 2)
             {
-                r.AddError($"acVATCodeTR length is {cashRegister.acVATCodeTR.Length}. Max length is 2.");
+                r.AddError($"acVATCodeTR length is {moveItem.acVATCodeTR.Length}. Max length is 2.");
             }
 
             return r;
