@@ -26,7 +26,7 @@ namespace PantheonApi.SyncApi.Controllers
 
         [HttpPost]
         [Route("b{build:int}/r{revision:int}/PaymentMethods/Get")]
-        public async Task<tRA_PaymentMethodsWithDeletes_DestinationContract> GetItemTypesAsync(int build, int revision, ApiSyncFilterRequest request)
+        public async Task<tRA_PaymentMethodsWithDeletes_DestinationContract> GetPaymentMethodsAsync(int build, int revision, ApiSyncFilterRequest request)
         {
             var serviceRequest = new GetPaymentMethodsServiceRequest();
             serviceRequest.SystemVersion = SystemVersionHelper.GetFormattedValue(build, revision);
@@ -41,7 +41,7 @@ namespace PantheonApi.SyncApi.Controllers
 
         [HttpPost]
         [Route("b{build:int}/r{revision:int}/PaymentMethods/GetByCodes")]
-        public async Task<IEnumerable<tRA_SetPayMet_DestinationContract>> GetItemTypesByCodesAsync(int build, int revision, ApiCodesRequest request)
+        public async Task<IEnumerable<tRA_SetPayMet_DestinationContract>> GetPaymentMethodsByCodesAsync(int build, int revision, ApiCodesRequest request)
         {
             var serviceRequest = new GetByCodeServiceRequest();
             serviceRequest.SystemVersion = SystemVersionHelper.GetFormattedValue(build, revision);
@@ -86,7 +86,7 @@ namespace PantheonApi.SyncApi.Controllers
 
         [HttpPost]
         [Route("b{build:int}/r{revision:int}/PaymentMethods/Transfer")]
-        public async Task<DataTransferResponse> TransferItemTypesAsync(int build, int revision, TransferPaymentMethodsRequest request)
+        public async Task<DataTransferResponse> TransferPaymentMethodsAsync(int build, int revision, TransferPaymentMethodsRequest request)
         {
             return await this._dataService.TransferPaymentMethodsAsync(request.DataLink, request.PaymentMethodsToInsert, request.PaymentMethodsToUpdate);
         }

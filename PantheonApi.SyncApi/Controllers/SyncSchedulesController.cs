@@ -45,11 +45,11 @@ namespace PantheonApi.SyncApi.Controllers
         {
             try
             {
-                var qId = _pantheonSyncScheduleRepository.InsertSchedule(schedule);
+                var errorMessage = _pantheonSyncScheduleRepository.InsertSchedule(schedule);
 
-                if (!String.IsNullOrWhiteSpace(qId))
+                if (!String.IsNullOrWhiteSpace(errorMessage))
                 {
-                    TempData["Create-Schedule"] = qId;
+                    TempData["Create-Schedule"] = errorMessage;
                     return RedirectToAction("CreateSchedule");
                 }
                 else
@@ -106,10 +106,10 @@ namespace PantheonApi.SyncApi.Controllers
 
             try
             {
-                var qId = _pantheonSyncScheduleRepository.UpdateSchedule(schedule);
-                if (!String.IsNullOrWhiteSpace(qId))
+                var errorMessage = _pantheonSyncScheduleRepository.UpdateSchedule(schedule);
+                if (!String.IsNullOrWhiteSpace(errorMessage))
                 {
-                    TempData["Edit-Schedule"] = qId;
+                    TempData["Edit-Schedule"] = errorMessage;
                     return RedirectToAction("EditSchedule", new { scheduleId = schedule.anQId });
                 }
                 else
@@ -374,12 +374,12 @@ namespace PantheonApi.SyncApi.Controllers
             {
                 return new HttpStatusCodeResult(System.Net.HttpStatusCode.BadRequest);
             }
-            tPA_SyncSegmentTable serverSchedule = _pantheonSyncScheduleRepository.GetSegmentTable(id.Value);
-            if (serverSchedule == null)
+            tPA_SyncSegmentTable segmentTable = _pantheonSyncScheduleRepository.GetSegmentTable(id.Value);
+            if (segmentTable == null)
             {
                 return HttpNotFound();
             }
-            return PartialView(serverSchedule);
+            return PartialView(segmentTable);
         }
 
 
