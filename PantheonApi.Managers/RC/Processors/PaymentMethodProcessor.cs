@@ -460,7 +460,6 @@ namespace PantheonApi.Managers.RC.Processors
 
                 }
             }
-
             return items;
         }
 

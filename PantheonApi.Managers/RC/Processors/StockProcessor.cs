@@ -148,7 +148,7 @@ namespace PantheonApi.Managers.RC.Processors
                         rcStock.version_uts = pantheonStock.version_uts ?? currentTime;
                         rcStock.warehouse_id = rcWarehouseId;
                         rcStock.product_id = rcItemId;
-                        if (!stockToInsert.Contains(rcStock))
+                        if (rcStock.warehouse_item_id != 0) // read from RC; a stock added in this batch is inserted with its last quantity
                             stockToUpdate.Add(rcStock);
                     }
                     else
