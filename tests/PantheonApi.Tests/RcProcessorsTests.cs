@@ -40,16 +40,20 @@ namespace PantheonApi.Tests
                 site.Rows("RC", @"INSERT INTO tRA_SetCountry (anCountryId, acCountry, acCountryCode) VALUES (1, 'Slovenija', 'SI');
                     INSERT INTO tRA_SetSubj (site_id, code, name, is_vat, is_active, acBuyer, acSupplier, acWarehouse, acDept, anCountryId, version_uts, system_version_uts) VALUES
                     (1, 'S1', 'Kupac RC', 'N', 'Y', 'Y', 'N', 'N', 'N', 1, '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
-                    (1, 'R1', 'Kupac s blagajne', 'N', 'Y', 'Y', 'N', 'N', 'N', 1, '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+                    (1, 'R1', 'Kupac s blagajne', 'N', 'Y', 'Y', 'N', 'N', 'N', 1, '2026-01-15 10:00:00', '2026-01-15 10:00:00'),
+                    (1, 'D1', 'Obrisani kupac', 'N', 'Y', 'Y', 'N', 'N', 'N', 1, '2025-12-01 10:00:00', '2025-12-01 10:00:00');
+                    INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetSubj', 3, 9)");
+                site.Rows("Pantheon", "INSERT INTO tPA_PrimaryKeyStringDeletes (anQId, TableName, PrimaryKey, Created) VALUES (9, 'tHE_SetSubj', 'D1', '2026-01-05 10:00:00')");
 
                 var affected = new SubjectProcessor(site.Master, site.Client, site.Mapping, 100)
                     .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
 
-                Assert.Equal(1, affected);
+                Assert.Equal(2, affected);
+                Assert.Equal("N", site.Rows("RC", "SELECT is_active FROM tRA_SetSubj WHERE code = 'D1'"));
                 Assert.Equal("Drugi kupac", site.Rows("RC", "SELECT name FROM tRA_SetSubj WHERE code = 'S2'"));
                 Assert.Equal("Kupac RC", site.Rows("Pantheon", "SELECT acName2 FROM tHE_SetSubj WHERE anQId = 1"));
                 Assert.Equal("Kupac s blagajne", site.Rows("Pantheon", "SELECT acName2 FROM tHE_SetSubj WHERE acSubject = 'R1'"));
-                Assert.Equal("S1=1,S2=2,R1=3", site.Rows("RC", @"SELECT group_concat(s.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                Assert.Equal("D1=9,S1=1,S2=2,R1=3", site.Rows("RC", @"SELECT group_concat(s.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
                     JOIN tRA_SetSubj s ON s.partner_id = m.local_id WHERE m.table_name = 'tRA_SetSubj'"));
             }
         }
@@ -204,17 +208,21 @@ namespace PantheonApi.Tests
                 site.Rows("RC", @"INSERT INTO tRA_SetItem (site_id, code, name, measure_id, tax_group_id, product_category_id, setItemType_id, price, price_fee, price_with_tax,
                     default_quantity, is_active, is_scale, is_whole, is_for_sale, version_uts, system_version_uts) VALUES
                     (1, '1001', 'Kruh', 1, 1, 1, 1, 1, 0.25, 1.25, 1, 'Y', 'N', 'Y', 'Y', '2026-01-20 10:00:00', '2026-01-20 10:00:00'),
-                    (1, 'R01', 'Kava', 1, 1, 1, 1, 2, 0, 2.5, 1, 'Y', 'N', 'Y', 'Y', '2026-01-15 10:00:00', '2026-01-15 10:00:00')");
+                    (1, 'R01', 'Kava', 1, 1, 1, 1, 2, 0, 2.5, 1, 'Y', 'N', 'Y', 'Y', '2026-01-15 10:00:00', '2026-01-15 10:00:00'),
+                    (1, 'D01', 'Deleted', 1, 1, 1, 1, 2, 0, 2.5, 1, 'Y', 'N', 'Y', 'Y', '2025-12-01 10:00:00', '2025-12-01 10:00:00');
+                    INSERT INTO tRA_SyncDataMapping (table_name, local_id, pantheon_id) VALUES ('tRA_SetItem', 3, 9)");
+                site.Rows("Pantheon", "INSERT INTO tPA_PrimaryKeyStringDeletes (anQId, TableName, PrimaryKey, Created) VALUES (9, 'tHE_SetItem', 'D01', '2026-01-05 10:00:00')");
 
                 var affected = new ItemProcessor(site.Master, site.Client, site.Mapping, 100)
                     .process(RcSyncSite.MasterSiteId, RcSyncSite.LocalSiteId, RcSyncSite.LastSync, RcSyncSite.Now, site.LastSyncStatus, ApiTestServer.PantheonConnectionString, RcSyncSite.Rc).Result;
 
-                Assert.Equal(1, affected);
+                Assert.Equal(2, affected);
+                Assert.Equal("N", site.Rows("RC", "SELECT is_active FROM tRA_SetItem WHERE code = 'D01'"));
                 Assert.Equal("Juice 1 1 1 1", site.Rows("RC", "SELECT name || ' ' || measure_id || ' ' || tax_group_id || ' ' || product_category_id || ' ' || setItemType_id FROM tRA_SetItem WHERE code = '1002'"));
                 Assert.Equal("Kruh", site.Rows("Pantheon", "SELECT acName FROM tHE_SetItem WHERE anQId = 1"));
                 Assert.Equal(1.0, site.Rows("Pantheon", "SELECT anRTPrice FROM tHE_SetItem WHERE anQId = 1"));
                 Assert.Equal("Kava KOM 25 FOOD BLA", site.Rows("Pantheon", "SELECT acName || ' ' || acUm || ' ' || acVATCode || ' ' || acClassif || ' ' || acSetOfItem FROM tHE_SetItem WHERE acIdent = 'R01'"));
-                Assert.Equal("1001=1,1002=2,R01=3", site.Rows("RC", @"SELECT group_concat(i.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
+                Assert.Equal("D01=9,1001=1,1002=2,R01=3", site.Rows("RC", @"SELECT group_concat(i.code || '=' || m.pantheon_id) FROM tRA_SyncDataMapping m
                     JOIN tRA_SetItem i ON i.product_id = m.local_id WHERE m.table_name = 'tRA_SetItem'"));
             }
         }

@@ -828,6 +828,20 @@ namespace PantheonApi.Managers.RC.Processors
                 }
             }
 
+            foreach (int paItemId in deletedPantheonItems.Keys)//stavke obrisane u Pantheonu se deaktiviraju u RC
+            {
+                if (paIdToRaIdMap.ContainsKey(paItemId) && rcItemIdDataMap.ContainsKey(paIdToRaIdMap[paItemId]) && rcItemIdDataMap[paIdToRaIdMap[paItemId]].is_active != "N")
+                {
+                    mergedItemsList.Add(new DataProcessingItem<tRA_SetItem_DestinationContract>
+                    {
+                        OperationType = ProcessingOperationType.DELETE_RC,
+                        RcId = paIdToRaIdMap[paItemId],
+                        PantheonId = paItemId,
+                        ItemValue = new tRA_SetItem_DestinationContract { site_id = siteId }
+                    });
+                }
+            }
+
             return mergedItemsList;
         }
 

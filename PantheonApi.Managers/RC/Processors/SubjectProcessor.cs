@@ -521,6 +521,20 @@ namespace PantheonApi.Managers.RC.Processors
                     }
                 }
             }
+            // customer is deleted on pa: deactivate it in rc
+            foreach (int pantheonSubjectId in deletedPantheonSubjects.Keys)
+            {
+                if (pantheonIdRCMap.ContainsKey(pantheonSubjectId) && rcSubjectsDict.ContainsKey(pantheonIdRCMap[pantheonSubjectId]) && rcSubjectsDict[pantheonIdRCMap[pantheonSubjectId]].is_active != "N")
+                {
+                    dataToProcess.Add(new DataProcessingItem<tRA_SetSubj_DestinationContract>
+                    {
+                        OperationType = ProcessingOperationType.DELETE_RC,
+                        RcId = pantheonIdRCMap[pantheonSubjectId],
+                        PantheonId = pantheonSubjectId,
+                        ItemValue = new tRA_SetSubj_DestinationContract()
+                    });
+                }
+            }
             return dataToProcess;
         }
 
