@@ -39,7 +39,7 @@ namespace PantheonApi.Managers.Pantheon
         {
             var allRcInvoices = new List<Rc_tRA_Move>();
             allRcInvoices.AddRange(rcInvoices);
-            allRcInvoices.AddRange(rcInvoices.Where(rci => rci.IsCancelled).Select(rci => rci.CancelledByInvoice));
+            allRcInvoices.AddRange(rcInvoices.Where(rci => rci.IsCancelled && !rcInvoices.Any(i => i.InvoiceId == rci.CancelledByInvoiceId)).Select(rci => rci.CancelledByInvoice));
 
             var invoicesTransformationData = new InvoicesTransformationData();
             invoicesTransformationData.TransferResponse = new DataTransferResponse();
@@ -503,7 +503,7 @@ namespace PantheonApi.Managers.Pantheon
         {
             var allRcInvoices = new List<Rc_tRA_Move>();
             allRcInvoices.AddRange(rcInvoices);
-            allRcInvoices.AddRange(rcInvoices.Where(rci => rci.IsCancelled).Select(rci => rci.CancelledByInvoice));
+            allRcInvoices.AddRange(rcInvoices.Where(rci => rci.IsCancelled && !rcInvoices.Any(i => i.InvoiceId == rci.CancelledByInvoiceId)).Select(rci => rci.CancelledByInvoice));
 
             var invoicesTransformationData = new InvoicesTransformationData();
             invoicesTransformationData.TransferResponse = new DataTransferResponse();

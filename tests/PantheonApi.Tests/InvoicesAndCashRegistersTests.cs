@@ -78,7 +78,7 @@ namespace PantheonApi.Tests
                 (cancelled.IsCancelled, cancelled.CancelledByInvoiceId, cancelled.CancelledByInvoice) = (true, 3, Invoice(3, "PP1-1-3"));
                 (cancelledNew.IsCancelled, cancelledNew.CancelledByInvoiceId, cancelledNew.CancelledByInvoice) = (true, 4, Invoice(4, "PP1-1-4"));
 
-                Assert.False(Transfer(server, cancelled, cancelledNew).HasAnyErrors);
+                Assert.False(Transfer(server, cancelled, cancelledNew, Invoice(4, "PP1-1-4")).HasAnyErrors);
                 Transfer(server, cancelled);
 
                 Assert.Equal("4", Rows(server, "SELECT count(*) FROM tHE_Move"));
