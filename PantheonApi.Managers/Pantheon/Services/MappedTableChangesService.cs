@@ -186,6 +186,7 @@ namespace PantheonApi.Managers.Pantheon.Services
 
             while (sourceData.Rows.Count > 0)
             {
+                var sourceRowDeletes = transferResult.NumberOfSourceRowDeletes;
                 var sourceAnQIds = new List<int>();
                 var destinationAnQIdsToLoad = new List<int>();
                 sourceAnQIds.AddRange(sourceData.Rows.OfType<DataRow>().Select(r => (tableName != "tPA_SysParam") ? (int)r["anQId"] : 1));
@@ -391,8 +392,8 @@ namespace PantheonApi.Managers.Pantheon.Services
                     break;
                 }
 
-                // update take
-                skip += take;
+                // update take; the rows deleted from the source have left the window the next page is counted in
+                skip += take - (transferResult.NumberOfSourceRowDeletes - sourceRowDeletes);
 
                 // fetch next working table data 
                 sourceData = await sourceRepository.GetDataAsync_WithSelectQuery(tableName, selectColumnNamesList, orderColumnName, dateCompareColumnName, from, to, skip, take, selectQueryData);

@@ -161,6 +161,7 @@ namespace PantheonApi.Managers.Pantheon.Services
             while (sourceData.Rows.Count > 0 || (firstRun && (sourcePrimaryKeyDeletes.Count > 0 || sourcePkChanges.Count > 0)))
             {
                 firstRun = false;
+                var sourceRowDeletes = transferResult.NumberOfSourceRowDeletes;
                 List<PrimaryKeyData> primaryKeyDatas = new List<PrimaryKeyData>();
                 foreach (DataRow dataRow in sourceData.Rows)
                 {
@@ -386,7 +387,8 @@ namespace PantheonApi.Managers.Pantheon.Services
                         SyncHelper.Log("Error", "Error updating data for " + tableName, tableName, _config.LocalDeviceId.ToString(), ex.Message);
                     }
                 }
-                skip += take;
+                // the rows deleted from the source have left the window the next page is counted in
+                skip += take - (transferResult.NumberOfSourceRowDeletes - sourceRowDeletes);
                 sourceData = await sourceRepository.GetDataAsync(tableName, selectColumnNamesList, orderColumnName, dateCompareColumnName, from, to, skip, take);
 
             }

@@ -119,6 +119,7 @@ namespace PantheonApi.Managers.Pantheon.Services
             while (sourceData.Rows.Count > 0 || (firstRun && (sourceTransfer.SourcePrimaryKeyDeletes.Count > 0 || sourceTransfer.SourcePkChanges.Count > 0)))
             {
                 firstRun = false;
+                var sourceRowDeletes = transferResult.NumberOfSourceRowDeletes;
                 var keyValues = new List<PrimaryKeyData>();
                 foreach (DataRow row in sourceData.Rows)
                 {
@@ -178,7 +179,8 @@ namespace PantheonApi.Managers.Pantheon.Services
 
                 transferResult = await GetTransferResult(mergedData, sourceTransfer, transferResult);
 
-                skip += take;
+                // the rows deleted from the source have left the window the next page is counted in
+                skip += take - (transferResult.NumberOfSourceRowDeletes - sourceRowDeletes);
                 sourceData = await sourceTransfer.SourceRepository.GetDataAsync(sourceTransfer.TableName, selectColumnNamesList, sourceTransfer.OrderColumnName, sourceTransfer.DataCompareColumnName, sourceTransfer.From, sourceTransfer.To, skip, take);
             }
 
@@ -197,6 +199,7 @@ namespace PantheonApi.Managers.Pantheon.Services
 
             while (sourceData.Rows.Count > 0)
             {
+                var sourceRowDeletes = transferResult.NumberOfSourceRowDeletes;
                 var mergedData = await GetMergedData(sourceData, sourceTransfer, loadCentral, destinationData, primaryKeyChange);
                 //Concat to show messages that came from source & destination sync
                 foreach (var item in mergedData.TransferWarnings)
@@ -211,7 +214,8 @@ namespace PantheonApi.Managers.Pantheon.Services
 
                 transferResult = await GetTransferResult(mergedData, sourceTransfer, transferResult);
 
-                skip += take;
+                // the rows deleted from the source have left the window the next page is counted in
+                skip += take - (transferResult.NumberOfSourceRowDeletes - sourceRowDeletes);
                 sourceData = await sourceTransfer.SourceRepository.GetDataAsync_WithSelectQuery(sourceTransfer.TableName, selectColumnNamesList, sourceTransfer.OrderColumnName, sourceTransfer.DataCompareColumnName, sourceTransfer.From, sourceTransfer.To, skip, take, selectQueryData);
             }
 
