@@ -830,12 +830,12 @@ namespace PantheonApi.Managers.RC.Processors
 
             foreach (int paItemId in deletedPantheonItems.Keys)//stavke obrisane u Pantheonu se deaktiviraju u RC
             {
-                if (paIdToRaIdMap.ContainsKey(paItemId) && rcItemIdDataMap.ContainsKey(paIdToRaIdMap[paItemId]) && rcItemIdDataMap[paIdToRaIdMap[paItemId]].is_active != "N")
+                if (paIdToRaIdMap.TryGetValue(paItemId, out int rcItemId) && rcItemIdDataMap.TryGetValue(rcItemId, out tRA_SetItem rcItem) && rcItem.is_active != "N")
                 {
                     mergedItemsList.Add(new DataProcessingItem<tRA_SetItem_DestinationContract>
                     {
                         OperationType = ProcessingOperationType.DELETE_RC,
-                        RcId = paIdToRaIdMap[paItemId],
+                        RcId = rcItemId,
                         PantheonId = paItemId,
                         ItemValue = new tRA_SetItem_DestinationContract { site_id = siteId }
                     });

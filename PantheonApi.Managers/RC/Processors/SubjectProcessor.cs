@@ -524,12 +524,12 @@ namespace PantheonApi.Managers.RC.Processors
             // customer is deleted on pa: deactivate it in rc
             foreach (int pantheonSubjectId in deletedPantheonSubjects.Keys)
             {
-                if (pantheonIdRCMap.ContainsKey(pantheonSubjectId) && rcSubjectsDict.ContainsKey(pantheonIdRCMap[pantheonSubjectId]) && rcSubjectsDict[pantheonIdRCMap[pantheonSubjectId]].is_active != "N")
+                if (pantheonIdRCMap.TryGetValue(pantheonSubjectId, out int rcSubjectId) && rcSubjectsDict.TryGetValue(rcSubjectId, out tRA_SetSubj rcSubject) && rcSubject.is_active != "N")
                 {
                     dataToProcess.Add(new DataProcessingItem<tRA_SetSubj_DestinationContract>
                     {
                         OperationType = ProcessingOperationType.DELETE_RC,
-                        RcId = pantheonIdRCMap[pantheonSubjectId],
+                        RcId = rcSubjectId,
                         PantheonId = pantheonSubjectId,
                         ItemValue = new tRA_SetSubj_DestinationContract()
                     });
